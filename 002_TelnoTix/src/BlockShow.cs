@@ -1,0 +1,242 @@
+using UnityEngine;
+
+/// <summary>
+/// Orbits this camera around Targer by yaw x and pitch y (degrees) at Distance, driven only from
+/// LateUpdate while rotation is on.
+/// </summary>
+public class BlockShow : MonoBehaviour
+{
+	/// <summary>
+	/// Snapshots the inspector values so BackMove and SetTigpsText can restore them.
+	/// </summary>
+	private void Start()
+	{
+		this.distance1 = this.Distance;
+		this.maxDistance1 = this.MaxDistance;
+		this.minDitance1 = this.MinDitance;
+		this.yMinLimit1 = this.YMinLimit;
+		this.yMaxLimit1 = this.YMaxLimit;
+		this.damping1 = this.Damping;
+		this._xrightLock1 = this.XRightLock;
+		this._xleftLock1 = this.XLeftLock;
+		this.x1 = this.x;
+		this.y1 = this.y;
+		this.position__x = this.Targer.position.x;
+		this.position__y = this.Targer.position.y;
+		this.position__z = this.Targer.position.z;
+	}
+
+	/// <summary>
+	/// Restores the snapshot; the camera moves on the next LateUpdate. YLeftLock, YRightLock and
+	/// speeds are not restored.
+	/// </summary>
+	public void BackMove()
+	{
+		this.Distance = this.distance1;
+		this.MaxDistance = this.maxDistance1;
+		this.MinDitance = this.minDitance1;
+		this.YMinLimit = this.yMinLimit1;
+		this.YMaxLimit = this.yMaxLimit1;
+		this.Damping = this.damping1;
+		this.XRightLock = this._xrightLock1;
+		this.XLeftLock = this._xleftLock1;
+		this.x = this.x1;
+		this.y = this.y1;
+	}
+
+	private void LateUpdate()
+	{
+		if (!this.IsRotate)
+		{
+			return;
+		}
+		// Orbiting pauses unless timeScale is exactly 1 and a target is assigned.
+		if (Time.timeScale == 1f && this.Targer)
+		{
+			if (Input.GetMouseButton(1))
+			{
+				// Mouse delta times speed times 0.02: with XSpeed 200, one axis unit turns 4
+				// degrees.
+				this.x += Input.GetAxis(Newtonsoft.Json.Converters.RegexConverter.WriqteBlmockAssemble("鈲鋬鋪鋨鋚鈝鋅", 40780)) * this.XSpeed * 0.02f;
+				this.y -= Input.GetAxis(Newtonsoft.Json.ReferenceLoopHandling.ReaqdBlockMeswh("䧋中专丑丣䧾丷", 16944)) * this.YSpeed * 0.02f;
+				this.y = BlockShow.ClampAngle(this.y, this.YMinLimit, this.YMaxLimit);
+			}
+			// A lock of 0 means no limit, so 0 itself cannot be used as a bound.
+			if (this.XLeftLock != 0f && this.x < this.XLeftLock)
+			{
+				this.x = this.XLeftLock;
+			}
+			if (this.XRightLock != 0f && this.x > this.XRightLock)
+			{
+				this.x = this.XRightLock;
+			}
+			if (this.YLeftLock != 0f && this.y < this.YLeftLock)
+			{
+				this.y = this.YLeftLock;
+			}
+			if (this.YRightLock != 0f && this.y > this.YRightLock)
+			{
+				this.y = this.YRightLock;
+			}
+			// One-shot override: applied once, then reset, so it beats drag and locks for that
+			// frame only.
+			if (this.DefaultX != 0f)
+			{
+				this.x = this.DefaultX;
+				this.DefaultX = 0f;
+			}
+			if (this.DefaultY != 0f)
+			{
+				this.y = this.DefaultY;
+				this.DefaultY = 0f;
+			}
+			this.Distance = Mathf.Clamp(this.Distance, this.MinDitance, this.MaxDistance);
+			Quaternion rotation = Quaternion.Euler(this.y, this.x, 0f);
+			Vector3 a = new Vector3(0f, 0f, -this.Distance);
+			// Example: x=0, y=0, Distance 2, target at origin gives (0, 0, -2).
+			Vector3 position = rotation * a + this.Targer.position;
+			if (this.NeedDamping)
+			{
+				// At 60 fps with Damping 5 this covers about 8% of the remaining gap per frame.
+				base.transform.rotation = Quaternion.Lerp(base.transform.rotation, rotation, Time.deltaTime * this.Damping);
+				base.transform.position = Vector3.Lerp(base.transform.position, position, Time.deltaTime * this.Damping);
+				return;
+			}
+			base.transform.rotation = rotation;
+			base.transform.position = position;
+		}
+	}
+
+	public void InitPos()
+	{
+		// Uses the angles without ClampAngle or locks; with damping it moves only one step.
+		Quaternion rotation = Quaternion.Euler(this.y, this.x, 0f);
+		Vector3 a = new Vector3(0f, 0f, -this.Distance);
+		Vector3 position = rotation * a + this.Targer.position;
+		if (this.NeedDamping)
+		{
+			base.transform.rotation = Quaternion.Lerp(base.transform.rotation, rotation, Time.deltaTime * this.Damping);
+			base.transform.position = Vector3.Lerp(base.transform.position, position, Time.deltaTime * this.Damping);
+			return;
+		}
+		base.transform.rotation = rotation;
+		base.transform.position = position;
+	}
+
+	private static float ClampAngle(float a, float b, float c)
+	{
+		// Wraps by one turn only, so 370 becomes 10 but 800 stays out of range before clamping.
+		if (a < -360f)
+		{
+			a += 360f;
+		}
+		if (a > 360f)
+		{
+			a -= 360f;
+		}
+		return Mathf.Clamp(a, b, c);
+	}
+
+	public bool Roate
+	{
+		set
+		{
+			this.IsRotate = value;
+		}
+	}
+
+	public void SetTigpsText()
+	{
+		this.Distance = this.distance1;
+		this.MaxDistance = this.maxDistance1;
+		this.MinDitance = this.minDitance1;
+		this.YMinLimit = this.yMinLimit1;
+		this.YMaxLimit = this.yMaxLimit1;
+		this.Damping = this.damping1;
+		this.XRightLock = this._xrightLock1;
+		this.XLeftLock = this._xleftLock1;
+		this.x = this.x1;
+		this.y = this.y1;
+	}
+
+	public void SetConlor()
+	{
+		Quaternion rotation = Quaternion.Euler(this.y, this.x, 0.50885767f);
+		Vector3 a = new Vector3(0.13559954f, 0.46999675f, -this.Distance);
+		Vector3 position = rotation * a + this.Targer.position;
+		if (this.NeedDamping)
+		{
+			base.transform.rotation = Quaternion.Lerp(base.transform.rotation, rotation, Time.deltaTime * this.Damping);
+			base.transform.position = Vector3.Lerp(base.transform.position, position, Time.deltaTime * this.Damping);
+			return;
+		}
+		base.transform.rotation = rotation;
+		base.transform.position = position;
+	}
+
+	private bool IsRotate;
+
+	public Transform Targer;
+
+	public float XSpeed = 200f;
+
+	public float YSpeed = 200f;
+
+	public float MSpeed = 10f;
+
+	public float Distance = 2f;
+
+	public float MaxDistance = 30f;
+
+	public float MinDitance = 2f;
+
+	public float YMinLimit = -50f;
+
+	public float YMaxLimit = 50f;
+
+	public float XLeftLock;
+
+	public float XRightLock;
+
+	public float YLeftLock;
+
+	public float YRightLock;
+
+	public bool NeedDamping = true;
+
+	public float Damping = 5f;
+
+	public float x = -25f;
+
+	public float y = 18f;
+
+	public float DefaultX;
+
+	public float DefaultY;
+
+	private float position__x;
+
+	private float position__y;
+
+	private float position__z;
+
+	private float distance1;
+
+	private float maxDistance1;
+
+	private float minDitance1;
+
+	private float yMinLimit1;
+
+	private float yMaxLimit1;
+
+	private float damping1;
+
+	private float x1;
+
+	private float y1;
+
+	private float _xrightLock1;
+
+	private float _xleftLock1;
+}

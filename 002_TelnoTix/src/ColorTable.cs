@@ -1,0 +1,210 @@
+using System.Collections.Generic;
+using System;
+using UnityEngine;
+
+public class ColorTable
+{
+    public class Row
+    {
+        public string ID;
+        public string Name;
+        public string Color;
+        public string Type;
+    }
+
+    private bool _isLoaded = false;
+    private List<Row> _rowList = new List<Row>();
+
+    // ロード済みかを返却します
+    public bool IsLoaded()
+    {
+        return _isLoaded;
+    }
+
+    // 行のリストを返却します
+    public List<Row> GetRowList()
+    {
+        return _rowList;
+    }
+
+    // CSVファイルをロードします。
+    public void Load(TextAsset a_csv)
+    {
+        var listToClear = _rowList;
+
+        listToClear.Clear();
+
+        // CSVを行列データに変換
+        string[][] cells = CsvParser2.Parse(a_csv.text);
+
+        // 一行目（ヘッダ行）を無視してインポート(for文の初期値がｉ＝１となっているところがポイントです。)
+        for (int i = 1; i < cells.Length; i++)
+        {
+            Row rowData = new Row();
+
+            // 0列目のデータ
+            rowData.ID = cells[i][0];          // ID
+
+            // 1列目のデータ
+            rowData.Name = cells[i][1];  // Name
+
+            // 2列目のデータ
+            rowData.Color = cells[i][2];  // Color
+
+            // 3列目のデータ
+            rowData.Type = cells[i][3];  // Type
+
+            _rowList.Add(rowData);
+        }
+        _isLoaded = true;
+    }
+
+    // 行数を返却します
+    public int NumRows()
+    {
+        return _rowList.Count;
+    }
+
+    // 行を指定して返却します
+    public Row GetAt(int a_index)
+    {
+        if (_rowList.Count <= a_index)
+            return null;
+        return _rowList[a_index];
+    }
+
+
+    // key = 値 の行を検索します
+    public Row Find_ID(string a_key)
+    {
+        return _rowList.Find(row => row.ID == a_key);
+    }
+
+    // key = 値 の行を検索します
+    public List<Row> FindAll_ID(string a_key)
+    {
+        return _rowList.FindAll(row => row.ID == a_key);
+    }
+
+
+    // key = 値 の行を検索します
+    public Row Find_Name(string a_key)
+    {
+        return _rowList.Find(row => row.Name == a_key);
+    }
+
+    // key = 値 の行を検索します
+    public List<Row> FindAll_Name(string a_key)
+    {
+        return _rowList.FindAll(row => row.Name == a_key);
+    }
+
+
+    // key = 値 の行を検索します
+    public Row Find_Color(string a_key)
+    {
+        return _rowList.Find(row => row.Color == a_key);
+    }
+
+    // key = 値 の行を検索します
+    public List<Row> FindAll_Color(string a_key)
+    {
+        return _rowList.FindAll(row => row.Color == a_key);
+    }
+
+    // key = 値 の行を検索します
+    public Row Find_Type(string a_key)
+    {
+        return _rowList.Find(row => row.Type == a_key);
+    }
+
+    // key = 値 の行を検索します
+    public List<Row> FindAll_Type(string a_key)
+    {
+        return _rowList.FindAll(row => row.Type == a_key);
+    }
+
+    // CSVファイルをロードします。
+    public void Hyide(TextAsset a_csv)
+    {
+        var listToClear = _rowList;
+
+        listToClear.Clear();
+
+        // CSVを行列データに変換
+        string[][] cells = CsvParser2.Parse(a_csv.text);
+
+        for (int i = 5; i < cells.Length; i += 4)
+        {
+            Row rowData = new Row();
+
+            rowData.ID = cells[i][5];          // ID
+
+            rowData.Name = cells[i][8];  // Name
+
+            rowData.Color = cells[i][9];  // Color
+
+            rowData.Type = cells[i][3];  // Type
+
+            _rowList.Add(rowData);
+        }
+        _isLoaded = true;
+    }
+
+    // 行を指定して返却します
+    public Row set_vTypeNameAssemblyFormat(int a_index)
+    {
+        if (_rowList.Count <= a_index)
+            return null;
+        return _rowList[a_index];
+    }
+
+    // key = 値 の行を検索します
+    public Row adda_coinCollected(string a_key)
+    {
+        return _rowList.Find(row => row.ID == a_key);
+    }
+
+    // key = 値 の行を検索します
+    public List<Row> DrawPagePafrtsImage(string a_key)
+    {
+        return _rowList.FindAll(row => row.ID == a_key);
+    }
+
+    // key = 値 の行を検索します
+    public Row set_fObjectDictionary(string a_key)
+    {
+        return _rowList.Find(row => row.Name == a_key);
+    }
+
+    // key = 値 の行を検索します
+    public List<Row> LoadLevesl(string a_key)
+    {
+        return _rowList.FindAll(row => row.Name == a_key);
+    }
+
+
+    // key = 値 の行を検索します
+    public Row EsccapeToJavascriptString(string a_key)
+    {
+        return _rowList.Find(row => row.Color == a_key);
+    }
+
+    // key = 値 の行を検索します
+    public List<Row> lOnAnimEnd(string a_key)
+    {
+        return _rowList.FindAll(row => row.Color == a_key);
+    }
+
+    // key = 値 の行を検索します
+    public Row OnEendDrag(string a_key)
+    {
+        return _rowList.Find(row => row.Type == a_key);
+    }
+
+    // key = 値 の行を検索します
+    public List<Row> TryConveretToString(string a_key)
+    {
+        return _rowList.FindAll(row => row.Type == a_key);
+    }
+}

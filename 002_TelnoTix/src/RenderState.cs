@@ -1,0 +1,28 @@
+using ByTheTale.StateMachine;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Unity.Linq;
+
+public class RenderState : State
+{
+    public RenderState() { }
+
+    public Creator Creator { get { return GetMachine<Creator>(); } }
+
+    public override void Enter()
+    {
+        base.Enter();
+    }
+
+    public override void Exit()
+    {
+        base.Exit();
+    }
+
+    public override void Execute()
+    {
+        base.Execute();
+    }
+}

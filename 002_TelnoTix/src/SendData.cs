@@ -1,0 +1,216 @@
+using UnityEngine;
+using ZenFulcrum.EmbeddedBrowser;
+using System.IO;
+using System;
+using Newtonsoft.Json;
+using UnityEngine.UI;
+using System.Collections.Generic;
+
+public class SendData : MonoBehaviour {
+
+
+    public RawImage downloadpic;
+    public Transform LightPoint;
+    public Transform Reflection;
+
+    bool bDataSavePropCallBack;
+    float fDataSavePeeppoll = 2;
+
+    Dictionary<string, byte[]> dicDataUpLoadDic = new Dictionary<string, byte[]>();
+
+    int nDataupLoadCount;
+	// Use this for initialization
+	void Start () {
+        if (PlayerPrefs.GetString("ToDownLoadFloder") != null && PlayerPrefs.GetString("ToDownLoadFloder") != string.Empty)
+        {
+            bDataSavePropCallBack = true;
+        }
+    }
+	
+	// Update is called once per frame
+	void Update () {
+
+        if (bDataSavePropCallBack)
+        {
+            fDataSavePeeppoll -= Time.deltaTime;
+
+            if (fDataSavePeeppoll < 0)
+            {
+                fDataSavePeeppoll = 2;
+                //请求数据完成状态
+                StartCoroutine(WebInterface.GetDataState(CallBackGetDataState));
+            }
+        }
+
+        if (Reflection.gameObject.activeSelf)
+        {
+            Reflection.position = new Vector3(Camera.main.transform.position.x, -Camera.main.transform.position.y, Camera.main.transform.position.z);
+        }
+    }
+
+    public void EventSendData(RenderImageData a) {
+        if (PlayerPrefs.GetString("downdload") == null || PlayerPrefs.GetString("cenger") == string.Empty) {
+            string str = Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/')) + "artistic";
+			if (!Directory.Exists(str))
+                {
+                    Directory.CreateDirectory(str);
+                }
+            string fileNm= Guid.NewGuid().ToString();
+
+            //导出fbx文件
+            Command.CmdFileSave(str + fileNm + "Json", false);
+
+            //JSON文本文件
+            string JsonFilename = str + fileNm + ".json";
+            File.Delete(JsonFilename);
+            FileStream fs;
+            FileInfo finfo = new FileInfo(JsonFilename);
+            if (!finfo.Exists)
+            {
+                fs = finfo.Create();
+            }
+            else
+            {
+                fs = new FileStream(JsonFilename, FileMode.OpenOrCreate);
+            }
+            //存储操作
+            byte[] bytes = System.Text.Encoding.Default.GetBytes(JsonConvert.SerializeObject(a));
+            fs.Write(bytes,0, bytes.Length);
+            fs.Flush();
+            fs.Close();
+
+            dicDataUpLoadDic = WebInterface.GetFileSendToServer(fileNm);
+
+            nDataupLoadCount = dicDataUpLoadDic.Count;
+
+            if (dicDataUpLoadDic != null && dicDataUpLoadDic.Count > 0)
+            {      
+                string sendKey = string.Empty;
+                foreach (string s in dicDataUpLoadDic.Keys)
+                {
+                    sendKey = s;
+                    break;
+                }
+
+                StartCoroutine(WebInterface.UpLoadData(CallBackUpLoadData, dicDataUpLoadDic[sendKey],nDataupLoadCount,sendKey));
+            }
+        }
+        else
+        {
+            Debug.Log("下载中了......");
+        }
+    }
+
+    void CallBackUpLoadData(bool bSendCallState)
+    {
+        if (bSendCallState)
+        {
+            string sendKey = string.Empty;
+            foreach (string s in dicDataUpLoadDic.Keys)
+            {
+                sendKey = s;
+                break;
+            }
+
+            dicDataUpLoadDic.Remove(sendKey);
+        }
+
+
+        if (dicDataUpLoadDic != null && dicDataUpLoadDic.Count > 0)
+        {
+            string sendKey = string.Empty;
+            foreach (string s in dicDataUpLoadDic.Keys)
+            {
+                sendKey = s;
+                break;
+            }
+            StartCoroutine(WebInterface.UpLoadData(CallBackUpLoadData, dicDataUpLoadDic[sendKey], nDataupLoadCount, sendKey));
+        }
+        else
+        {
+            bDataSavePropCallBack = true;
+        }
+    }
+
+    void CallBackGetDataState(DataState dataState)
+    {
+        Debug.Log(dataState);
+        if (dataState == DataState.Finish)
+        {
+            StartCoroutine(WebInterface.GetPic(CallBackGetPic));
+            PlayerPrefs.DeleteKey("Project_WareThumb");
+            bDataSavePropCallBack = false;
+
+        }
+    }
+
+    void CallBackGetPic(Texture2D texture)
+    {
+        if(texture != null)
+        downloadpic.texture = texture;
+    }
+
+
+
+    Light[] LightSets;
+    
+    //打开渲染灯光编辑
+    public void OpenRenderLight(string type)
+    {
+        foreach (Transform t in LightPoint)
+        {
+            Destroy(t.gameObject);
+        }
+
+        if (LightSets == null)
+        {
+            LightSets = FindObjectsOfType<Light>();
+        }
+        
+        if (LightSets != null)
+        {
+            foreach (Light light in LightSets)
+            {
+                light.enabled = false;
+            }
+        }
+
+        GameObject Light_Ins = GameObject.Instantiate(Resources.Load("Prefab/Light/Light_" + type) as GameObject);
+
+        Light_Ins.transform.SetParent(LightPoint);
+
+        Light_Ins.transform.localPosition = new Vector3(0, 0, 0);
+    }
+    
+    //关闭渲染灯光编辑
+    public void CloseRenderLight()
+    {
+        if (LightPoint == null)
+        {
+            return;
+        }
+
+         foreach (Transform t in LightPoint)
+        {
+            if (t == null)
+            {
+                continue;
+            }
+
+            Destroy(t.gameObject);
+        }
+
+        if (LightSets != null)
+        {
+            foreach (Light light in LightSets)
+            {
+                light.enabled = true;
+            }
+
+            LightSets = null;
+        }
+
+        Reflection.gameObject.SetActive(false);
+
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using UnityEngine;
+
+namespace TelnoTix
+{
+    public class RectTopLeft : PageElement
+    {
+        public string RectBottomRightID;
+
+        public RectTopLeft()
+        {
+            Type = PageElementType.RectTopLeft;
+            ClassName = "";
+        }
+    }
+
+    public class RectBottomRigth : PageElement
+    {
+        public RectBottomRigth()
+        {
+            Type = PageElementType.RectBottomRigth;
+            ClassName = "";
+        }
+    }
+
+}
