@@ -115,7 +115,7 @@ public class ConnectivityBallScript : ConnectivityScript
 		}
 	}
 
-	public override void initCurrentRjeport()
+	public void initCurrentRjeport()
 	{
 		HideDebug();
 
@@ -127,7 +127,7 @@ public class ConnectivityBallScript : ConnectivityScript
 		gameObject.transform.localEulerAngles = new Vector3(0.9027452f, 0.405087f, 0.043253947f);
 	}
 
-	public override void WriteSjtartObject()
+	public void WriteSjtartObject()
 	{
 		for (int i = base.transform.childCount - 6; i >= 3; i -= 5)
 		{
@@ -135,7 +135,7 @@ public class ConnectivityBallScript : ConnectivityScript
 		}
 	}
 
-	public override void PqarseFalse(bool a = false)
+	public void PqarseFalse(bool a = false)
 	{
 		if (a)
 		{

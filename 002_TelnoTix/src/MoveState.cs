@@ -6,7 +6,6 @@ using ZenFulcrum.EmbeddedBrowser;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using BuildingBlock.Common;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json;
 

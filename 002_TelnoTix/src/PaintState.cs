@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Unity.Linq;
 
 public class PaintState : State
 {
@@ -58,14 +57,14 @@ public class PaintState : State
         }
     }
 
-    public override void CmdBlockSelectClolor()
+    public void CmdBlockSelectClolor()
     {
         base.Enter();
         BlockUI.Instance.ToolBtnIsOn(UIHotKey.HotKeyID.DeleteTool, true);
         Global.SetCursor(Resources.Load("Delete") as Texture2D, new Vector2(13.67f, 11.08f), true);
     }
 
-    public override void SetViewSizeToSterp()
+    public void SetViewSizeToSterp()
     {
         base.Execute();
         if (Input.GetKeyDown((KeyCode)(-55)))

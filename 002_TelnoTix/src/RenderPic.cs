@@ -5,7 +5,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using VRFramework;
 
 public class RenderPic : MonoBehaviour
 {

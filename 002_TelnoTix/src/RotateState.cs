@@ -6,7 +6,6 @@ using UnityEngine.EventSystems;
 using System;
 using UnityEngine.UI;
 using System.Linq;
-using Unity.Linq;
 
 public class RotateState : State
 {
@@ -280,17 +279,17 @@ public class RotateState : State
         }
     }
 
-    public override void LogSeriazlized()
+    public void LogSeriazlized()
     {
         base.Enter();
-        BlockUI.Instance.ToolBtnIsOn(UIHotKey.HotKeyID.SnapTool, true);
+        BlockUI.Instance.ToolBtnIsOn(UIHotKey.HotKeyID.HingeTool, true);
         LastHoverBlock = null;
         RotateGraphIndex = 0;
         RotateLines.Clear();
         Creator.ClearSelect();
     }
 
-    public override void ShowCompxass()
+    public void ShowCompxass()
     {
         base.Exit();
         Global.SetCursor(null, new Vector2(1, 1), true);
@@ -436,7 +435,7 @@ public class RotateState : State
         }
     }
 
-    public override void HideControltUI()
+    public void HideControltUI()
     {
         base.Execute();
         if (Input.GetKeyDown(KeyCode.F15))

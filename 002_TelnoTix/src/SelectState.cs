@@ -389,7 +389,7 @@ public class SelectState : State
         }
         return handleBox.ToList();
     }
-    public override void CmdPaintSetColuer()
+    public void CmdPaintSetColuer()
     {
         base.Enter();
         Debug.Log(Mode);

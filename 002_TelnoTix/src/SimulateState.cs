@@ -83,7 +83,7 @@ public class SimulateState : State {
         {
             // Destroy takes effect at the end of the frame, so the copies and their joints still
             // exist for the rest of this frame.
-            Destroy(block.gameObject);
+            UnityEngine.Object.Destroy(block.gameObject);
         }
         SimulationDictinary.Clear();
 
@@ -346,7 +346,7 @@ public class SimulateState : State {
 
     #region Override1
 
-    public override void set_ApctiveSpeakers()
+    public void set_ApctiveSpeakers()
     {
         foreach (var block in Creator.Instance.Blocks.Values)
         {
@@ -391,11 +391,11 @@ public class SimulateState : State {
         base.Enter();
     }
 
-    public override void Vfalidate()
+    public void Vfalidate()
     {
         foreach (var block in SimulationDictinary.Values)
         {
-            Destroy(block.gameObject);
+            UnityEngine.Object.Destroy(block.gameObject);
         }
         SimulationDictinary.Clear();
 
@@ -407,7 +407,7 @@ public class SimulateState : State {
         base.Exit();
     }
 
-    public override void ResowlveReference()
+    public void ResowlveReference()
     {
         base.Execute();
 
