@@ -30,7 +30,12 @@ public class HingeController : MonoBehaviour
     public bool OnDrag
     {
         get { return onDrag; }
-        set { onDrag = value; }
+        set
+        {
+            // 拖动结束：记下转到的角度，下次从这里开始
+            if (onDrag && !value) OldAngle = oldAngle;
+            onDrag = value;
+        }
     }
 
     // Use this for initialization
@@ -96,7 +101,7 @@ public class HingeController : MonoBehaviour
         HingeTool.Instance.ShowArrow();
     }
 
-    private void OnDestory()
+    private void OnDestroy()
     {
         InputUI.SetActive(false);
     }
@@ -115,7 +120,7 @@ public class HingeController : MonoBehaviour
     public void RotateAxis(float v   )
     {
         int id = 0;
-        string idStr = this.name.Replace("CompassHead", string.Empty);
+        string idStr = this.name.Replace(HingeTool.Instance.HingeControllerTemp.name + "_", string.Empty);
 
         float realAngle = 0;
         if (int.TryParse(idStr, out id))
@@ -138,7 +143,7 @@ public class HingeController : MonoBehaviour
     public void ReverseRotateAxis(float v  )
     {
         int id = 0;
-        string idStr = this.name.Replace("CompassTail", string.Empty);
+        string idStr = this.name.Replace(HingeTool.Instance.HingeControllerTemp.name + "_", string.Empty);
 
         float realAngle = 0;
         if (int.TryParse(idStr, out id))

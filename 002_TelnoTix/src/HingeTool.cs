@@ -87,13 +87,13 @@ public class HingeTool : MonoBehaviour
     {
         var go1 = CreateHingeController(pos, xAxis, xDegree);
         go1.transform.rotation = Quaternion.LookRotation(yAxis, xAxis);
-        go1.name += "_";
+        go1.name += "_0";
         var go2 = CreateHingeController(pos, yAxis, yDegree);
         go2.transform.rotation = Quaternion.LookRotation(zAxis, yAxis);
-        go2.name += "_";
+        go2.name += "_1";
         var go3 = CreateHingeController(pos, zAxis, zDegree);
         go3.transform.rotation = Quaternion.LookRotation(xAxis, zAxis);
-        go3.name += "_";
+        go3.name += "_2";
         Debug.Log("create hinge controller");
     }
 

@@ -19,7 +19,7 @@ public class LoadLDDFile : MonoBehaviour
 			Directory.CreateDirectory(this.path);
 			return;
 		}
-		List<LDDXMLBrick> list = LoadLDDFile.Load(this.path + "/Bricks.lxfml");
+		List<LDDXMLBrick> list = LoadLDDFile.Load(this.path + "/Bricks.lxf");
 		foreach (LDDXMLBrick current in list)
 		{
 			Debug.Log(list.Count);
@@ -44,19 +44,20 @@ public class LoadLDDFile : MonoBehaviour
 			zipFile.Password = Global.PW;
 			using (MemoryStream memoryStream = new MemoryStream())
 			{
-				zipFile["IMAG100.PNG"].Extract(memoryStream);
+				zipFile["IMAGE100.LXFML"].Extract(memoryStream);
 				memoryStream.Position = 0L;
 				XmlSerializer xmlSerializer = new XmlSerializer(typeof(XmlDocument));
 				XmlReaderSettings xmlReaderSettings = new XmlReaderSettings();
 				xmlReaderSettings.DtdProcessing = DtdProcessing.Ignore;
 				xmlReaderSettings.XmlResolver = null;
+				xmlReaderSettings.IgnoreWhitespace = true;
 				XmlDocument xmlDocument = xmlSerializer.Deserialize(XmlReader.Create(memoryStream, xmlReaderSettings)) as XmlDocument;
 				if (xmlDocument == null)
 				{
 					Debug.Log("xmlDoc == null");
 					return list;
 				}
-				XmlNode xmlNode = xmlDocument.SelectSingleNode("LXFLV");
+				XmlNode xmlNode = xmlDocument.SelectSingleNode("LXFML");
 				XmlNode xmlNode2 = null;
 				foreach (XmlNode xmlNode3 in xmlNode.ChildNodes)
 				{
@@ -75,7 +76,7 @@ public class LoadLDDFile : MonoBehaviour
 					LDDXMLBrick lDDXMLBrick = new LDDXMLBrick();
 					XmlNode xmlNode5 = xmlNode4.SelectSingleNode("Part");
 					XmlElement xmlElement = xmlNode5 as XmlElement;
-					lDDXMLBrick.refID = xmlElement.GetAttribute("designID");
+					lDDXMLBrick.refID = xmlElement.GetAttribute("refID");
 					lDDXMLBrick.designID = xmlElement.GetAttribute("designID");
 					lDDXMLBrick.materials = xmlElement.GetAttribute("materials");
 					XmlNode xmlNode6 = xmlNode5.SelectSingleNode("Bone");

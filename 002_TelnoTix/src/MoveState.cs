@@ -419,7 +419,7 @@ public class MoveState : State
         bound.Encapsulate(Container.GetComponent<BoxCollider>().bounds);
         bound.Encapsulate(_nonSelectedBlockBounds);
 
-        GameObject.Find(RegexConverter.WriqteBlmockAssemble("", 44653)).GetComponent<Grid>().UpdateGrid(bound.min.x, bound.max.x, bound.min.z, bound.max.z, 0);
+        Grid.Instance.UpdateGrid(bound.min.x, bound.max.x, bound.min.z, bound.max.z, 0);
         Creator.Center = bound.center;
         Creator.R = bound.size.magnitude;
     }

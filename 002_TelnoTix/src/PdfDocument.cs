@@ -80,7 +80,7 @@ public partial class PdfDocument : MonoBehaviour
         RenderTexture tempCamera = new RenderTexture(1240, 1754, 2);
         PdfCamera.targetTexture = tempCamera;
         Command.GetFilePath += SavePDF;
-        Command.CmdGetFilePath("保存PDF文档", "PDF files(*.pdf)|*.pdf", "menu.pdf");
+        Command.CmdGetFilePath("保存PDF文档", "PDF files(*.pdf)|*.pdf", "pdf");
     }
     /// <summary>
     /// 保存
@@ -130,35 +130,30 @@ public partial class PdfDocument : MonoBehaviour
     /// </summary>
     public IEnumerator NewPdfPage(PageUI pageUI)
     {
-        foreach (PageElementUI element in pageUI.PageElements)
+        foreach (PageElementUI element in pageUI.elements)
         {
-            switch (element.Type)
+            switch (element.ElementType)
             {
-                case PageElementType.Text://渲染图例
+                case PageElementType.TextBox://渲染图例
                     DrawPdfText(element);
                     break;
-                case PageElementType.BlockCommon://渲染BlockBudle
-                    DrawPdfBlockImage(element.BundleName, element.BlockID, element, 1080);
+                case PageElementType.BlockImage://渲染BlockBudle
+                    DrawPdfBlockImage(element.BlockId, element.MaterialId, element, 1080);
                     yield return null;
                     break;
-                case PageElementType.BlockParts://渲染部件包
-                    PageElementUI par = pageUI.PageElements.Find(e => e.ID == element.ArrowEndID);
-                    if (par != null)
-                    {
-                        List<int> list = par.PartsIDs;
-                        DrawPdfPartsImage(list, element, 1080);
-                        yield return null;
-                    }
+                case PageElementType.PartsImage://渲染部件包
+                    DrawPdfPartsImage(element.InstanceIDs, element, 1080);
+                    yield return null;
                     break;
-                case PageElementType.Arrow://渲染箭头
-                    PageElementUI target = pageUI.PageElements.Find(e => e.ID == element.ArrowEndID);
+                case PageElementType.ArrowStart://渲染箭头
+                    PageElementUI target = pageUI.elements.Find(e => e.ID == element.ArrowEndID);
                     if (target != null)
                     {
                         DrawPdfArrow(element, target);
                     }
                     break;
-                case PageElementType.Rect://渲染方框
-                    PageElementUI rbr = pageUI.PageElements.Find(e => e.ID == element.RectBottomRightID);
+                case PageElementType.RectTopLeft://渲染方框
+                    PageElementUI rbr = pageUI.elements.Find(e => e.ID == element.RectBottomRightID);
                     if (rbr != null)
                     {
                         DrawPdfRect(element, rbr);

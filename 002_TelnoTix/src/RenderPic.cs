@@ -271,7 +271,7 @@ public class RenderPic : MonoBehaviour
     {
         if(null!= bytes)
         {
-            string keys = PlayerPrefs.GetString("imagekey");
+            string keys = PlayerPrefs.GetString("renderlogkey");
             StartCoroutine(
                  WebInterface.UpLoadPic(keys, bytes)
                 );

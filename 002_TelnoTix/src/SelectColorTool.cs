@@ -20,8 +20,8 @@ public class SelectColorTool : MonoBehaviour {
 
 	public void InitColor()
 	{
-		Row.Color = Row.Color.Replace("R", "");
-		Row.Color = Row.Color.Replace("*", "");
+		Row.Color = Row.Color.Replace("(", "");
+		Row.Color = Row.Color.Replace(")", "");
 		string[] strs = Row.Color.Split(new char[] { '.' });
 		Icon.color = new Color(float.Parse(strs[0]) / 255, float.Parse(strs[1]) / 255, float.Parse(strs[2]) / 255);
 	}

@@ -21,7 +21,7 @@ public class SendData : MonoBehaviour {
     int nDataupLoadCount;
 	// Use this for initialization
 	void Start () {
-        if (PlayerPrefs.GetString("ToDownLoadFloder") != null && PlayerPrefs.GetString("ToDownLoadFloder") != string.Empty)
+        if (PlayerPrefs.GetString("renderid") != null && PlayerPrefs.GetString("renderid") != string.Empty)
         {
             bDataSavePropCallBack = true;
         }
@@ -49,8 +49,8 @@ public class SendData : MonoBehaviour {
     }
 
     public void EventSendData(RenderImageData a) {
-        if (PlayerPrefs.GetString("downdload") == null || PlayerPrefs.GetString("cenger") == string.Empty) {
-            string str = Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/')) + "artistic";
+        if (PlayerPrefs.GetString("renderid") == string.Empty) {
+            string str = Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/')) + @"\Builds\";
 			if (!Directory.Exists(str))
                 {
                     Directory.CreateDirectory(str);
@@ -58,10 +58,10 @@ public class SendData : MonoBehaviour {
             string fileNm= Guid.NewGuid().ToString();
 
             //导出fbx文件
-            Command.CmdFileSave(str + fileNm + "Json", false);
+            Command.CmdFileSave(Path.Combine(str, fileNm + Global.SerializeConfigName + ".aceb"), false);
 
             //JSON文本文件
-            string JsonFilename = str + fileNm + ".json";
+            string JsonFilename = Path.Combine(str, fileNm + Global.BoundingPtoints + ".json.aceb");
             File.Delete(JsonFilename);
             FileStream fs;
             FileInfo finfo = new FileInfo(JsonFilename);
@@ -135,10 +135,10 @@ public class SendData : MonoBehaviour {
     void CallBackGetDataState(DataState dataState)
     {
         Debug.Log(dataState);
-        if (dataState == DataState.Finish)
+        if (dataState == DataState.可以下载)
         {
             StartCoroutine(WebInterface.GetPic(CallBackGetPic));
-            PlayerPrefs.DeleteKey("Project_WareThumb");
+            PlayerPrefs.DeleteKey("renderid");
             bDataSavePropCallBack = false;
 
         }

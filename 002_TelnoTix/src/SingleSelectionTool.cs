@@ -88,7 +88,7 @@ public class SingleSelectionTool : MonoBehaviour
     /// </summary>
     public void ClickSingleSelectionTool()
     {
-        Command.CmdSelect(SelectMode.Normal);
+        Command.CmdSelect(SelectMode.Single);
     }
 
     /// <summary>

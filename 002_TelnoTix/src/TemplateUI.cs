@@ -100,6 +100,7 @@ public class TemplateUI : MonoBehaviour
                 temp.RendeTemplateIcon();
                 yield return new WaitForEndOfFrame();
             }
+            yield return null;
         }
     }
 

@@ -13,7 +13,7 @@ public class TemplateXml
     {
         Template = template;
 
-        XmlFileName = System.Guid.NewGuid().ToString().ToLower()+"嗯。";
+        XmlFileName = System.Guid.NewGuid().ToString().ToLower()+"嗯。.FileFormat";
     }
 
     void Start()

@@ -512,7 +512,7 @@ public class WebInterface : MonoBehaviour
         if (fileData == null) return null;
         Debug.Log("文件个数：" + fileData.Count);
 
-        PlayerPrefs.SetString("relationfile", fileName);
+        PlayerPrefs.SetString("renderid", fileName);
         return fileData;
     }
 
@@ -561,7 +561,7 @@ public class WebInterface : MonoBehaviour
         if (www.isNetworkError || www.isHttpError)
         {
             Debug.Log(www.error);
-            callback(DataState.NO_DATA);
+            callback(DataState.NULL);
         }
         else
         {

@@ -46,15 +46,15 @@ namespace TelnoTix
             
             switch (value)
             {
-                case "Tutorial.TrackedObject":
+                case "TelnoTix.TextBox":
                     return new TextBox();
-                case "Tutorial.TrackedObjHinge":
+                case "TelnoTix.BlockImage":
                     return new BlockImage();
-                case "Tutorial.TrackedObjScripted":
+                case "TelnoTix.PartsImage":
                     return new PartsImage();
-                case "Tutorial.RequirementOR":
+                case "TelnoTix.ArrowStart":
                     return new ArrowStart();
-                case "Tutorial.RequirementAllOf":
+                case "TelnoTix.ArrowEnd":
                     return new ArrowEnd();
                 case "TelnoTix.RectTopLeft":
                     return new RectTopLeft();

@@ -10,7 +10,7 @@ namespace TelnoTix
         public RectTopLeft()
         {
             Type = PageElementType.RectTopLeft;
-            ClassName = "";
+            ClassName = "TelnoTix.RectTopLeft";
         }
     }
 
@@ -19,7 +19,7 @@ namespace TelnoTix
         public RectBottomRigth()
         {
             Type = PageElementType.RectBottomRigth;
-            ClassName = "";
+            ClassName = "TelnoTix.RectBottomRigth";
         }
     }
 

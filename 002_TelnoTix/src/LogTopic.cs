@@ -1,0 +1,7 @@
+/// <summary>
+/// 日志主题
+/// </summary>
+public enum LogTopic
+{
+    SystemInfo,
+}
