@@ -57,8 +57,10 @@ public class DeleteState : State
         {
             if (_block != null && Input.mousePosition == _downPos)
             {
-                Creator.ActionQueue.Push(new DeleteBlockAction(new[] { _block }));
-                Creator.DeleteBlockInternal(_block);
+                // Redo 即删除（DeleteBlockInternal）并重算相邻积木的连接点
+                var action = new DeleteBlockAction(new[] { _block });
+                action.Redo(Creator);
+                Creator.ActionQueue.Push(action);
                 Creator.HideHoverBounding();
                 Command.CmdPlaySound(SoundController.Sound.Del);
             }

@@ -16,6 +16,7 @@ namespace UnityEngine
         internal static readonly List<GameObject> s_Objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         internal static readonly List<Camera> s_Cameras = new List<Camera>();
+        internal static readonly List<BoxCollider> s_BoxColliders = new List<BoxCollider>();
         internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         internal static readonly List<AsyncOperation> s_AsyncOps = new List<AsyncOperation>();
         internal static readonly List<Action> s_EndOfFrameActions = new List<Action>();
@@ -47,7 +48,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var g in s_Objects) { g.m_Destroyed = true; foreach (var c in g.m_Components) c.m_Destroyed = true; }
-            s_Objects.Clear(); s_Behaviours.Clear(); s_Cameras.Clear(); s_Coroutines.Clear(); s_AsyncOps.Clear();
+            s_Objects.Clear(); s_Behaviours.Clear(); s_Cameras.Clear(); s_BoxColliders.Clear(); s_Coroutines.Clear(); s_AsyncOps.Clear();
             s_EndOfFrameActions.Clear(); s_Invokes.Clear(); s_PendingDestroy.Clear();
             s_PendingScene = null; s_LoadingScene = false; s_Phase = Phase.None; s_CreatingTemplate = false;
             s_ActiveScene = new Scene(-1, "");
@@ -179,6 +180,7 @@ namespace UnityEngine
             if (c is MonoBehaviour mb) s_Behaviours.Add(mb);
             else if (c is Camera cam) s_Cameras.Add(cam);
             else if (c is Canvas cv) Canvas.s_Canvases.Add(cv);
+            else if (c is BoxCollider bc) s_BoxColliders.Add(bc);
         }
         internal static void Promote(GameObject root)
         {
@@ -237,17 +239,21 @@ namespace UnityEngine
         {
             if (Object.IsNull(o)) return;
             if (o is Transform) { Debug.LogError("Destroying the transform component is not allowed."); return; }
+            if (IsTemplate(o)) { Debug.LogError("Destroying assets is not permitted to avoid data loss."); return; }
             s_PendingDestroy.Add((o, Time.time + t));
         }
 
         internal static void DestroyNow(Object o)
         {
             if (Object.IsNull(o)) return;
+            if (IsTemplate(o)) { Debug.LogError("Destroying assets is not permitted to avoid data loss."); return; }
             if (o is GameObject go) DestroyGameObject(go);
             else if (o is Transform) Debug.LogError("Destroying the transform component is not allowed.");
             else if (o is Component c) DestroyComponent(c);
             else o.m_Destroyed = true;
         }
+
+        static bool IsTemplate(Object o) => (o as GameObject ?? (o as Component)?.m_GameObject)?.m_IsTemplate == true && !s_CreatingTemplate;
 
         static void DestroyGameObject(GameObject go)
         {
@@ -296,6 +302,7 @@ namespace UnityEngine
             s_Objects.RemoveAll(g => g.m_Destroyed);
             s_Behaviours.RemoveAll(b => b.m_Destroyed);
             s_Cameras.RemoveAll(c => c.m_Destroyed);
+            s_BoxColliders.RemoveAll(c => c.m_Destroyed);
             s_Coroutines.RemoveAll(c => c.m_Done);
             s_Invokes.RemoveAll(i => i.owner.m_Destroyed);
         }

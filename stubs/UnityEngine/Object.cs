@@ -182,16 +182,16 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => SelfAndDescendants(includeInactive).SelectMany(g => g.m_Components.Where(type.IsInstanceOfType)).ToArray();
         public T GetComponentInParent<T>()
         {
-            if (!activeInHierarchy) return default;
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
-                foreach (var c in t.m_GameObject.m_Components) if (c is T r) return r;
+                if (t.m_GameObject.activeInHierarchy)
+                    foreach (var c in t.m_GameObject.m_Components) if (c is T r) return r;
             return default;
         }
         public Component GetComponentInParent(Type type)
         {
-            if (!activeInHierarchy) return null;
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
-                foreach (var c in t.m_GameObject.m_Components) if (type.IsInstanceOfType(c)) return c;
+                if (t.m_GameObject.activeInHierarchy)
+                    foreach (var c in t.m_GameObject.m_Components) if (type.IsInstanceOfType(c)) return c;
             return null;
         }
         public T[] GetComponentsInParent<T>(bool includeInactive = false)

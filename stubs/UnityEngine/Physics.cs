@@ -50,11 +50,11 @@ namespace UnityEngine
 
         static IEnumerable<BoxCollider> Colliders(int layerMask)
         {
-            foreach (var g in EngineLoop.s_Objects)
+            foreach (var b in EngineLoop.s_BoxColliders.ToArray())
             {
-                if (g.m_Destroyed || ((1 << g.layer) & layerMask) == 0 || !g.activeInHierarchy) continue;
-                foreach (var c in g.m_Components)
-                    if (c is BoxCollider b && b.enabled && !b.m_Destroyed && (queriesHitTriggers || !b.isTrigger)) yield return b;
+                var g = b.m_GameObject;
+                if (b.m_Destroyed || !b.enabled || ((1 << g.layer) & layerMask) == 0 || (b.isTrigger && !queriesHitTriggers) || !g.activeInHierarchy) continue;
+                yield return b;
             }
         }
 

@@ -233,23 +233,35 @@ namespace UnityEngine
                 Type t = engine.GetType("UnityEngine." + name) ?? engine.GetType("UnityEngine.UI." + name) ?? engine.GetType("UnityEngine.EventSystems." + name) ?? engine.GetType(name);
                 if (t == null)
                 {
-                    var entry = Assembly.GetEntryAssembly();
-                    if (entry != null)
-                        foreach (var an in entry.GetReferencedAssemblies()) { try { Assembly.Load(an); } catch (Exception) { } }
-                    var asms = AppDomain.CurrentDomain.GetAssemblies();
-                    t = asms.Select(a => a.GetType(name, false)).FirstOrDefault(x => x != null);
+                    t = FindInLoaded(name);
                     if (t == null)
-                        foreach (var a in asms)
-                        {
-                            Type[] types;
-                            try { types = a.GetTypes(); } catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(x => x != null).ToArray(); }
-                            t = types.FirstOrDefault(x => x.Name == name && typeof(Component).IsAssignableFrom(x)) ?? types.FirstOrDefault(x => x.Name == name);
-                            if (t != null) break;
-                        }
+                    {
+                        // the program's assembly may not be loaded yet: load the assemblies beside the binaries
+                        var loaded = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name), StringComparer.OrdinalIgnoreCase);
+                        foreach (var dll in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+                            if (!loaded.Contains(Path.GetFileNameWithoutExtension(dll)))
+                                try { Assembly.LoadFrom(dll); } catch (Exception) { }
+                        t = FindInLoaded(name);
+                    }
                 }
                 s_Types[name] = t;
                 return t;
             }
+        }
+
+        static Type FindInLoaded(string name)
+        {
+            var asms = AppDomain.CurrentDomain.GetAssemblies();
+            var t = asms.Select(a => a.GetType(name, false)).FirstOrDefault(x => x != null);
+            if (t != null) return t;
+            foreach (var a in asms)
+            {
+                Type[] types;
+                try { types = a.GetTypes(); } catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(x => x != null).ToArray(); }
+                t = types.FirstOrDefault(x => x.Name == name && typeof(Component).IsAssignableFrom(x)) ?? types.FirstOrDefault(x => x.Name == name);
+                if (t != null) return t;
+            }
+            return null;
         }
 
         static void SetMember(object target, string name, JsonElement value, GameObject root)
