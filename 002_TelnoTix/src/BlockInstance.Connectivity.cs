@@ -48,8 +48,17 @@ public partial class BlockInstance
         {
             var others = Touching(c).FindAll(o => counts == null || counts(o.Block));
             var field = c as ConnectivityFieldScript;
+            var axle = c as ConnectivityAxelScript;
             if (field != null)
                 field.UpdateOpenState(others.ConvertAll(o => (ConnectivityFieldScript)o));
+            else if (axle != null)
+            {
+                // 轴上还有空余长度就仍然打开（一根轴可以穿过几个孔）
+                float used = 0;
+                foreach (var o in others)
+                    if (Engage(c, o, false) > 0) used += AxleOverlap(axle, (ConnectivityAxelScript)o);
+                c.IsOpen = used < axle.Data.length - 0.01f;
+            }
             else
                 c.IsOpen = !others.Exists(o => Engage(c, o, false) > 0);
         }
@@ -92,9 +101,14 @@ public partial class BlockInstance
         return AtPose(pose, CheckCollision);
     }
 
-    // 当前位置的碰撞盒与第 8 层不重叠；穿在同一根轴上的积木除外
+    // 当前位置不低于地面，碰撞盒与第 8 层不重叠；穿在同一根轴上的积木除外
     public bool CheckCollision()
     {
+        Transform t = CollisionBox.transform;
+        Vector3 center, half = CollisionBoxWorld(out center);
+        float bottom = center.y - Mathf.Abs(t.right.y) * half.x - Mathf.Abs(t.up.y) * half.y - Mathf.Abs(t.forward.y) * half.z;
+        if (bottom < Creator.Instance.GroundLevel) return false;
+
         var axled = new List<BlockInstance>();
         foreach (var c in connections)
         {
@@ -102,9 +116,7 @@ public partial class BlockInstance
             foreach (var o in Touching(c))
                 if (Engage(c, o, false) > 0) axled.Add(o.Block);
         }
-        Transform t = CollisionBox.transform;
-        var hits = Physics.OverlapBox(t.TransformPoint(CollisionBox.center), Vector3.Scale(CollisionBox.size, t.lossyScale) * 0.5f, t.rotation, 1 << 8);
-        foreach (var col in hits)
+        foreach (var col in Physics.OverlapBox(center, half, t.rotation, 1 << 8))
         {
             var other = col.GetComponentInParent<BlockInstance>();
             if (other != null && other != this && !axled.Contains(other)) return false;
@@ -136,7 +148,8 @@ public partial class BlockInstance
         }
 
         Transform t = CollisionBox.transform;
-        foreach (var col in Physics.OverlapBox(t.TransformPoint(CollisionBox.center), Vector3.Scale(CollisionBox.size, t.lossyScale) * 0.5f, t.rotation, 1 << 10))
+        Vector3 center, half = CollisionBoxWorld(out center);
+        foreach (var col in Physics.OverlapBox(center, half, t.rotation, 1 << 10))
         {
             var field = col.GetComponent<ConnectivityFieldScript>();
             if (field == null || field.Block == this) continue;
@@ -150,16 +163,19 @@ public partial class BlockInstance
         return true;
     }
 
-    // 移动容器在 pose 时啮合的连接点数，<0 为冲突；同时写入 pose 的连接信息和各连接点的 Comfortable
+    // 移动容器在 pose 时啮合的连接点数，<0 为冲突；同时写入 pose 的连接信息（Hash 按相连的积木，
+    // IsNearest：连到鼠标所指的连接点）和各连接点的 Comfortable
     public int CheckConnection(Pose pose)
     {
         return AtPose(pose, () =>
         {
-            BlockInstance nearest = null;
+            // 鼠标射线穿过的连接点（10-17、26、27 层）
+            var underCursor = new List<Collider>();
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
-            if (Physics.Raycast(ray, out RaycastHit hit, Mathf.Infinity, 1 << 8))
-                nearest = hit.collider.GetComponentInParent<BlockInstance>();
+            foreach (var hit in Physics.RaycastAll(ray, Mathf.Infinity, 0x3FC00 | 3 << 26))
+                underCursor.Add(hit.collider);
 
+            var partners = new List<BlockInstance>();
             int total = 0;
             foreach (var c in connections)
             {
@@ -173,15 +189,27 @@ public partial class BlockInstance
                     if (n == 0) continue;
                     count += n;
                     pose.ConnectionCount++;
-                    pose.ConnectionHash += c.GetHashCode() ^ (o.GetHashCode() * 397);
-                    if (o.Block == nearest) pose.IsNearest = true;
-                    pose.DebugInfo += string.Format("{0}#{1}-{2}#{3}:{4} ", name, InstanceID, o.Block.name, o.Block.InstanceID, n);
+                    if (!partners.Contains(o.Block))
+                    {
+                        partners.Add(o.Block);
+                        pose.ConnectionHash += o.Block.InstanceID * 7919;
+                    }
+                    if (underCursor.Contains(o.GetComponent<Collider>())) pose.IsNearest = true;
+                    pose.DebugInfo += string.Format("{0}#{1}-{2}#{3} {4}:{5} ", name, InstanceID, o.Block.name, o.Block.InstanceID, c.Type, n);
                 }
                 if (count > 0) c.Comfortable = count;
                 total += count;
             }
             return total;
         });
+    }
+
+    // 碰撞盒的世界中心，返回世界半尺寸
+    Vector3 CollisionBoxWorld(out Vector3 center)
+    {
+        Transform t = CollisionBox.transform;
+        center = t.TransformPoint(CollisionBox.center);
+        return Vector3.Scale(CollisionBox.size, t.lossyScale) * 0.5f;
     }
 
     // 把移动容器临时放到 pose 上做检查
@@ -259,6 +287,16 @@ public partial class BlockInstance
         return ((ConnectivityFixedScript)c).GetMatchLayer();
     }
 
+    // 两段同轴时在轴向上的重叠长度，不同轴为 0
+    static float AxleOverlap(ConnectivityAxelScript axle, ConnectivityAxelScript other)
+    {
+        Transform a = axle.transform, b = other.transform;
+        Vector3 d = b.position - a.position;
+        if (!Helper.IsCommonAxis(a.up, b.up) || Vector3.Cross(d, a.up).magnitude > 0.05f) return 0;
+        float s = Vector3.Dot(d, a.up), e = s + Vector3.Dot(b.up, a.up) * other.Data.length;
+        return Mathf.Max(0, Mathf.Min(Mathf.Max(s, e), axle.Data.length) - Mathf.Max(Mathf.Min(s, e), 0));
+    }
+
     // c 与 o 在当前位置啮合的点数；probe 为拖动试探（颗粒面只算打开的点，冲突返回 -1）
     static int Engage(ConnectivityScript c, ConnectivityScript o, bool probe)
     {
@@ -267,18 +305,11 @@ public partial class BlockInstance
         switch (c.Type)
         {
             case ConnectivityType.Field:
-                var f = (ConnectivityFieldScript)c;
-                var g = (ConnectivityFieldScript)o;
-                return probe ? (int)ConnectivityFieldScript.MoveFitCheck(f, g) : ConnectivityFieldScript.FitCheck(f, g);
+                var field = (ConnectivityFieldScript)c;
+                return probe ? (int)ConnectivityFieldScript.MoveFitCheck(field, (ConnectivityFieldScript)o) : ConnectivityFieldScript.FitCheck(field, (ConnectivityFieldScript)o);
             case ConnectivityType.Axel:
                 var axle = (ConnectivityAxelScript)c;
-                var other = (ConnectivityAxelScript)o;
-                if (!axle.IsFit(other, !probe) || !Helper.IsCommonAxis(a.up, b.up)) return 0;
-                Vector3 d = b.position - a.position;
-                if (Vector3.Cross(d, a.up).magnitude > 0.05f) return 0;
-                // 两段在轴向上的重叠长度
-                float s = Vector3.Dot(d, a.up), e = s + Vector3.Dot(b.up, a.up) * other.Data.length;
-                return Mathf.Min(Mathf.Max(s, e), axle.Data.length) - Mathf.Max(Mathf.Min(s, e), 0) > 0.01f ? 1 : 0;
+                return axle.IsFit((ConnectivityAxelScript)o, !probe) && AxleOverlap(axle, (ConnectivityAxelScript)o) > 0.01f ? 1 : 0;
             case ConnectivityType.Hinge:
                 var hinge = (ConnectivityHingeScript)c;
                 float dot = Vector3.Dot(a.up, b.up);

@@ -33,7 +33,7 @@ public class ConnectivityFieldScript : ConnectivityScript
         Height = data.height;
         _closed = new bool[(Width + 1) * (Height + 1)];
         UpdateOpenState(new List<ConnectivityFieldScript>());
-        SetupCollider(IsMale);
+        SetupCollider(true);
     }
 
     // MoveState 的探针复制另一个颗粒面

@@ -31,6 +31,17 @@ public partial class PdfDocument
         }
         arrows.Clear();
         rects.Clear();
-        StartCoroutine(NewPdfPage(page));
+        //整页一次画完 (截图只等一帧): 每张积木图加好后立即渲染, 上一张的预览物体帧末才销毁, 先隐藏
+        Camera pdfCamera = Blockshow.GetComponent<Camera>();
+        IEnumerator draw = NewPdfPage(page);
+        while (draw.MoveNext())
+        {
+            Transform view = Blockshow.Targer;
+            for (int i = 0; i < view.childCount - 1; i++)
+            {
+                view.GetChild(i).gameObject.SetActive(false);
+            }
+            pdfCamera.Render();
+        }
     }
 }

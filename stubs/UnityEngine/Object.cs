@@ -136,6 +136,8 @@ namespace UnityEngine
                 if (type == typeof(RectTransform) && !(m_Transform is RectTransform)) Transform.ReplaceWithRect(this);
                 return m_Transform;
             }
+            // UI graphics require a RectTransform, as Unity's [RequireComponent] on Graphic does
+            if (typeof(UI.Graphic).IsAssignableFrom(type) && !(m_Transform is RectTransform)) Transform.ReplaceWithRect(this);
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
             m_Components.Add(c);
