@@ -1,11 +1,14 @@
 // The scenes, built in code as Unity's scene files and inspector would hold them: objects, components, serialized fields, listeners.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -34,6 +37,19 @@ public static partial class Scenes
             EngineLoop.RegisterScene(1, "RenderScene", () => Build(RenderScene));
         else
             EngineLoop.RegisterScene(1, "MiddleScene", () => Build(Editor));
+    }
+
+    // runs frames, paced like a player, until the scene is loaded (the start screen waits for the server check); then a few more
+    public static bool RunUntil(int buildIndex, double seconds = 30)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (SceneManager.GetActiveScene().buildIndex != buildIndex && clock.Elapsed.TotalSeconds < seconds)
+        {
+            EngineLoop.RunFrame();
+            Thread.Sleep(5);
+        }
+        EngineLoop.RunFrames(5);
+        return SceneManager.GetActiveScene().buildIndex == buildIndex;
     }
 
     static void Build(Action build)
