@@ -7,6 +7,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using ByTheTale.StateMachine;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public class InputScript
@@ -62,6 +63,12 @@ public class InputScript
                 Args(a, 2, 2);
                 EngineLoop.RunFrames(Int(a[1]));
                 break;
+            case "wait":
+                // 按真实时间跑帧（像播放器一样）：网络请求在这段时间里完成
+                Args(a, 2, 2);
+                for (var clock = System.Diagnostics.Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < Num(a[1]); System.Threading.Thread.Sleep(5))
+                    EngineLoop.RunFrame();
+                break;
             case "mouse":
                 Args(a, 3, 3);
                 Move(Num(a[1]), Num(a[2]));
@@ -72,15 +79,22 @@ public class InputScript
                 Mouse(MouseButton(a, 1), a[0] == "press");
                 break;
             case "click":
-                Args(a, 3, 4);
-                int button = MouseButton(a, 3);
+                Args(a, 3, 7);
+                int button = Held(a, 3, true);
                 Move(Num(a[1]), Num(a[2]));
                 Mouse(button, true);
                 Mouse(button, false);
+                Held(a, 3, false);
                 break;
             case "drag":
-                Args(a, 5, 6);
-                Drag(Num(a[1]), Num(a[2]), Num(a[3]), Num(a[4]), MouseButton(a, 5));
+                Args(a, 5, 9);
+                Drag(Num(a[1]), Num(a[2]), Num(a[3]), Num(a[4]), Held(a, 5, true));
+                Held(a, 5, false);
+                break;
+            case "scroll":
+                Args(a, 2, 2);
+                EngineLoop.SetAxis("Mouse ScrollWheel", Num(a[1]));
+                EngineLoop.RunFrame();
                 break;
             case "key":
                 Key(a);
@@ -88,6 +102,10 @@ public class InputScript
             case "ui":
                 Args(a, 2, int.MaxValue);
                 Ui(a[1], rest.Substring(a[1].Length).Trim(), a.Length > 2);
+                break;
+            case "point":
+                Args(a, 3, 6);
+                Point(a);
                 break;
             case "answer":
                 Args(a, 2, int.MaxValue);
@@ -145,17 +163,7 @@ public class InputScript
         string name = a[1].Length == 1 && char.IsDigit(a[1][0]) ? "Alpha" + a[1] : a[1];
         if (!Enum.TryParse(name, true, out key) || int.TryParse(name, out _))
             throw Bad("unknown key '" + a[1] + "'");
-        var mods = new List<KeyCode>();
-        foreach (string m in a.Skip(2))
-        {
-            switch (m.ToLowerInvariant())
-            {
-                case "ctrl": mods.Add(KeyCode.LeftControl); break;
-                case "shift": mods.Add(KeyCode.LeftShift); break;
-                case "alt": mods.Add(KeyCode.LeftAlt); break;
-                default: throw Bad("unknown modifier '" + m + "'");
-            }
-        }
+        List<KeyCode> mods = Mods(a.Skip(2));
         foreach (KeyCode m in mods)
             EngineLoop.SetKey(m, true);
         EngineLoop.SetKey(key, true);
@@ -221,6 +229,28 @@ public class InputScript
         EngineLoop.RunFrame();
     }
 
+    // point NAME enter|exit|down|up|click|drag [X Y] [left|right|middle]：EventSystem 射线检测到该界面物体时发给它的指针事件
+    void Point(string[] a)
+    {
+        var kinds = new[] { EventTriggerType.PointerEnter, EventTriggerType.PointerExit, EventTriggerType.PointerDown,
+            EventTriggerType.PointerUp, EventTriggerType.PointerClick, EventTriggerType.Drag };
+        int k = Array.IndexOf(new[] { "enter", "exit", "down", "up", "click", "drag" }, a[2].ToLowerInvariant());
+        if (k < 0)
+            throw Bad("point wants enter, exit, down, up, click or drag");
+        GameObject target = GameObject.Find(a[1]);
+        if (target == null)
+            throw Bad("no active object named '" + a[1] + "'");
+        Vector3 at = a.Length >= 5 ? new Vector3(Num(a[3]), Num(a[4]), 0) : Input.mousePosition;
+        EngineLoop.SetMousePosition(at);
+        var data = new PointerEventData(EventSystem.current)
+        {
+            position = at,
+            button = (PointerEventData.InputButton)MouseButton(a, a.Length >= 5 ? 5 : 3),
+        };
+        EngineLoop.SendPointerEvent(target, kinds[k], data);
+        EngineLoop.RunFrame();
+    }
+
     // 每块积木一行（按实例 ID），然后是当前状态与撤销深度
     public static List<string> DumpLines()
     {
@@ -262,6 +292,31 @@ public class InputScript
     static string A(float v)
     {
         return F((float)(Math.Round(v, 2) % 360));
+    }
+
+    static List<KeyCode> Mods(IEnumerable<string> names)
+    {
+        var mods = new List<KeyCode>();
+        foreach (string m in names)
+        {
+            switch (m.ToLowerInvariant())
+            {
+                case "ctrl": mods.Add(KeyCode.LeftControl); break;
+                case "shift": mods.Add(KeyCode.LeftShift); break;
+                case "alt": mods.Add(KeyCode.LeftAlt); break;
+                default: throw Bad("unknown modifier '" + m + "'");
+            }
+        }
+        return mods;
+    }
+
+    // 鼠标命令末尾的 [left|right|middle] [ctrl] [shift] [alt]：按住（down）或松开修饰键，返回鼠标键
+    static int Held(string[] a, int i, bool down)
+    {
+        bool named = a.Length > i && Array.IndexOf(new[] { "left", "right", "middle" }, a[i].ToLowerInvariant()) >= 0;
+        foreach (KeyCode m in Mods(a.Skip(named ? i + 1 : i)))
+            EngineLoop.SetKey(m, down);
+        return MouseButton(a, named ? i : a.Length);
     }
 
     static int MouseButton(string[] a, int i)

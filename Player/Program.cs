@@ -62,6 +62,9 @@ public static class Program
         using (TextReader reader = script == null || script == "-" ? Console.In : new StreamReader(script))
             new InputScript(Console.Out).Run(reader);
         EngineLoop.Quit();
+        // 退出时发出的请求（GameEnd）发完再结束进程，最多 2 秒
+        for (int i = 0; i < 200 && EngineLoop.WebRequestsPending; i++)
+            System.Threading.Thread.Sleep(10);
         return 0;
     }
 }

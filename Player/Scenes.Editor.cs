@@ -12,6 +12,8 @@ public static partial class Scenes
     static void Editor()
     {
         Camera cam = Cam("Main Camera");
+        // 3D 物体的指针事件（铰链控制器的箭头，层 29）
+        cam.gameObject.AddComponent<PhysicsRaycaster>().eventMask = 1 << 29;
         ModelCamera model = cam.gameObject.AddComponent<ModelCamera>();
         cam.gameObject.AddComponent<FreeCamera>().enabled = false;
         Core();
@@ -174,6 +176,8 @@ public static partial class Scenes
         tempBtn.Blockshow = show;
         tempBtn.TemplateUI = templates;
         tempBtn.Icon = Ui<RawImage>("Icon", tempUI.transform);
+        // 删除按钮：检视面板里的持久监听，实例化时指向副本自己的 TemplateBtn
+        EngineLoop.AddPersistentListener(Btn("DeleteTemplateButton", tempUI.transform).onClick, tempBtn, nameof(TemplateBtn.DelTemplate));
         templates.TempUI = tempUI.gameObject;
         Btn("SaveTemplateButton", left, templates.NewTemplate);
         ui.BlockContent = parts.content;
@@ -227,7 +231,8 @@ public static partial class Scenes
         GameObject debug = Ui("DebugPanel", floats, false);
         DebugTool debugTool = debug.AddComponent<DebugTool>();
         debugTool.DebugText = Label("DebugText", debug.transform, "");
-        debugTool.Map = new Texture2D(8, 8);
+        // 测试场景的高度图：红色像素处各叠 4 块
+        debugTool.Map = Resources.Load<Texture2D>("Texture/TestMap");
         Btn("BuildTestSceneButton", debug.transform, debugTool.BuildTestScene);
         Btn("DebugButton", menu, Toggler(debug));
     }
@@ -343,14 +348,29 @@ public static partial class Scenes
         hc.Axis = Go("Axis", root.transform);
         hc.Pointer = Go("Pointer", root.transform);
         hc.CompassHead = Handle("CompassHead", root.transform);
-        hc.CompassTail = Handle("CompassTail", root.transform);
+        // 转盘背面：随正面显示隐藏，翻转后从下方看时拖动方向相反
+        hc.CompassTail = Handle("CompassTail", hc.CompassHead.transform);
+        hc.CompassTail.transform.localRotation = Quaternion.Euler(180, 0, 0);
         foreach (string m in new[] { "Blue", "Red", "Yellow", "Green", "Orange" })
             Field(hc, m, new Material(Shader.Find("Unlit/Color")) { name = m });
         hc.Arrow = Go("ArrowRoot", root.transform).AddComponent<HingeControllerArrow>();
         hc.Arrow.Arrow = Go("Arrow", hc.Arrow.transform);
         hc.Arrow.Arrow.AddComponent<MeshRenderer>();
-        hc.Arrow.Arrow2 = Go("Arrow2", hc.Arrow.transform);
+        hc.Arrow.Arrow2 = Go("Arrow2", hc.Arrow.Arrow.transform);
         hc.Arrow.Arrow2.AddComponent<MeshRenderer>();
+        hc.Arrow.Arrow.transform.localPosition = new Vector3(1.2f, 0, 0);
+        hc.Arrow.Arrow2.transform.localPosition = new Vector3(-2.4f, 0, 0);
+        // 两个箭头：层 29 的碰撞体与 EventTrigger（检视面板里的持久监听）：进入/离开高亮，按下变成转盘并开始拖动
+        foreach (GameObject a in new[] { hc.Arrow.Arrow, hc.Arrow.Arrow2 })
+        {
+            a.layer = 29;
+            a.tag = "RotateHandle";
+            a.AddComponent<BoxCollider>().size = new Vector3(0.8f, 0.2f, 0.8f);
+            EventTrigger trigger = a.AddComponent<EventTrigger>();
+            Trigger(trigger, EventTriggerType.PointerEnter, hc.Arrow, nameof(HingeControllerArrow.MouseEnter), a);
+            Trigger(trigger, EventTriggerType.PointerExit, hc.Arrow, nameof(HingeControllerArrow.MouseExit), a);
+            Trigger(trigger, EventTriggerType.PointerDown, hc, nameof(HingeController.ArrowToCompass), hc.Arrow);
+        }
         hc.Arrow.CompassHead = hc.CompassHead;
         hc.Arrow.CompassTail = hc.CompassTail;
         hc.Arrow.DefaultMaterial = hc.Blue;
@@ -363,9 +383,18 @@ public static partial class Scenes
         GameObject g = Go(name, parent);
         g.layer = 29;
         g.tag = "RotateHandle";
-        g.AddComponent<BoxCollider>().size = new Vector3(4, 0.1f, 4);
+        BoxCollider box = g.AddComponent<BoxCollider>();
+        box.center = new Vector3(0, 0.05f, 0);
+        box.size = new Vector3(4, 0.1f, 4);
         g.AddComponent<DragRotate>();
         return g;
+    }
+
+    static void Trigger(EventTrigger trigger, EventTriggerType id, UnityEngine.Object target, string method, UnityEngine.Object argument)
+    {
+        var entry = new EventTrigger.Entry { eventID = id };
+        EngineLoop.AddPersistentListener(entry.callback, target, method, argument);
+        trigger.triggers.Add(entry);
     }
 
     static void TutorialPanel(Transform parent, Transform menu, Transform parts, Transform bar, GameObject partsTab)

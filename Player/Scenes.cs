@@ -16,10 +16,14 @@ public static partial class Scenes
     // roots switched on once the whole scene exists (Unity wakes a scene only after loading it)
     static readonly List<GameObject> roots = new List<GameObject>();
 
-    // fresh engine state, data folder (plays the Unity project folder), server address, scenes
+    [System.Runtime.InteropServices.DllImport("user32.dll")]
+    static extern void HostResetWindow();
+
+    // fresh engine state and window, data folder (plays the Unity project folder), server address, scenes
     public static void Setup(string dataDir, string server, bool renderNode, int width = 1920, int height = 1080)
     {
         EngineLoop.Reset();
+        HostResetWindow();
         dataDir = Path.GetFullPath(dataDir);
         EngineLoop.DataPath = Path.Combine(dataDir, "Assets").Replace('\\', '/');
         Directory.CreateDirectory(EngineLoop.DataPath);

@@ -78,14 +78,8 @@ public abstract class BlockSnapshotAction : BlockAction
 
     protected void Delete(Creator creator)
     {
-        var blocks = Find(creator, _nodes.Select(n => n.InstanceId)).ToList();
-        var connected = new List<BlockInstance>();
-        foreach (var block in blocks)
-            block.GetConnectBlock(connected);
-        foreach (var block in blocks)
+        foreach (var block in Find(creator, _nodes.Select(n => n.InstanceId)).ToList())
             creator.DeleteBlockInternal(block);
-        foreach (var block in connected.Except(blocks))
-            block.ReCalculateConnectiveActivity();
     }
 }
 

@@ -201,10 +201,15 @@ public partial class Creator : ByTheTale.StateMachine.MachineBehaviour
 
     public void DeleteBlockInternal(BlockInstance block)
     {
+        var connected = new List<BlockInstance>();
+        block.GetConnectBlock(connected);
         Blocks.Remove(block.InstanceID);
         // 立即停用，本帧的物理查询不再命中它
         block.gameObject.SetActive(false);
         Destroy(block.gameObject);
+        // 相连积木上被它占用的连接点重新打开
+        foreach (var other in connected)
+            other.ReCalculateConnectiveActivity();
     }
 
     // cloneMode：放下后回到复制状态

@@ -74,7 +74,7 @@ public class SendData : MonoBehaviour {
                 fs = new FileStream(JsonFilename, FileMode.OpenOrCreate);
             }
             //存储操作
-            byte[] bytes = System.Text.Encoding.Default.GetBytes(JsonConvert.SerializeObject(a));
+            byte[] bytes = System.Text.Encoding.Default.GetBytes(JsonConvert.SerializeObject(a, new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore }));
             fs.Write(bytes,0, bytes.Length);
             fs.Flush();
             fs.Close();

@@ -35,6 +35,7 @@ namespace UnityEngine
         public static bool InFrame => s_Phase != Phase.None;
         public static bool PointerOverUI { get; set; }
         public static bool QuitRequested { get; internal set; }
+        public static bool WebRequestsPending => s_AsyncOps.Exists(op => op is Networking.UnityWebRequestAsyncOperation && !op.isDone);
         public static string DataPath { get; set; } = (AppContext.BaseDirectory.TrimEnd('/', '\\') + "/Data/Assets").Replace('\\', '/');
         public static string ResourcesRoot { get; set; } = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources");
         public static string PlayerPrefsPath { get; set; } = System.IO.Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.json");
@@ -74,6 +75,7 @@ namespace UnityEngine
         public static void SetTouches(params Touch[] touches) => Input.s_Touches = touches ?? new Touch[0];
         public static void SetScreenSize(int width, int height) { Screen.s_Width = width; Screen.s_Height = height; }
         public static void SetQualityNames(params string[] names) => QualitySettings.s_Names = names;
+        public static void AddPersistentListener(UnityEngine.Events.UnityEventBase evt, Object target, string methodName, Object argument = null) => evt.AddPersistent(target, methodName, argument);
         public static GameObject SendPointerEvent(GameObject target, EventTriggerType kind, PointerEventData data) => ExecuteEvents.Send(target, kind, data);
 
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) RunFrame(); }
@@ -93,6 +95,7 @@ namespace UnityEngine
                     if (!mb.m_Started && mb.m_Awoken && mb.isActiveAndEnabled) { mb.m_Started = true; MessageTable.Call(mb, mb.Messages.Start); }
                 s_Phase = Phase.FixedUpdate;
                 SendToStarted(m => m.FixedUpdate);
+                SendMouseDown();
                 s_Phase = Phase.Update;
                 SendToStarted(m => m.Update);
                 s_Phase = Phase.Coroutines;
@@ -118,6 +121,15 @@ namespace UnityEngine
             foreach (var mb in s_Behaviours.ToArray())
                 if (!mb.m_Destroyed && mb.m_Awoken && mb.gameObject.activeInHierarchy) MessageTable.Call(mb, mb.Messages.OnApplicationQuit);
             QuitRequested = true;
+        }
+
+        // OnMouseDown: a left press sends it to the behaviours on the collider under the mouse (cast from Camera.main, layer 2 ignored)
+        static void SendMouseDown()
+        {
+            Camera cam = Camera.main;
+            if (!Input.GetMouseButtonDown(0) || cam == null || !Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out var hit)) return;
+            foreach (var mb in hit.collider.GetComponents<MonoBehaviour>())
+                if (mb.isActiveAndEnabled) MessageTable.Call(mb, MessageTable.FindMethod(mb.GetType(), "OnMouseDown", 0));
         }
 
         static void SendToStarted(Func<MessageTable, System.Reflection.MethodInfo> pick)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.EventSystems): EventSystem.current, pointer event data, handler interfaces, EventTrigger, and the dispatch the host uses to send pointer events.
+// Stand-in for the Unity engine (UnityEngine.EventSystems): EventSystem.current, pointer event data, handler interfaces, EventTrigger, PhysicsRaycaster (pointer events on 3D colliders), and the dispatch the host uses to send pointer events.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +12,12 @@ namespace UnityEngine.EventSystems
     }
 
     public abstract class BaseRaycaster : UIBehaviour { }
+
+    // On a camera: the EventSystem sends pointer events to the 3D colliders under the mouse (layers in eventMask)
+    public class PhysicsRaycaster : BaseRaycaster
+    {
+        public LayerMask eventMask = -1;
+    }
 
     public class EventSystem : UIBehaviour
     {
@@ -31,6 +37,32 @@ namespace UnityEngine.EventSystems
             m_Selected = selected;
             if (old != null) ExecuteEvents.Send(old, EventTriggerType.Deselect, pointer);
             if (selected != null) ExecuteEvents.Send(selected, EventTriggerType.Select, pointer);
+        }
+
+        // What the input module does with a PhysicsRaycaster: each frame the nearest collider under the mouse (unless the
+        // pointer is over UI) gets PointerEnter/Exit, and on the left button PointerDown/Up/Click
+        [NonSerialized] GameObject m_Over, m_Press;
+        void Update()
+        {
+            var r = FindObjectOfType<PhysicsRaycaster>();
+            var cam = r?.GetComponent<Camera>();
+            GameObject over = null;
+            if (cam != null && !EngineLoop.PointerOverUI && Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out var hit, Mathf.Infinity, cam.cullingMask & r.eventMask))
+                over = hit.collider.gameObject;
+            var data = new PointerEventData(this) { position = Input.mousePosition, pointerEnter = over, pointerPress = m_Press, enterEventCamera = cam, pressEventCamera = cam };
+            if (over != m_Over)
+            {
+                ExecuteEvents.Send(m_Over, EventTriggerType.PointerExit, data);
+                ExecuteEvents.Send(m_Over = over, EventTriggerType.PointerEnter, data);
+            }
+            if (Input.GetMouseButtonDown(0))
+                ExecuteEvents.Send(m_Press = over, EventTriggerType.PointerDown, data);
+            if (Input.GetMouseButtonUp(0) && m_Press != null)
+            {
+                ExecuteEvents.Send(m_Press, EventTriggerType.PointerUp, data);
+                if (m_Press == over) ExecuteEvents.Send(over, EventTriggerType.PointerClick, data);
+                m_Press = null;
+            }
         }
 
         void OnEnable()

@@ -1,5 +1,5 @@
 /* Stand-in for the Windows DLL user32.dll: one window (title, window procedure, extended style),
-   MessageBox printed to stdout with answers queued by the host, and host exports to drop a file. */
+   MessageBox printed to stdout with answers queued by the host, and host exports to drop a file and reset the window. */
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -102,6 +102,16 @@ EXPORT void HostQueueMessageBoxAnswer(int id)
 		answers[(answer_head + answer_count) % 64] = id;
 		answer_count++;
 	}
+	pthread_mutex_unlock(&lock);
+}
+
+/* a fresh window, as a new start of the program has: default window procedure, no drop style, no title */
+EXPORT void HostResetWindow(void)
+{
+	pthread_mutex_lock(&lock);
+	wndproc = default_proc;
+	exstyle = 0;
+	title[0] = '\0';
 	pthread_mutex_unlock(&lock);
 }
 

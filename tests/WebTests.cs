@@ -1,0 +1,201 @@
+// Issue 11: the start-up check against the server stand-in, the contest countdown, accounts, GameEnd on quit and the
+// render job (render panel -> server -> render node -> picture back to the client), run through the Player's scenes.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using Newtonsoft.Json;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class WebTests : IDisposable
+{
+    // the server stand-in in-process on a free port, its records in a temp folder
+    sealed class StandIn : IDisposable
+    {
+        public readonly StandInServer.Options Options;
+        public readonly string Url, Dir = Path.Combine(Path.GetTempPath(), "telnotix-server-" + Guid.NewGuid().ToString("N"));
+        readonly StandInServer.Server server;
+
+        public StandIn(params string[] args)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            Url = "http://127.0.0.1:" + port + "/";
+            Options = StandInServer.Options.Parse(new[] { "--port", port.ToString(), "--no-stdin", "--data", Dir }.Concat(args).ToArray(), StandInServer.Server.Now());
+            server = new StandInServer.Server(Options);
+            new Thread(server.Run) { IsBackground = true }.Start();
+            for (int i = 0; i < 100 && Get("GetDataState") == null; i++)
+                Thread.Sleep(20);
+        }
+
+        public string Get(string path)
+        {
+            try { using var c = new HttpClient(); return c.GetStringAsync(Url + path).Result; }
+            catch (AggregateException) { return null; }
+        }
+
+        public List<UserLoginData> Log() => File.Exists(Path.Combine(Dir, "log.json"))
+            ? JsonConvert.DeserializeObject<List<UserLoginData>>(File.ReadAllText(Path.Combine(Dir, "log.json"))) : new List<UserLoginData>();
+
+        public void Dispose()
+        {
+            server.Stop();
+            Directory.Delete(Dir, true);
+        }
+    }
+
+    // the program keeps these in statics
+    public void Dispose()
+    {
+        Global.ContestMode = false;
+        Global.BlockBoxTime = new BlockBoxTimeData();
+        Global.WorkingMode = WorkingType.本地;
+    }
+
+    // frames paced like a player until done (web replies take real time)
+    static bool Until(Func<bool> done, double seconds = 15)
+    {
+        for (var clock = Stopwatch.StartNew(); !done() && clock.Elapsed.TotalSeconds < seconds; Thread.Sleep(5))
+            EngineLoop.RunFrame();
+        return done();
+    }
+
+    // runs one of WebInterface's coroutines as the program would and returns what its callback got
+    static object Call(Func<Action<object>, IEnumerator> request)
+    {
+        object got = null;
+        bool called = false;
+        Creator.Instance.StartCoroutine(request(r => { got = r; called = true; }));
+        Assert.True(Until(() => called));
+        return got;
+    }
+
+    static bool Logged(Harness h, string line) => h.Output.ToString().Split('\n').Any(l => l.Trim() == line);
+
+    static Text UITimeText() => GameObject.Find("UITime").GetComponent<Text>();
+
+    [Fact]
+    public void OnlineStartUpTakesTheServersEndTimeAndTheCountdownRunsToIt()
+    {
+        using var s = new StandIn("--contest-minutes", "4");
+        using var h = new Harness(0, s.Url);
+        Assert.True(h.ReachedEditor);
+        Assert.Equal(s.Options.ContestEnd, Global.BlockBoxTime.endtime);
+        Assert.Equal(s.Options.ContestStart, Global.BlockBoxTime.starttime);
+        // the time source the code asks next is not on this machine: the code's own path, local mode
+        Assert.Equal(WorkingType.本地, Global.WorkingMode);
+        h.Run("ui ContestButton", "frames 2");
+        Assert.True(Global.ContestMode);
+        Assert.Matches("^0:0[34]:[0-5][0-9]$", UITimeText().text);
+        Assert.Equal(Color.red, UITimeText().color); // 300 s or less left: the warning
+        Assert.False(Logged(h, "post"));
+    }
+
+    [Fact]
+    public void OfflineStartUpOpensTheEditorInLocalModeWhereTheContestIsOverAtOnce()
+    {
+        Global.WorkingMode = WorkingType.网络;
+        Global.BlockBoxTime = new BlockBoxTimeData { endtime = Global.GetCurrentTime() + 3600 };
+        using var h = new Harness(0);
+        Assert.True(h.ReachedEditor);
+        Assert.Equal(WorkingType.本地, Global.WorkingMode);
+        Assert.Equal(-1, Global.BlockBoxTime.endtime);
+        h.Run("ui ContestButton", "frames 2");
+        Assert.True(Logged(h, "post")); // CmdExitContestMode: no end time, no contest time
+    }
+
+    [Fact]
+    public void GameEndIsSentOnQuitWithTheInstanceCursor()
+    {
+        using var s = new StandIn();
+        string cursor;
+        using (var h = new Harness(1, s.Url))
+        {
+            h.Run("ui 3001", "click 1080 515");
+            cursor = Creator.InstanceCursor.ToString();
+        }
+        Assert.True(Until(() => s.Log().Any(e => e.type == WebLogType.离开)));
+        var end = s.Log().Single(e => e.type == WebLogType.离开);
+        Assert.Equal(cursor, end.blockinstancecursor);
+        Assert.Equal(SystemInfo.deviceUniqueIdentifier, end.userid);
+    }
+
+    [Fact]
+    public void RegisterAndLoginWithKnownAndUnknownUsers()
+    {
+        using var s = new StandIn();
+        using var h = new Harness(1, s.Url);
+        var ann = (UserData)Call(cb => WebInterface.Register("ann", "pw 1", "render, pdf", cb));
+        Assert.Equal(new[] { "render", "pdf" }, ann.featurelist);
+        Assert.Null(Call(cb => WebInterface.Register("ann", "other", "", cb)));
+        Assert.Equal("ann", ((UserData)Call(cb => WebInterface.Login("ann", "pw 1", cb)))._id);
+        Assert.Null(Call(cb => WebInterface.Login("bob", "pw 1", cb)));
+    }
+
+    [Fact]
+    public void WithoutServerTheRequestsAnswerNothing()
+    {
+        using var h = new Harness(1);
+        Assert.Null(Call(cb => WebInterface.Login("ann", "pw", cb)));
+        Assert.Null(Call(cb => WebInterface.Register("ann", "pw", null, cb)));
+        Assert.Null(Call(cb => WebInterface.GetNeedRenderData(cb)));
+        Assert.Null(Call(cb => WebInterface.GetPic(cb)));
+        object state = null;
+        Creator.Instance.StartCoroutine(WebInterface.GetDataState(d => state = d));
+        Assert.True(Until(() => state != null));
+        Assert.Equal(DataState.NULL, state);
+    }
+
+    [Fact]
+    public void RenderJobGoesFromThePanelToTheRenderNodeAndBackAsAPicture()
+    {
+        using var s = new StandIn();
+        using var h = new Harness(1, s.Url);
+        string builds = h.DataDir + "\\Builds\\"; // the code's folder name; on Linux one folder beside the data folder
+        try
+        {
+            h.Run("ui 3001", "click 1080 515", "ui RenderPanelButton", "ui SizeDropdown 3", "ui LightDropdown 5");
+            SendData send = UnityEngine.Object.FindObjectOfType<SendData>();
+            Assert.StartsWith("Light_5", send.LightPoint.GetChild(send.LightPoint.childCount - 1).name);
+            Transform cam = UnityEngine.Object.FindObjectOfType<RenderImageUI>().RenderImageCamera.transform;
+            cam.position = new Vector3(3, 4, -10);
+            cam.rotation = Quaternion.Euler(30, 45, 0);
+            h.Run("ui RenderButton", "ui RenderButton"); // the second one while the first is pending: refused
+            string id = PlayerPrefs.GetString("renderid");
+            Assert.Equal(2, Directory.GetFiles(builds).Length);
+            Assert.True(Until(() => s.Get("GetDataState?_id=" + id) == "接收完成"));
+
+            // the render node takes the job, renders a blank picture and uploads it
+            Scenes.Setup(Path.Combine(h.DataDir, "node"), s.Url, true);
+            EngineLoop.LoadSceneNow(1);
+            Assert.True(Until(() => s.Get("GetDataState?_id=" + id) == "可以下载"));
+            Transform rig = GameObject.Find("CameraRig").transform;
+            Assert.Equal(new Vector3(3, 4, -10), rig.position);
+            Assert.True(Quaternion.Angle(Quaternion.Euler(30, 45, 0), rig.rotation) < 0.01f);
+            Assert.StartsWith("light_5", GameObject.Find("LightPoint").transform.GetChild(0).name);
+            Assert.Single(Creator.Instance.Blocks);
+
+            // the client, started again on its data folder, sees the job finished and shows the picture
+            Scenes.Setup(h.DataDir, s.Url, false);
+            EngineLoop.LoadSceneNow(1);
+            send = UnityEngine.Object.FindObjectOfType<SendData>();
+            Assert.True(Until(() => send.downloadpic.texture != null));
+            Assert.Equal((512, 288), (send.downloadpic.texture.width, send.downloadpic.texture.height));
+            Assert.Equal("", PlayerPrefs.GetString("renderid"));
+        }
+        finally
+        {
+            Directory.Delete(builds, true);
+        }
+    }
+}
