@@ -7,7 +7,7 @@ using Ionic.Zip;
 using UnityEngine;
 using Xunit;
 
-public class DocumentTests : IDisposable
+public class DocumentTests
 {
     // 2x4 brick (id 1) in the middle of the view
     static readonly string[] One = { "ui 3001", "click 1080 515" };
@@ -15,18 +15,6 @@ public class DocumentTests : IDisposable
     static readonly string[] Stacked = One.Concat(new[] { "ui 3003", "click 1080 530" }).ToArray();
     // plus a 2x2 brick (id 2) beside it, nothing selected
     static readonly string[] Apart = One.Concat(new[] { "ui 3003", "click 1200 515", "click 1500 900" }).ToArray();
-
-    public DocumentTests() => Dispose();
-
-    // the program keeps these in statics; a test must not leave them to the next
-    public void Dispose()
-    {
-        Global.SaveFilePath = string.Empty;
-        Global.ContestMode = false;
-        Global.CurrentColor = Global.CurrentPaintColor = "21";
-        Creator.InstanceCursor = 0;
-        Global.BlockBoxTime = new BlockBoxTimeData();
-    }
 
     static Harness Editor(params string[] lines)
     {

@@ -9,20 +9,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class GuideTests : IDisposable
+public class GuideTests
 {
     // bricks 1 and 3 on the ground, brick 2 on the studs of brick 1; then the guide editor
     static readonly string[] Model = { "ui 3001", "click 1080 515", "ui 3003", "click 1080 530", "ui 3001", "click 900 515" };
-
-    public GuideTests() => Dispose();
-
-    // the program keeps these in statics; a test must not leave them to the next
-    public void Dispose()
-    {
-        Global.SaveFilePath = string.Empty;
-        Global.GuideMode = false;
-        Creator.InstanceCursor = 0;
-    }
 
     static Harness Guide(params string[] lines)
     {

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 public sealed class Harness : IDisposable
@@ -15,12 +16,43 @@ public sealed class Harness : IDisposable
     // scene 0 runs the start-up server check first; server null = an address where nothing listens
     public Harness(int scene = 1, string server = null)
     {
-        Scenes.Setup(DataDir, server ?? "http://127.0.0.1:9/", false);
+        Start(server);
         Environment.CurrentDirectory = DataDir;
         EngineLoop.LogSink = Output.WriteLine;
         input = new InputScript(Output);
         EngineLoop.LoadSceneNow(scene);
         ReachedEditor = Scenes.RunUntil(1) && Creator.Instance != null;
+    }
+
+    // a new start of the program: its statics as a new process has them (their initialisers
+    // are constants or `new T()`, so the first values, or fresh objects of their type, stand again)
+    static List<(FieldInfo field, object value)> initial;
+    void Start(string server)
+    {
+        if (initial == null)
+        {
+            initial = new List<(FieldInfo, object)>();
+            foreach (var asm in new[] { typeof(Creator).Assembly, typeof(SFB.FileBrowser).Assembly })
+                foreach (var t in asm.GetTypes())
+                {
+                    if (t.ContainsGenericParameters) continue;
+                    System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(t.TypeHandle);
+                    foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (!f.IsLiteral && !f.IsInitOnly) initial.Add((f, f.GetValue(null)));
+                }
+        }
+        foreach (var (f, v) in initial)
+            f.SetValue(null, v == null || v is string || v.GetType().IsValueType ? v : Activator.CreateInstance(v.GetType()));
+        Scenes.Setup(DataDir, server ?? "http://127.0.0.1:9/", false);
+    }
+
+    // the next start on the same data folder
+    public bool Restart()
+    {
+        EngineLoop.Quit();
+        Start(null);
+        EngineLoop.LoadSceneNow(1);
+        return Scenes.RunUntil(1);
     }
 
     public Creator Creator => Creator.Instance;

@@ -7,28 +7,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-public class InterfaceTests : IDisposable
+public class InterfaceTests
 {
-    public void Dispose() => Defaults();
-
-    // statics the program keeps from one start to the next
-    static void Defaults()
-    {
-        SoundController.IsSound = Global.ShowOutline = true;
-        (Global.CurrentColor, Global.SaveFilePath, Global.OpenOrSaveFile) = ("21", "", false);
-        (Global.MouseScrollWheelSpeed, Global.MouseTranslationSpeed) = (10f, 0.05f);
-    }
-
-    // the next start on the same data folder (a second Harness would take a new folder)
-    void Restart(Harness h)
-    {
-        EngineLoop.Quit();
-        Defaults();
-        Scenes.Setup(h.DataDir, "http://127.0.0.1:9/", false);
-        EngineLoop.LoadSceneNow(1);
-        Assert.True(Scenes.RunUntil(1));
-    }
-
     static GameObject Go(string name) => Resources.FindObjectsOfTypeAll<Transform>().First(t => t.name == name).gameObject;
     static T Get<T>(string name) => Go(name).GetComponent<T>();
     static string Ini(Harness h) => File.ReadAllText(Path.Combine(h.DataDir, "Assets", "setting.ini"));
@@ -90,7 +70,7 @@ public class InterfaceTests : IDisposable
         Near(new Color(250 / 255f, 200 / 255f, 10 / 255f), Icon("SelectColorButton"));
         Assert.False(Go("DefaultColorTool").activeSelf);
         Assert.Contains("Color=24", Ini(h));
-        Restart(h);
+        Assert.True(h.Restart());
         h.Run("ui 3001", "click 1080 515");
         Assert.Equal("24", h.Creator.Blocks.Values.Single().MaterialId);
     }
@@ -139,7 +119,7 @@ public class InterfaceTests : IDisposable
         using var h = new Harness();
         h.Run("ui SettingsButton", "ui SoundToggle off", "ui OutlineToggle off", "ui QualitySlider 1", "ui WheelSpeedSlider 20",
             "ui TranslationSpeedSlider 0.1", "ui ThemeDropdown Dark", "ui SliderR 0.2", "ui SliderG 0.4", "ui SliderB 0.6", "ui SaveBackgroundButton");
-        Restart(h);
+        Assert.True(h.Restart());
         Assert.False(SoundController.IsSound);
         Assert.False(Global.ShowOutline);
         Assert.True(Camera.main.allowMSAA);
@@ -160,7 +140,7 @@ public class InterfaceTests : IDisposable
         Color bg = Camera.main.backgroundColor;
         File.WriteAllText(Path.Combine(h.DataDir, "Assets", "setting.ini"),
             "; comment\r\n[setting]\r\n WheelSpeed = 30 \r\nsound=yes\r\nColor=999\r\n[BackgroudColor]\r\nColor=12345\r\n");
-        Restart(h);
+        Assert.True(h.Restart());
         Assert.Equal(30f, Global.MouseScrollWheelSpeed);
         Assert.True(SoundController.IsSound);
         Assert.Equal("21", Global.CurrentColor);
@@ -252,7 +232,7 @@ public class InterfaceTests : IDisposable
         using var h = new Harness();
         h.Run("ui 3001", "click 1080 515", "ui 3003", "click 1080 600", "key A ctrl", "ui SaveTemplateButton");
         Assert.EndsWith(".FileFormat", Files(h).Single());
-        Restart(h);
+        Assert.True(h.Restart());
         h.Run("ui TemplateTab on", "frames 2");
         TemplateBtn entry = Entries().Single().GetComponent<TemplateBtn>();
         Assert.Same(entry.Rendertexture, entry.Icon.texture);
@@ -293,7 +273,7 @@ public class InterfaceTests : IDisposable
         h.Run("ui TagEditorBtn", "ui TagInputField wheel base", "ui SaveTagButton");
         Assert.Equal("标注:wheel base", Go("TagEditorBtn").GetComponentInChildren<Text>().text);
         Assert.Equal("Brick 2x4 [wheel base]", Go("3001").GetComponentInChildren<Text>().text);
-        Restart(h);
+        Assert.True(h.Restart());
         Assert.Equal("Brick 2x4 [wheel base]", Go("3001").GetComponentInChildren<Text>().text);
     }
 

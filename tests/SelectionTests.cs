@@ -6,16 +6,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class SelectionTests : IDisposable
+public class SelectionTests
 {
     // 1: 3001 red in the middle, 2: 3003 blue left, 3: 3001 blue right, 4: 3003 blue far right
     static readonly string[] Four = { "ui 3001", "click 1080 515", "ui BlockColorButton", "ui 23", "ui 3003", "click 700 400",
         "ui 3001", "click 1400 400", "ui 3003", "click 1400 700", "key Escape" };
-
-    public void Dispose()
-    {
-        Global.CurrentColor = "21";
-    }
 
     static Harness Editor(params string[] lines)
     {

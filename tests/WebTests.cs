@@ -15,7 +15,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class WebTests : IDisposable
+public class WebTests
 {
     // the server stand-in in-process on a free port, its records in a temp folder
     sealed class StandIn : IDisposable
@@ -52,14 +52,6 @@ public class WebTests : IDisposable
             server.Stop();
             Directory.Delete(Dir, true);
         }
-    }
-
-    // the program keeps these in statics
-    public void Dispose()
-    {
-        Global.ContestMode = false;
-        Global.BlockBoxTime = new BlockBoxTimeData();
-        Global.WorkingMode = WorkingType.本地;
     }
 
     // frames paced like a player until done (web replies take real time)

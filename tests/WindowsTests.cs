@@ -5,14 +5,8 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-public class WindowsTests : IDisposable
+public class WindowsTests
 {
-    public void Dispose()
-    {
-        Global.SaveFilePath = string.Empty;
-        Global.OpenOrSaveFile = false;
-    }
-
     static string Parts(Harness h) => string.Join(",", h.Creator.Blocks.Values.OrderBy(b => b.InstanceID).Select(b => b.Ref.ID));
 
     // a.cad holds one 2x4 brick; a 2x2 brick is added after it was saved
