@@ -1,53 +1,21 @@
-using ByTheTale.StateMachine;
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 /// <summary>
 /// 吸色工具：点击积木取它的颜色作为喷涂颜色，然后进入喷涂
 /// </summary>
-public class ColorState : State
+public class ColorState : ClickToolState
 {
-    Vector3 _downPos;
-    BlockInstance _block;
-
     public ColorState() { }
 
-    public Creator Creator { get { return GetMachine<Creator>(); } }
+    protected override UIHotKey.HotKeyID ToolID { get { return UIHotKey.HotKeyID.ColorPickerTool; } }
 
-    public override void Enter()
+    protected override void OnClick(BlockInstance block, Vector3 hitPoint)
     {
-        base.Enter();
-        BlockUI.Instance.ToolBtnIsOn(UIHotKey.HotKeyID.ColorPickerTool, true);
-        _block = null;
-    }
-
-    public override void Execute()
-    {
-        base.Execute();
-        if (Input.GetKeyDown(KeyCode.Escape))
-        {
-            Creator.ChangeState<SelectState>();
-            return;
-        }
-
-        if (!EventSystem.current.IsPointerOverGameObject() && Input.GetMouseButtonDown(0))
-        {
-            _downPos = Input.mousePosition;
-            _block = Creator.HoverBlock;
-        }
-
-        if (Input.GetMouseButtonUp(0))
-        {
-            if (_block != null && Input.mousePosition == _downPos)
-            {
-                Global.CurrentPaintColor = _block.MaterialId;
-                var paintTool = UnityEngine.Object.FindObjectOfType<PaintTool>();
-                var row = UIdataManager.Instance.ColorTable.Find_ID(_block.MaterialId);
-                if (paintTool != null && row != null)
-                    paintTool.SetBtnColor(row);
-                Creator.ChangeState<PaintState>();
-            }
-            _block = null;
-        }
+        Global.CurrentPaintColor = block.MaterialId;
+        var paintTool = UnityEngine.Object.FindObjectOfType<PaintTool>();
+        var row = UIdataManager.Instance.ColorTable.Find_ID(block.MaterialId);
+        if (paintTool != null && row != null)
+            paintTool.SetBtnColor(row);
+        Creator.ChangeState<PaintState>();
     }
 }
