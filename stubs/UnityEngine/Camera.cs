@@ -13,7 +13,6 @@ namespace UnityEngine
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
@@ -22,10 +21,8 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
         public float depth { get; set; }
         public bool allowMSAA { get; set; } = true;
-        public bool allowHDR { get; set; } = true;
 
         public static Camera main => EngineLoop.s_Cameras.FirstOrDefault(c => !c.m_Destroyed && c.enabled && c.gameObject.activeInHierarchy && c.CompareTag("MainCamera"));
-        public static Camera[] allCameras => EngineLoop.s_Cameras.Where(c => !c.m_Destroyed && c.enabled && c.gameObject.activeInHierarchy).ToArray();
 
         public Rect rect
         {
@@ -38,14 +35,11 @@ namespace UnityEngine
             get { var s = TargetSize(); return new Rect(m_Rect.x * s.x, m_Rect.y * s.y, m_Rect.width * s.x, m_Rect.height * s.y); }
             set { var s = TargetSize(); rect = new Rect(value.x / s.x, value.y / s.y, value.width / s.x, value.height / s.y); }
         }
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
         public float aspect
         {
             get { if (m_Aspect > 0f) return m_Aspect; var r = pixelRect; return r.height > 0f ? r.width / r.height : 1f; }
             set => m_Aspect = value;
         }
-        public void ResetAspect() => m_Aspect = -1f;
 
         public void Render() { }
 
@@ -92,11 +86,5 @@ namespace UnityEngine
             return new Vector3((nx + 1f) * 0.5f, (ny + 1f) * 0.5f, l.z);
         }
         public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreen(WorldToViewportPoint(position));
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            var t = transform;
-            return t.position + t.rotation * ViewportToLocal(position, position.z);
-        }
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewport(position));
     }
 }

@@ -41,8 +41,6 @@ namespace UnityEngine
         public static string PlayerPrefsPath { get; set; } = System.IO.Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.json");
         public static string ProductName { get; set; } = "TelnoTix";
         public static Action<string> LogSink { get; set; }
-        public static List<string> OpenedURLs { get; } = new List<string>();
-        public static Texture2D CursorTexture => Cursor.s_Texture;
         public static AudioClip LastPlayedClip { get; internal set; }
 
         // ---- host API ----
@@ -59,9 +57,7 @@ namespace UnityEngine
             EventSystem.s_Current = null;
             Canvas.s_Canvases.Clear();
             RenderTexture.active = null;
-            Cursor.s_Texture = null;
             LastPlayedClip = null;
-            OpenedURLs.Clear();
             Resources.ClearCache();
         }
 
@@ -72,7 +68,6 @@ namespace UnityEngine
         public static void SetMouseButton(int button, bool down) { if (button >= 0 && button < 7) Input.s_Mouse[button] = down; }
         public static void SetKey(KeyCode key, bool down) { if (down) Input.s_Keys.Add(key); else Input.s_Keys.Remove(key); }
         public static void SetAxis(string axis, float value) => Input.s_PendingAxes[axis] = value;
-        public static void SetTouches(params Touch[] touches) => Input.s_Touches = touches ?? new Touch[0];
         public static void SetScreenSize(int width, int height) { Screen.s_Width = width; Screen.s_Height = height; }
         public static void SetQualityNames(params string[] names) => QualitySettings.s_Names = names;
         public static void AddPersistentListener(UnityEngine.Events.UnityEventBase evt, Object target, string methodName, Object argument = null) => evt.AddPersistent(target, methodName, argument);
@@ -88,7 +83,7 @@ namespace UnityEngine
                 Input.BeginFrame();
                 Canvas.UpdateOverlayCanvases();
                 foreach (var op in s_AsyncOps.ToArray())
-                    if (op.isDone) { s_AsyncOps.Remove(op); op.FireCompleted(); }
+                    if (op.isDone) s_AsyncOps.Remove(op);
 
                 s_Phase = Phase.Start;
                 foreach (var mb in s_Behaviours.ToArray())
@@ -170,7 +165,7 @@ namespace UnityEngine
                     s_PendingScene = null;
                     if (!s_Scenes.TryGetValue(idx, out var entry)) { Debug.LogError("Scene with build index: " + idx + " couldn't be loaded because it has not been added to the build settings."); continue; }
                     foreach (var g in s_Objects.ToArray())
-                        if (!g.m_Destroyed && g.m_Transform.m_Parent == null && !g.m_DontDestroy) DestroyGameObject(g);
+                        if (!g.m_Destroyed && g.m_Transform.m_Parent == null) DestroyGameObject(g);
                     Compact();
                     s_ActiveScene = new Scene(idx, entry.name);
                     try { entry.build?.Invoke(); } catch (Exception ex) { Debug.LogException(ex); }
@@ -459,7 +454,6 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;

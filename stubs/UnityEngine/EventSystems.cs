@@ -80,15 +80,9 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        readonly EventSystem m_EventSystem;
-        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public BaseEventData(EventSystem eventSystem) { }
         public bool used { get; private set; }
         public void Use() => used = true;
-        public GameObject selectedObject
-        {
-            get => m_EventSystem?.currentSelectedGameObject;
-            set => m_EventSystem?.SetSelectedGameObject(value, this);
-        }
     }
 
     public class PointerEventData : BaseEventData
@@ -98,9 +92,7 @@ namespace UnityEngine.EventSystems
         public InputButton button { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
         public Vector2 scrollDelta { get; set; }
-        public int clickCount { get; set; }
         public int pointerId { get; set; } = -1;
         public Camera pressEventCamera { get; set; }
         public Camera enterEventCamera { get; set; }

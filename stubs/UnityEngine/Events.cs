@@ -22,7 +22,6 @@ namespace UnityEngine.Events
         internal void Add(Delegate d) { if (d != null) Listeners.Add(d); }
         internal void Remove(Delegate d) { int i = Listeners.LastIndexOf(d); if (i >= 0) Listeners.RemoveAt(i); }
         public void RemoveAllListeners() => Listeners.Clear();
-        public int GetPersistentEventCount() => Persistent.Count;
         // persistent calls first (with their object argument if set, else a method taking the event's arguments, else one without), then the runtime listeners
         internal void Raise(Action<Delegate> call, params object[] args)
         {

@@ -14,8 +14,7 @@ namespace UnityEngine
         static Vector3 s_FrameMousePosition, s_MouseDelta;
         internal static readonly Dictionary<string, float> s_PendingAxes = new Dictionary<string, float>();
         static readonly Dictionary<string, float> s_FrameAxes = new Dictionary<string, float>();
-        internal static Touch[] s_Touches = new Touch[0];
-        static Touch[] s_FrameTouches = new Touch[0];
+        static readonly Touch[] s_FrameTouches = new Touch[0];
 
         static readonly HashSet<string> s_DefaultAxes = new HashSet<string>
             { "Horizontal", "Vertical", "Fire1", "Fire2", "Fire3", "Jump", "Mouse X", "Mouse Y", "Mouse ScrollWheel", "Submit", "Cancel" };
@@ -31,7 +30,6 @@ namespace UnityEngine
             s_FrameAxes.Clear();
             foreach (var kv in s_PendingAxes) s_FrameAxes[kv.Key] = kv.Value;
             s_PendingAxes.Clear();
-            s_FrameTouches = (Touch[])s_Touches.Clone();
         }
 
         internal static void Reset()
@@ -40,7 +38,6 @@ namespace UnityEngine
             Array.Clear(s_Mouse); Array.Clear(s_PrevMouse); Array.Clear(s_FrameMouse);
             s_MousePosition = s_FrameMousePosition = s_MouseDelta = Vector3.zero;
             s_PendingAxes.Clear(); s_FrameAxes.Clear();
-            s_Touches = new Touch[0]; s_FrameTouches = new Touch[0];
         }
 
         static bool Held(HashSet<KeyCode> keys, bool[] mouse, KeyCode k)
@@ -61,21 +58,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => !s_FrameMouse[CheckButton(button)] && s_PrevMouse[button];
 
         public static Vector3 mousePosition => s_FrameMousePosition;
-        public static Vector2 mouseScrollDelta => new Vector2(0f, s_FrameAxes.TryGetValue("Mouse ScrollWheel", out var v) ? v : 0f);
-        public static bool mousePresent => true;
-        public static bool anyKey
-        {
-            get { if (s_FrameKeys.Count > 0) return true; foreach (var b in s_FrameMouse) if (b) return true; return false; }
-        }
-        public static bool anyKeyDown
-        {
-            get
-            {
-                foreach (var k in s_FrameKeys) if (!s_PrevKeys.Contains(k)) return true;
-                for (int i = 0; i < 7; i++) if (s_FrameMouse[i] && !s_PrevMouse[i]) return true;
-                return false;
-            }
-        }
 
         public static float GetAxis(string axisName)
         {
@@ -90,12 +72,10 @@ namespace UnityEngine
             if (axisName != null && s_DefaultAxes.Contains(axisName)) return 0f;
             throw new ArgumentException("Input Axis " + axisName + " is not setup.\n To change the input settings use: Edit -> Settings -> Input");
         }
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         static float Dir(KeyCode a, KeyCode b) => s_FrameKeys.Contains(a) || s_FrameKeys.Contains(b) ? 1f : 0f;
 
         public static int touchCount => s_FrameTouches.Length;
         public static Touch[] touches => (Touch[])s_FrameTouches.Clone();
-        public static bool touchSupported => false;
         public static Touch GetTouch(int index)
         {
             if (index < 0 || index >= s_FrameTouches.Length) throw new ArgumentException("Index out of bounds.");
@@ -107,12 +87,7 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 rawPosition { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 

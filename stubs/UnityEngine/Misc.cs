@@ -22,7 +22,6 @@ namespace UnityEngine
         static string Text(object message) => message == null ? "Null" : message.ToString();
         public static void Log(object message) => Write(Text(message));
         public static void Log(object message, Object context) => Write(Text(message));
-        public static void LogFormat(string format, params object[] args) => Write(string.Format(format, args));
         public static void LogWarning(object message) => Write("Warning: " + Text(message));
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write("Error: " + Text(message));
@@ -45,22 +44,14 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
-
     public static class Application
     {
         public static string dataPath => EngineLoop.DataPath;
         public static string streamingAssetsPath => EngineLoop.DataPath + "/StreamingAssets";
-        public static string persistentDataPath => EngineLoop.DataPath + "/../Persistent";
         public static string productName => EngineLoop.ProductName;
         public static string version => "1.0";
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static void Quit() => EngineLoop.Quit();
-        public static void OpenURL(string url) => EngineLoop.OpenedURLs.Add(url);
     }
 
     public static class Screen
@@ -68,8 +59,6 @@ namespace UnityEngine
         internal static int s_Width = 1920, s_Height = 1080;
         public static int width => s_Width;
         public static int height => s_Height;
-        public static bool fullScreen { get; set; }
-        public static void SetResolution(int width, int height, bool fullscreen) { s_Width = width; s_Height = height; fullScreen = fullscreen; }
     }
 
     public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
@@ -101,7 +90,6 @@ namespace UnityEngine
         public static string graphicsDeviceName => "Null Device";
         public static Rendering.GraphicsDeviceType graphicsDeviceType => Rendering.GraphicsDeviceType.Null;
         public static int graphicsMemorySize => 0;
-        public static bool supportsComputeShaders => false;
     }
 
     public static class Random
@@ -110,13 +98,11 @@ namespace UnityEngine
         public static float value => (float)s_Rng.NextDouble();
         public static float Range(float min, float max) => min + (float)s_Rng.NextDouble() * (max - min);
         public static int Range(int min, int max) => max <= min ? min : s_Rng.Next(min, max);
-        public static void InitState(int seed) => s_Rng = new System.Random(seed);
     }
 
     public sealed class Gizmos
     {
         public static Color color { get; set; } = Color.white;
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 

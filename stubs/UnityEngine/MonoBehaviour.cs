@@ -31,7 +31,6 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.m_Root == routine);
         public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutines(this, c => c == routine);
         public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, c => c.m_MethodName == methodName);
-        public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, c => true);
 
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
@@ -164,24 +163,9 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        Action<AsyncOperation> m_Completed;
-        internal bool m_CompletedFired;
         internal virtual bool IsDoneNow => true;
         public bool isDone => IsDoneNow;
         public virtual float progress => isDone ? 1f : 0f;
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_CompletedFired) value?.Invoke(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
-        }
         internal AsyncOperation() { EngineLoop.s_AsyncOps.Add(this); }
-        internal void FireCompleted()
-        {
-            m_CompletedFired = true;
-            var c = m_Completed; m_Completed = null;
-            try { c?.Invoke(this); } catch (Exception ex) { Debug.LogException(ex); }
-        }
     }
 }

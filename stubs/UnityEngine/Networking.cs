@@ -114,15 +114,12 @@ namespace UnityEngine.Networking
         public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbCREATE = "CREATE", kHttpVerbDELETE = "DELETE";
 
         static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
-        readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
         volatile bool m_Done;
         bool m_Sent;
         CancellationTokenSource m_Cancel;
-        volatile bool m_Aborted;
         string m_Error;
         long m_ResponseCode;
         Result m_Result = Result.InProgress;
-        Dictionary<string, string> m_ResponseHeaders;
 
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
@@ -142,15 +139,6 @@ namespace UnityEngine.Networking
         public bool isHttpError => m_Done && m_Result == Result.ProtocolError;
         public Result result => m_Done ? m_Result : Result.InProgress;
         public string error => m_Done ? m_Error : null;
-        public long responseCode => m_ResponseCode;
-        public float downloadProgress => m_Done ? 1f : 0f;
-        public float uploadProgress => m_Done ? 1f : 0f;
-        public ulong downloadedBytes => (ulong)(downloadHandler?.data?.Length ?? 0);
-
-        public void SetRequestHeader(string name, string value) => m_Headers[name] = value;
-        public string GetRequestHeader(string name) => m_Headers.TryGetValue(name, out var v) ? v : null;
-        public string GetResponseHeader(string name) => m_ResponseHeaders != null && m_ResponseHeaders.TryGetValue(name, out var v) ? v : null;
-        public Dictionary<string, string> GetResponseHeaders() => m_ResponseHeaders;
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET, new DownloadHandlerBuffer(), null);
         public static UnityWebRequest Post(string uri, string postData)
@@ -164,7 +152,6 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, kHttpVerbPOST, new DownloadHandlerBuffer(), up);
         }
         public static string EscapeURL(string s) => s == null ? null : Uri.EscapeDataString(s);
-        public static string UnEscapeURL(string s) => s == null ? null : Uri.UnescapeDataString(s.Replace('+', ' '));
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -190,12 +177,9 @@ namespace UnityEngine.Networking
                     if (!string.IsNullOrEmpty(uploadHandler.contentType))
                         req.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler.contentType);
                 }
-                foreach (var h in m_Headers)
-                    if (!req.Headers.TryAddWithoutValidation(h.Key, h.Value)) req.Content?.Headers.TryAddWithoutValidation(h.Key, h.Value);
                 using var resp = await s_Client.SendAsync(req, token).ConfigureAwait(false);
                 var body = await resp.Content.ReadAsByteArrayAsync(token).ConfigureAwait(false);
                 m_ResponseCode = (long)resp.StatusCode;
-                m_ResponseHeaders = resp.Headers.Concat(resp.Content.Headers).ToDictionary(h => h.Key, h => string.Join(", ", h.Value));
                 if (downloadHandler != null) downloadHandler.m_Data = body;
                 if (m_ResponseCode >= 400)
                 {
@@ -207,7 +191,7 @@ namespace UnityEngine.Networking
             catch (OperationCanceledException)
             {
                 m_Result = Result.ConnectionError;
-                m_Error = m_Aborted ? "Request aborted" : "Request timeout";
+                m_Error = "Request timeout";
             }
             catch (Exception ex)
             {
@@ -224,7 +208,6 @@ namespace UnityEngine.Networking
             }
         }
 
-        public void Abort() { m_Aborted = true; try { m_Cancel?.Cancel(); } catch (ObjectDisposedException) { } }
         public void Dispose() { }
     }
 

@@ -16,7 +16,6 @@ namespace UnityEngine
         public string name { get => GetName(); set => SetName(value); }
         internal virtual string GetName() => m_Name;
         internal virtual void SetName(string v) => m_Name = v ?? "";
-        public int GetInstanceID() => m_InstanceID;
 
         internal static bool IsNull(Object o) => (object)o == null || o.m_Destroyed;
         public static bool operator ==(Object a, Object b)
@@ -34,12 +33,6 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t = 0f) => EngineLoop.ScheduleDestroy(obj, t);
         public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => EngineLoop.DestroyNow(obj);
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (IsNull(go)) return;
-            go.transform.root.gameObject.m_DontDestroy = true;
-        }
 
         public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null, null);
         public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, false, null, null);
@@ -70,7 +63,6 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Component> m_Components = new List<Component>();
         [NonSerialized] internal Transform m_Transform;
         [NonSerialized] internal bool m_IsTemplate;
-        [NonSerialized] internal bool m_DontDestroy;
         [NonSerialized] string m_GoName;
         [NonSerialized] string m_Tag = "Untagged";
         [NonSerialized] int m_Layer;
@@ -205,9 +197,6 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) => EngineLoop.FindGameObject(name);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => EngineLoop.s_Objects.FirstOrDefault(g => !g.m_Destroyed && g.m_Tag == tag && g.activeInHierarchy);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => EngineLoop.s_Objects.Where(g => !g.m_Destroyed && g.m_Tag == tag && g.activeInHierarchy).ToArray();
     }
 
     public class Component : Object

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.Physics, colliders, Rigidbody, joints, LayerMask): exact queries against oriented BoxColliders; bodies and joints only keep their settings.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -20,7 +19,6 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
         public static bool queriesHitTriggers { get; set; } = true;
@@ -197,8 +195,6 @@ namespace UnityEngine
         }
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => BoxOverlaps(center, halfExtents, Norm(orientation), layerMask).ToArray();
-        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => Fill(BoxOverlaps(center, halfExtents, Norm(orientation), layerMask), results);
         public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => BoxOverlaps(center, halfExtents, Norm(orientation), layerMask).Count > 0;
 
@@ -209,7 +205,6 @@ namespace UnityEngine
                 if ((c.WorldBox().ClosestPoint(position) - position).magnitude <= radius + Eps) list.Add(c);
             return list;
         }
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => SphereOverlaps(position, radius, layerMask).ToArray();
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Fill(SphereOverlaps(position, radius, layerMask), results);
 
         static Quaternion Norm(Quaternion q) => q.x == 0 && q.y == 0 && q.z == 0 && q.w == 0 ? Quaternion.identity : q;
@@ -263,12 +258,6 @@ namespace UnityEngine
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
     public enum CollisionDetectionMode { Discrete = 0, Continuous = 1, ContinuousDynamic = 2, ContinuousSpeculative = 3 }
     public enum RigidbodyInterpolation { None = 0, Interpolate = 1, Extrapolate = 2 }
-    [Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
-    }
 
     public class Rigidbody : Component
     {
@@ -276,27 +265,13 @@ namespace UnityEngine
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void ResetCenterOfMass() { }
         public void ResetInertiaTensor() { }
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) { }
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) { }
-        public void MovePosition(Vector3 position) => transform.position = position;
-        public void MoveRotation(Quaternion rot) => transform.rotation = rot;
-    }
-
-    public struct JointLimits
-    {
-        public float min { get; set; }
-        public float max { get; set; }
-        public float bounciness { get; set; }
     }
 
     public class Joint : Component
@@ -309,14 +284,9 @@ namespace UnityEngine
         public float breakTorque { get; set; } = Mathf.Infinity;
         public Vector3 anchor { get; set; }
         public Vector3 axis { get; set; } = Vector3.right;
-        public Vector3 connectedAnchor { get; set; }
     }
     public class FixedJoint : Joint { }
-    public class HingeJoint : Joint
-    {
-        public bool useLimits { get; set; }
-        public JointLimits limits { get; set; }
-    }
+    public class HingeJoint : Joint { }
 
     public struct LayerMask
     {
@@ -329,13 +299,6 @@ namespace UnityEngine
         {
             for (int i = 0; i < s_Names.Length; i++) if (s_Names[i].Length > 0 && s_Names[i] == layerName) return i;
             return -1;
-        }
-        public static string LayerToName(int layer) => layer >= 0 && layer < s_Names.Length ? s_Names[layer] : "";
-        public static int GetMask(params string[] layerNames)
-        {
-            int m = 0;
-            foreach (var n in layerNames) { int l = NameToLayer(n); if (l != -1) m |= 1 << l; }
-            return m;
         }
     }
 }

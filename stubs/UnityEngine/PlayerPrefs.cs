@@ -43,9 +43,7 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue) { lock (s_Lock) return Data.floats.TryGetValue(key, out var v) ? v : defaultValue; }
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) { lock (s_Lock) return Data.strings.TryGetValue(key, out var v) ? v : defaultValue; }
-        public static bool HasKey(string key) { lock (s_Lock) { var s = Data; return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key); } }
         public static void DeleteKey(string key) { lock (s_Lock) { Remove(Data, key); Save(); } }
-        public static void DeleteAll() { lock (s_Lock) { s_Store = new Store(); s_LoadedFrom = EngineLoop.PlayerPrefsPath; Save(); } }
         public static void Save()
         {
             lock (s_Lock)

@@ -24,7 +24,6 @@ namespace UnityEngine
         Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
         Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
         Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-        Dictionary<string, Vector2> m_Scales = new Dictionary<string, Vector2>(), m_Offsets = new Dictionary<string, Vector2>();
 
         public Material(Shader shader) { this.shader = shader; name = ""; }
         public Material(Material source)
@@ -33,32 +32,25 @@ namespace UnityEngine
             m_Colors = new Dictionary<string, Color>(source.m_Colors);
             m_Textures = new Dictionary<string, Texture>(source.m_Textures);
             m_Floats = new Dictionary<string, float>(source.m_Floats);
-            m_Scales = new Dictionary<string, Vector2>(source.m_Scales);
-            m_Offsets = new Dictionary<string, Vector2>(source.m_Offsets);
         }
         internal override Object ShallowClone() => new Material(this);
 
         public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public void SetColor(string n, Color c) => m_Colors[n] = c;
         public Color GetColor(string n) => m_Colors.TryGetValue(n, out var c) ? c : (n == "_Color" ? Color.white : Color.clear);
         public void SetTexture(string n, Texture t) => m_Textures[n] = t;
         public Texture GetTexture(string n) => m_Textures.TryGetValue(n, out var t) ? t : null;
         public void SetFloat(string n, float v) => m_Floats[n] = v;
         public float GetFloat(string n) => m_Floats.TryGetValue(n, out var v) ? v : 0f;
-        public void SetTextureScale(string n, Vector2 s) => m_Scales[n] = s;
-        public Vector2 GetTextureScale(string n) => m_Scales.TryGetValue(n, out var v) ? v : Vector2.one;
-        public void SetTextureOffset(string n, Vector2 o) => m_Offsets[n] = o;
-        public Vector2 GetTextureOffset(string n) => m_Offsets.TryGetValue(n, out var v) ? v : Vector2.zero;
+        public void SetTextureScale(string n, Vector2 s) { }
     }
 
     public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
 
     public sealed class Mesh : Object
     {
-        Vector3[] m_Vertices = new Vector3[0], m_Normals = new Vector3[0];
-        Vector2[] m_UV = new Vector2[0];
+        Vector3[] m_Vertices = new Vector3[0];
         Color[] m_Colors = new Color[0];
         List<(int[] indices, MeshTopology topology)> m_SubMeshes = new List<(int[], MeshTopology)> { (new int[0], MeshTopology.Triangles) };
         Bounds m_Bounds;
@@ -72,15 +64,12 @@ namespace UnityEngine
         }
 
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set => m_Vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); }
-        public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = (Vector3[])(value ?? new Vector3[0]).Clone(); }
-        public Vector2[] uv { get => (Vector2[])m_UV.Clone(); set => m_UV = (Vector2[])(value ?? new Vector2[0]).Clone(); }
         public Color[] colors { get => (Color[])m_Colors.Clone(); set => m_Colors = (Color[])(value ?? new Color[0]).Clone(); }
         public int[] triangles
         {
             get => m_SubMeshes.Where(s => s.topology == MeshTopology.Triangles).SelectMany(s => s.indices).ToArray();
             set { m_SubMeshes = new List<(int[], MeshTopology)> { ((int[])(value ?? new int[0]).Clone(), MeshTopology.Triangles) }; RecalculateBounds(); }
         }
-        public int vertexCount => m_Vertices.Length;
         public int subMeshCount
         {
             get => m_SubMeshes.Count;
@@ -95,8 +84,6 @@ namespace UnityEngine
             m_SubMeshes[submesh] = ((int[])indices.Clone(), topology);
             RecalculateBounds();
         }
-        public int[] GetIndices(int submesh) => (int[])m_SubMeshes[submesh].indices.Clone();
-        public MeshTopology GetTopology(int submesh) => m_SubMeshes[submesh].topology;
         public void RecalculateBounds()
         {
             if (m_Vertices.Length == 0) { m_Bounds = new Bounds(); return; }
@@ -104,23 +91,12 @@ namespace UnityEngine
             foreach (var v in m_Vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
             m_Bounds = new Bounds((min + max) * 0.5f, max - min);
         }
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_Vertices.Length];
-            var tri = triangles;
-            for (int i = 0; i + 2 < tri.Length; i += 3)
-            {
-                Vector3 f = Vector3.Cross(m_Vertices[tri[i + 1]] - m_Vertices[tri[i]], m_Vertices[tri[i + 2]] - m_Vertices[tri[i]]);
-                n[tri[i]] += f; n[tri[i + 1]] += f; n[tri[i + 2]] += f;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            m_Normals = n;
-        }
+        public void RecalculateNormals() { }
         public void UploadMeshData(bool markNoLongerReadable) { }
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)
         {
-            m_Vertices = new Vector3[0]; m_Normals = new Vector3[0]; m_UV = new Vector2[0]; m_Colors = new Color[0];
+            m_Vertices = new Vector3[0]; m_Colors = new Color[0];
             m_SubMeshes = new List<(int[], MeshTopology)> { (new int[0], MeshTopology.Triangles) };
             m_Bounds = new Bounds();
         }
@@ -153,7 +129,6 @@ namespace UnityEngine
             set { sharedMaterial = value; m_InstancedMaterial = true; }
         }
         public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Bounds bounds
         {
             get
@@ -219,28 +194,23 @@ namespace UnityEngine
     }
 
     public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }
-    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
     public sealed class Light : Behaviour
     {
         public float intensity { get; set; } = 1f;
         public Color color { get; set; } = Color.white;
         public LightType type { get; set; } = LightType.Point;
-        public LightShadows shadows { get; set; } = LightShadows.None;
     }
 
     public sealed class RenderSettings : Object
     {
         public static Material skybox { get; set; }
-        public static Color ambientLight { get; set; } = new Color(0.212f, 0.227f, 0.259f, 1f);
     }
 
     public sealed class QualitySettings : Object
     {
         internal static string[] s_Names = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        static int s_Level = -1;
         public static string[] names => (string[])s_Names.Clone();
-        public static int GetQualityLevel() => s_Level < 0 || s_Level >= s_Names.Length ? s_Names.Length - 1 : s_Level;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { if (index >= 0 && index < s_Names.Length) s_Level = index; }
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { }
     }
 
     public sealed class Sprite : Object
@@ -259,16 +229,9 @@ namespace UnityEngine
         public Font(string name) { this.name = name; }
     }
     public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-    public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, UpperRight = 2, MiddleLeft = 3, MiddleCenter = 4, MiddleRight = 5, LowerLeft = 6, LowerCenter = 7, LowerRight = 8 }
     public enum HorizontalWrapMode { Wrap = 0, Overflow = 1 }
-    public enum VerticalWrapMode { Truncate = 0, Overflow = 1 }
 
-    public sealed class TextGenerator
-    {
-        internal string m_Text = "";
-        public int lineCount => m_Text.Split('\n').Length;
-        public int characterCountVisible => m_Text.Replace("\n", "").Length;
-    }
+    public sealed class TextGenerator { }
 
     public sealed class AudioClip : Object
     {
@@ -276,24 +239,14 @@ namespace UnityEngine
     }
     public sealed class AudioSource : Behaviour
     {
-        public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f;
-        public bool mute { get; set; }
-        public bool isPlaying { get; private set; }
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip == null) return; EngineLoop.LastPlayedClip = clip; }
-        public void Play() { if (clip == null) return; isPlaying = true; EngineLoop.LastPlayedClip = clip; }
-        public void Stop() => isPlaying = false;
     }
 
     public enum CursorMode { Auto = 0, ForceSoftware = 1 }
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
     public static class Cursor
     {
-        internal static Texture2D s_Texture;
-        internal static Vector2 s_Hotspot;
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { s_Texture = texture; s_Hotspot = hotspot; }
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 }

@@ -87,7 +87,6 @@ namespace UnityEngine
             return typed;
         }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray();
-        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
         internal static void ClearCache() { lock (s_Cache) { s_Cache.Clear(); s_Templates.Clear(); } }
 
         static string FindFile(string path, string ext)

@@ -13,8 +13,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(int buildIndex, string name) { m_BuildIndex = buildIndex; m_Name = name ?? ""; }
         public int buildIndex => m_BuildIndex;
         public string name => m_Name ?? "";
-        public bool isLoaded => m_BuildIndex >= 0;
-        public bool IsValid() => m_BuildIndex >= 0;
         public bool Equals(Scene o) => m_BuildIndex == o.m_BuildIndex && name == o.name;
         public override bool Equals(object o) => o is Scene s && Equals(s);
         public override int GetHashCode() => m_BuildIndex;

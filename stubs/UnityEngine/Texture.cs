@@ -80,7 +80,6 @@ namespace UnityEngine
             for (int j = 0; j < blockHeight; j++)
                 for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
-        public Color32[] GetPixels32() => (Color32[])m_Pixels.Clone();
         public void SetPixels32(Color32[] colors)
         {
             if (colors.Length < m_Pixels.Length) { Debug.LogError("Texture2D.SetPixels32: size of data to be filled was larger than the size of data specified"); return; }
@@ -94,9 +93,7 @@ namespace UnityEngine
         }
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-        public bool Resize(int width, int height) { Alloc(width, height); return true; }
         public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; Alloc(width, height); return true; }
-        public bool Reinitialize(int width, int height) => Resize(width, height);
 
         internal void SetImage(int w, int h, Color32[] topDownPixels)
         {
@@ -116,13 +113,7 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public int antiAliasing { get; set; } = 1;
-        bool m_Created;
         public RenderTexture(int width, int height, int depth) { name = ""; this.width = width; this.height = height; this.depth = depth; }
-        public bool Create() { m_Created = true; return true; }
-        public void Release() { m_Created = false; }
-        public bool IsCreated() => m_Created;
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
-        public static void ReleaseTemporary(RenderTexture temp) { if (temp != null) temp.Release(); }
     }
 
     public static class ImageConversion
@@ -156,7 +147,6 @@ namespace UnityEngine
             }
             if (EngineLoop.InFrame) EngineLoop.s_EndOfFrameActions.Add(Write); else Write();
         }
-        public static Texture2D CaptureScreenshotAsTexture() => new Texture2D(Screen.width, Screen.height, TextureFormat.RGBA32, false);
     }
 
     internal static class Png

@@ -14,7 +14,6 @@ namespace UnityEngine
         internal static readonly List<Canvas> s_Canvases = new List<Canvas>();
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
         public float scaleFactor { get; set; } = 1f;
         public bool isRootCanvas
         {
@@ -62,10 +61,7 @@ namespace UnityEngine.UI
         public Canvas canvas => GetComponentInParent<Canvas>();
     }
 
-    public class MaskableGraphic : Graphic
-    {
-        public bool maskable { get; set; } = true;
-    }
+    public class MaskableGraphic : Graphic { }
 
     public class Text : MaskableGraphic
     {
@@ -73,22 +69,15 @@ namespace UnityEngine.UI
         [SerializeField] Font m_Font;
         [SerializeField] int m_FontSize = 14;
         [SerializeField] FontStyle m_FontStyle;
-        [SerializeField] TextAnchor m_Alignment;
         [SerializeField] HorizontalWrapMode m_HorizontalOverflow;
-        [SerializeField] VerticalWrapMode m_VerticalOverflow;
         [NonSerialized] TextGenerator m_Generator;
 
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
         public Font font { get => m_Font; set => m_Font = value; }
         public int fontSize { get => m_FontSize; set => m_FontSize = value; }
         public FontStyle fontStyle { get => m_FontStyle; set => m_FontStyle = value; }
-        public TextAnchor alignment { get => m_Alignment; set => m_Alignment = value; }
         public HorizontalWrapMode horizontalOverflow { get => m_HorizontalOverflow; set => m_HorizontalOverflow = value; }
-        public VerticalWrapMode verticalOverflow { get => m_VerticalOverflow; set => m_VerticalOverflow = value; }
-        public TextGenerator cachedTextGenerator
-        {
-            get { m_Generator ??= new TextGenerator(); m_Generator.m_Text = m_Text; return m_Generator; }
-        }
+        public TextGenerator cachedTextGenerator => m_Generator ??= new TextGenerator();
         string[] Lines => m_Text.Replace("\r\n", "\n").Split('\n');
         public virtual float preferredWidth => Lines.Max(l => l.Length) * m_FontSize * 0.5f;
         public virtual float preferredHeight => Lines.Length * m_FontSize * 1.2f;
@@ -99,10 +88,8 @@ namespace UnityEngine.UI
         public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
         [SerializeField] Sprite m_Sprite;
         [SerializeField] Type m_Type;
-        [SerializeField] float m_FillAmount = 1f;
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Type type { get => m_Type; set => m_Type = value; }
-        public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
         public virtual void SetNativeSize()
         {
             if (m_Sprite != null && rectTransform != null) rectTransform.sizeDelta = m_Sprite.rect.size;
@@ -112,9 +99,7 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         [SerializeField] Texture m_Texture;
-        [SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
         public Texture texture { get => m_Texture; set => m_Texture = value; }
-        public Rect uvRect { get => m_UVRect; set => m_UVRect = value; }
     }
 
     public struct ColorBlock : IEquatable<ColorBlock>
@@ -140,15 +125,12 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour
     {
-        public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
         [SerializeField] bool m_Interactable = true;
         [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] Graphic m_TargetGraphic;
-        [SerializeField] Transition m_Transition = Transition.ColorTint;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public Transition transition { get => m_Transition; set => m_Transition = value; }
         public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
         public virtual bool IsInteractable()
         {
@@ -225,14 +207,6 @@ namespace UnityEngine.UI
                 if (t != toggle) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
         }
         public bool AnyTogglesOn() => m_Toggles.Any(t => t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(t => t.isOn);
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var t in m_Toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-            m_AllowSwitchOff = old;
-        }
     }
 
     public class Slider : Selectable
@@ -246,11 +220,6 @@ namespace UnityEngine.UI
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
         public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
         public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.Clamp01((value - m_MinValue) / (m_MaxValue - m_MinValue));
-            set => this.value = m_MinValue + (m_MaxValue - m_MinValue) * Mathf.Clamp01(value);
-        }
         public void SetValueWithoutNotify(float input) => Set(input, false);
         void Set(float input, bool sendCallback)
         {
@@ -295,12 +264,10 @@ namespace UnityEngine.UI
         [SerializeField] List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] int m_Value;
         [SerializeField] Text m_CaptionText;
-        [SerializeField] Image m_CaptionImage;
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
         public Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get => m_CaptionImage; set { m_CaptionImage = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public int value { get => m_Value; set => Set(value, true); }
         public void SetValueWithoutNotify(int input) => Set(input, false);
@@ -315,7 +282,6 @@ namespace UnityEngine.UI
         {
             OptionData d = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)] : null;
             if (m_CaptionText != null) m_CaptionText.text = d?.text ?? "";
-            if (m_CaptionImage != null) { m_CaptionImage.sprite = d?.image; m_CaptionImage.enabled = d?.image != null; }
         }
         public void AddOptions(List<OptionData> opts) { m_Options.AddRange(opts); RefreshShownValue(); }
         public void AddOptions(List<string> opts) { m_Options.AddRange(opts.Select(s => new OptionData(s))); RefreshShownValue(); }
@@ -331,12 +297,9 @@ namespace UnityEngine.UI
 
         [SerializeField] string m_Text = "";
         [SerializeField] Text m_TextComponent;
-        [SerializeField] Graphic m_Placeholder;
         [SerializeField] ContentType m_ContentType;
-        [SerializeField] int m_CharacterLimit;
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [NonSerialized] bool m_Focused;
 
         public string text
         {
@@ -344,7 +307,6 @@ namespace UnityEngine.UI
             set
             {
                 string v = value ?? "";
-                if (m_CharacterLimit > 0 && v.Length > m_CharacterLimit) v = v.Substring(0, m_CharacterLimit);
                 if (v == m_Text) return;
                 m_Text = v;
                 if (m_TextComponent != null) m_TextComponent.text = m_ContentType == ContentType.Password ? new string('*', v.Length) : v;
@@ -352,14 +314,9 @@ namespace UnityEngine.UI
             }
         }
         public Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
-        public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
         public ContentType contentType { get => m_ContentType; set => m_ContentType = value; }
-        public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = value; }
         public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public bool isFocused => m_Focused;
-        public void ActivateInputField() { if (IsActive() && IsInteractable()) m_Focused = true; }
-        void OnDisable() { m_Focused = false; }
     }
 
     public class ScrollRect : UIBehaviour, IScrollHandler
@@ -369,9 +326,6 @@ namespace UnityEngine.UI
         [SerializeField] float m_ScrollSensitivity = 1f;
         [SerializeField] float m_VerticalNormalizedPosition = 1f, m_HorizontalNormalizedPosition;
         public RectTransform content { get => m_Content; set => m_Content = value; }
-        public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
-        public bool vertical { get => m_Vertical; set => m_Vertical = value; }
-        public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
         public float verticalNormalizedPosition { get => m_VerticalNormalizedPosition; set => m_VerticalNormalizedPosition = Mathf.Clamp01(value); }
         public float horizontalNormalizedPosition { get => m_HorizontalNormalizedPosition; set => m_HorizontalNormalizedPosition = Mathf.Clamp01(value); }
 
@@ -399,19 +353,12 @@ namespace UnityEngine.UI
         }
     }
 
-    public class CanvasScaler : UIBehaviour
-    {
-        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
-        public ScaleMode uiScaleMode { get; set; }
-        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
-        public float matchWidthOrHeight { get; set; }
-    }
+    public class CanvasScaler : UIBehaviour { }
 
     public class GraphicRaycaster : BaseRaycaster { }
 
     public static class LayoutRebuilder
     {
         public static void MarkLayoutForRebuild(RectTransform rect) { }
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
     }
 }
