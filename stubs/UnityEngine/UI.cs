@@ -353,8 +353,6 @@ namespace UnityEngine.UI
         }
     }
 
-    public class CanvasScaler : UIBehaviour { }
-
     public class GraphicRaycaster : BaseRaycaster { }
 
     public static class LayoutRebuilder
