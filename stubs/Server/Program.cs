@@ -278,6 +278,18 @@ namespace StandInServer
             return "new user " + name;
         }
 
+        Job JobFor(string id)
+        {
+            if (!jobs.TryGetValue(id, out var job))
+            {
+                job = new Job { Seq = ++seq };
+                job.Data._id = id;
+                job.Data.picurl = "upload/" + id + ".png";
+                jobs[id] = job;
+            }
+            return job;
+        }
+
         string UpLoadData(Form form, out int status, out byte[] body)
         {
             string id = form.Text("_id");
@@ -290,13 +302,7 @@ namespace StandInServer
                 body = Text("1");
                 return "bad upload (needs _id, filename, filecount >= 1, uploaddata)";
             }
-            if (!jobs.TryGetValue(id, out var job))
-            {
-                job = new Job { Seq = ++seq };
-                job.Data._id = id;
-                job.Data.picurl = "upload/" + id + ".png";
-                jobs[id] = job;
-            }
+            Job job = JobFor(id);
             if (!job.Files.ContainsKey(name))
             {
                 job.Names.Add(name);
@@ -358,13 +364,7 @@ namespace StandInServer
                 body = Text("1");
                 return "bad picture upload (needs _id and uploadpic)";
             }
-            if (!jobs.TryGetValue(id, out var job))
-            {
-                job = new Job { Seq = ++seq };
-                job.Data._id = id;
-                job.Data.picurl = "upload/" + id + ".png";
-                jobs[id] = job;
-            }
+            Job job = JobFor(id);
             job.Picture = pic;
             job.Data.state = DataState.可以下载;
             status = 200;
