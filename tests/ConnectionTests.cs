@@ -160,7 +160,7 @@ public class ConnectionTests
         Assert.Equal(270, plate.eulerAngles.z, 0);
         // then the ring itself, a quarter turn back, starting from where the last drag ended
         h.Run("drag " + S(new Vector3(2.4f, 0.96f, 0)) + " " + S(new Vector3(0.8f, 2.56f, 0)));
-        Assert.Equal(0, Mathf.DeltaAngle(0, plate.eulerAngles.z), 0);
+        Assert.Equal(0, (plate.eulerAngles.z + 180) % 360 - 180, 0);
         h.Run("key Z ctrl");
         Assert.Equal(270, plate.eulerAngles.z, 0);
     }

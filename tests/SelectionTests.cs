@@ -181,7 +181,7 @@ public class SelectionTests
     {
         using var h = Editor("ui DebugButton", "ui BuildTestSceneButton");
         Texture2D map = Find<DebugTool>("DebugPanel").Map;
-        int red = map.GetPixels().Count(c => c.r > 0.3f);
+        int red = Enumerable.Range(0, map.width * map.height).Count(i => map.GetPixel(i % map.width, i / map.width).r > 0.3f);
         Assert.True(red > 0);
         Assert.Equal((red * 4).ToString(), Find<Text>("DebugText").text);
         h.Run("ui BuildTestSceneButton");

@@ -17,11 +17,11 @@ using Xunit;
 
 public class WebTests
 {
-    // the server stand-in in-process on a free port, its records in a temp folder
+    // the server stand-in in-process on a free port
     sealed class StandIn : IDisposable
     {
         public readonly StandInServer.Options Options;
-        public readonly string Url, Dir = Path.Combine(Path.GetTempPath(), "telnotix-server-" + Guid.NewGuid().ToString("N"));
+        public readonly string Url;
         readonly StandInServer.Server server;
 
         public StandIn(params string[] args)
@@ -31,7 +31,7 @@ public class WebTests
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             Url = "http://127.0.0.1:" + port + "/";
-            Options = StandInServer.Options.Parse(new[] { "--port", port.ToString(), "--no-stdin", "--data", Dir }.Concat(args).ToArray(), StandInServer.Server.Now());
+            Options = StandInServer.Options.Parse(new[] { "--port", port.ToString() }.Concat(args).ToArray(), StandInServer.Server.Now());
             server = new StandInServer.Server(Options);
             new Thread(server.Run) { IsBackground = true }.Start();
             for (int i = 0; i < 100 && Get("GetDataState") == null; i++)
@@ -44,14 +44,9 @@ public class WebTests
             catch (AggregateException) { return null; }
         }
 
-        public List<UserLoginData> Log() => File.Exists(Path.Combine(Dir, "log.json"))
-            ? JsonConvert.DeserializeObject<List<UserLoginData>>(File.ReadAllText(Path.Combine(Dir, "log.json"))) : new List<UserLoginData>();
+        public List<UserLoginData> Log() => server.Log();
 
-        public void Dispose()
-        {
-            server.Stop();
-            Directory.Delete(Dir, true);
-        }
+        public void Dispose() => server.Stop();
     }
 
     // frames paced like a player until done (web replies take real time)

@@ -1,33 +1,25 @@
 // Stands in for the program's web server (the endpoints WebInterface, SendData and RenderPic call): a console program on 127.0.0.1.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Threading;
 using Newtonsoft.Json;
 
 namespace StandInServer
 {
     /// <summary>
-    /// Command line: Server [--port N] [--data DIR] [--contest-start UNIX] [--contest-end UNIX]
-    ///                      [--contest-minutes N] [--active] [--no-stdin]
+    /// Command line: Server [--port N] [--contest-start UNIX] [--contest-end UNIX] [--contest-minutes N]
     /// </summary>
     public sealed class Options
     {
         public int Port = 8080;
-        public string DataDir;
         public long ContestStart;
         public long ContestEnd;
-        public bool Active;
-        public bool WatchStdin = true;
 
         public const string Usage =
-            "usage: Server [--port N] [--data DIR] [--contest-start UNIX_SECONDS] [--contest-end UNIX_SECONDS]\n" +
-            "              [--contest-minutes N] [--active] [--no-stdin]\n" +
-            "  defaults: port 8080, accounts/log in memory only, active false,\n" +
-            "            contest start = server start, end = start + 120 minutes";
+            "usage: Server [--port N] [--contest-start UNIX_SECONDS] [--contest-end UNIX_SECONDS] [--contest-minutes N]\n" +
+            "  defaults: port 8080, contest start = server start, end = start + 120 minutes; accounts and log in memory";
 
         public static Options Parse(string[] args, long now)
         {
@@ -44,12 +36,9 @@ namespace StandInServer
                 switch (a)
                 {
                     case "--port": o.Port = int.Parse(Next()); break;
-                    case "--data": o.DataDir = Next(); break;
                     case "--contest-start": start = long.Parse(Next()); break;
                     case "--contest-end": end = long.Parse(Next()); break;
                     case "--contest-minutes": minutes = long.Parse(Next()); break;
-                    case "--active": o.Active = true; break;
-                    case "--no-stdin": o.WatchStdin = false; break;
                     default: throw new ArgumentException("unknown option " + a);
                 }
             }
@@ -76,7 +65,6 @@ namespace StandInServer
         readonly Options options;
         readonly object gate = new object();
         readonly Dictionary<string, UserData> users = new Dictionary<string, UserData>();
-        readonly Dictionary<string, UserInfoData> devices = new Dictionary<string, UserInfoData>();
         readonly List<UserLoginData> log = new List<UserLoginData>();
         readonly Dictionary<string, Job> jobs = new Dictionary<string, Job>();
         readonly Dictionary<string, (Job job, string name)> served = new Dictionary<string, (Job, string)>();
@@ -86,13 +74,12 @@ namespace StandInServer
         public Server(Options options)
         {
             this.options = options;
-            if (options.DataDir != null)
-            {
-                Directory.CreateDirectory(options.DataDir);
-                foreach (var u in Load<List<UserData>>("users.json") ?? new List<UserData>()) users[u._id] = u;
-                foreach (var d in Load<List<UserInfoData>>("devices.json") ?? new List<UserInfoData>()) devices[d._id] = d;
-                log.AddRange(Load<List<UserLoginData>>("log.json") ?? new List<UserLoginData>());
-            }
+        }
+
+        /// <summary>Who came (GetTime) and left (GameEnd), oldest first.</summary>
+        public List<UserLoginData> Log()
+        {
+            lock (gate) return new List<UserLoginData>(log);
         }
 
         public static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
@@ -102,9 +89,8 @@ namespace StandInServer
             listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + options.Port + "/");
             listener.Start();
-            Console.WriteLine("server stand-in listening on http://127.0.0.1:" + options.Port + "/ (contest active=" +
-                options.Active + " start=" + options.ContestStart + " end=" + options.ContestEnd +
-                (options.DataDir != null ? " data=" + Path.GetFullPath(options.DataDir) : "") + ")");
+            Console.WriteLine("server stand-in listening on http://127.0.0.1:" + options.Port + "/ (contest start=" +
+                options.ContestStart + " end=" + options.ContestEnd + ")");
             while (true)
             {
                 HttpListenerContext ctx;
@@ -131,7 +117,7 @@ namespace StandInServer
             try
             {
                 var form = Form.Read(req);
-                lock (gate) note = Route(req.HttpMethod, path, form, req.RemoteEndPoint, out status, out body, ref type);
+                lock (gate) note = Route(req.HttpMethod, path, form, out status, out body, ref type);
             }
             catch (Exception e)
             {
@@ -154,7 +140,7 @@ namespace StandInServer
 
         static byte[] Text(string s) => Encoding.UTF8.GetBytes(s);
 
-        string Route(string method, string path, Form form, IPEndPoint remote, out int status, out byte[] body, ref string type)
+        string Route(string method, string path, Form form, out int status, out byte[] body, ref string type)
         {
             status = 200;
             bool post = method == "POST";
@@ -169,7 +155,7 @@ namespace StandInServer
             }
             switch (path)
             {
-                case "GetTime": return GetTime(form, remote, out body, ref type);
+                case "GetTime": return GetTime(form, out body, ref type);
                 case "GameEnd": return GameEnd(form, out body);
                 case "UserLogin": return UserLogin(form, out body, ref type);
                 case "RegisterUser": return RegisterUser(form, out body, ref type);
@@ -197,29 +183,13 @@ namespace StandInServer
             return "";
         }
 
-        string GetTime(Form form, IPEndPoint remote, out byte[] body, ref string type)
+        string GetTime(Form form, out byte[] body, ref string type)
         {
             string id = form.Text("_id");
-            var info = new UserInfoData
-            {
-                _id = id,
-                devicename = form.Text("devicename"),
-                userhostaddress = remote?.Address.ToString() ?? "",
-                processortype = form.Text("processortype"),
-                systemmemorysize = form.Text("systemmemorysize"),
-                operatingsystem = form.Text("operatingsystem"),
-                graphicsdevicename = form.Text("graphicsdevicename"),
-                graphicsdevicetype = form.Text("graphicsdevicetype"),
-                graphicsmemorysize = form.Text("graphicsmemorysize"),
-            };
-            devices[id] = info;
             log.Add(new UserLoginData { userid = id, type = WebLogType.登录, time = Now() });
-            Save("devices.json", devices.Values.ToList());
-            Save("log.json", log);
             var time = new BlockBoxTimeData
             {
                 _id = id,
-                active = options.Active,
                 starttime = options.ContestStart,
                 endtime = options.ContestEnd,
                 servertime = Now(),
@@ -239,7 +209,6 @@ namespace StandInServer
                 blockinstancecursor = form.Text("blockinstancecursor"),
             };
             log.Add(entry);
-            Save("log.json", log);
             body = Text("0");
             return "device " + entry.userid + " left, cursor " + entry.blockinstancecursor;
         }
@@ -272,7 +241,6 @@ namespace StandInServer
                 featurelist = form.Text("feature").Split(',').Select(f => f.Trim()).Where(f => f.Length > 0).ToList(),
             };
             users[name] = user;
-            Save("users.json", users.Values.ToList());
             body = Text(JsonConvert.SerializeObject(user));
             type = "application/json; charset=utf-8";
             return "new user " + name;
@@ -372,19 +340,6 @@ namespace StandInServer
             return "job " + id + " picture " + pic.Length + " bytes (" + job.Data.state + ")";
         }
 
-        T Load<T>(string file) where T : class
-        {
-            string p = Path.Combine(options.DataDir, file);
-            return File.Exists(p) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(p, Encoding.UTF8)) : null;
-        }
-
-        void Save(string file, object value)
-        {
-            if (options.DataDir == null) return;
-            string p = Path.Combine(options.DataDir, file);
-            File.WriteAllText(p + ".tmp", JsonConvert.SerializeObject(value, Formatting.Indented), new UTF8Encoding(false));
-            File.Move(p + ".tmp", p, true);
-        }
     }
 
     public static class Program
@@ -407,14 +362,6 @@ namespace StandInServer
             }
             var server = new Server(options);
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; server.Stop(); };
-            if (options.WatchStdin && StdinIsReal())
-            {
-                new Thread(() =>
-                {
-                    try { while (Console.In.ReadLine() != null) { } } catch (Exception) { }
-                    server.Stop();
-                }) { IsBackground = true }.Start();
-            }
             try { server.Run(); }
             catch (HttpListenerException e)
             {
@@ -422,17 +369,6 @@ namespace StandInServer
                 return 1;
             }
             return 0;
-        }
-
-        /// <summary>
-        /// A closed stdin or /dev/null (as a background job gets) does not count: only a real stream ends the server.
-        /// </summary>
-        static bool StdinIsReal()
-        {
-            if (!Directory.Exists("/proc/self/fd")) return true;
-            var fd0 = new FileInfo("/proc/self/fd/0");
-            if (!fd0.Exists && fd0.LinkTarget == null) return false;
-            return fd0.LinkTarget != "/dev/null";
         }
     }
 }

@@ -20,7 +20,6 @@ namespace UnityEngine.Events
         List<PersistentCall> Persistent => m_PersistentCalls ??= new List<PersistentCall>();
         internal void AddPersistent(Object target, string method, Object argument = null) => Persistent.Add(new PersistentCall { m_Target = target, m_MethodName = method, m_Argument = argument });
         internal void Add(Delegate d) { if (d != null) Listeners.Add(d); }
-        internal void Remove(Delegate d) { int i = Listeners.LastIndexOf(d); if (i >= 0) Listeners.RemoveAt(i); }
         public void RemoveAllListeners() => Listeners.Clear();
         // persistent calls first (with their object argument if set, else a method taking the event's arguments, else one without), then the runtime listeners
         internal void Raise(Action<Delegate> call, params object[] args)
@@ -50,7 +49,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke() => Raise(d => ((UnityAction)d)());
     }
 
@@ -58,7 +56,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0) => Raise(d => ((UnityAction<T0>)d)(arg0), arg0);
     }
 
@@ -66,7 +63,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) => Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => Remove(call);
         public void Invoke(T0 arg0, T1 arg1) => Raise(d => ((UnityAction<T0, T1>)d)(arg0, arg1), arg0, arg1);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (Debug, Application, Screen, SystemInfo, Random, Gizmos, GUI, attributes): logging to stdout, paths and settings from EngineLoop, facts about this machine.
+// Stand-in for the Unity engine (Debug, Application, Screen, SystemInfo, GUI, attributes): logging to stdout, paths and settings from EngineLoop, facts about this machine.
 using System;
 using System.IO;
 using System.Linq;
@@ -36,12 +36,8 @@ namespace UnityEngine
             if (exception.InnerException != null) sb.Append("\n ---> " + exception.InnerException.GetType().Name + ": " + exception.InnerException.Message);
             Write(sb.ToString());
         }
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
     }
 
     public static class Application
@@ -49,9 +45,6 @@ namespace UnityEngine
         public static string dataPath => EngineLoop.DataPath;
         public static string streamingAssetsPath => EngineLoop.DataPath + "/StreamingAssets";
         public static string productName => EngineLoop.ProductName;
-        public static string version => "1.0";
-        public static bool isPlaying => true;
-        public static void Quit() => EngineLoop.Quit();
     }
 
     public static class Screen
@@ -92,25 +85,9 @@ namespace UnityEngine
         public static int graphicsMemorySize => 0;
     }
 
-    public static class Random
-    {
-        static System.Random s_Rng = new System.Random();
-        public static float value => (float)s_Rng.NextDouble();
-        public static float Range(float min, float max) => min + (float)s_Rng.NextDouble() * (max - min);
-        public static int Range(int min, int max) => max <= min ? min : s_Rng.Next(min, max);
-    }
-
-    public sealed class Gizmos
-    {
-        public static Color color { get; set; } = Color.white;
-        public static void DrawLine(Vector3 from, Vector3 to) { }
-    }
-
     public class GUI
     {
         public static string TextArea(Rect position, string text) => text;
-        public static void Label(Rect position, string text) { }
-        public static bool Button(Rect position, string text) => false;
     }
 
     [AttributeUsage(AttributeTargets.Field)]

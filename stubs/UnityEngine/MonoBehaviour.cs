@@ -36,8 +36,6 @@ namespace UnityEngine
         public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => EngineLoop.CancelInvokes(this, null);
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvokes(this, methodName);
-        public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
     }
 
     internal sealed class MessageTable
@@ -165,7 +163,6 @@ namespace UnityEngine
     {
         internal virtual bool IsDoneNow => true;
         public bool isDone => IsDoneNow;
-        public virtual float progress => isDone ? 1f : 0f;
         internal AsyncOperation() { EngineLoop.s_AsyncOps.Add(this); }
     }
 }

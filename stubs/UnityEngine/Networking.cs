@@ -105,7 +105,6 @@ namespace UnityEngine.Networking
     {
         public UnityWebRequest webRequest { get; internal set; }
         internal override bool IsDoneNow => webRequest.isDone;
-        public override float progress => webRequest.isDone ? 1f : 0.5f;
     }
 
     public class UnityWebRequest : IDisposable

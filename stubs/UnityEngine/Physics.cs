@@ -12,7 +12,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider => m_Collider;
         public Transform transform => m_Collider?.transform;
-        public Rigidbody rigidbody => m_Collider?.attachedRigidbody;
     }
 
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
@@ -195,8 +194,6 @@ namespace UnityEngine
         }
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
             => BoxOverlaps(center, halfExtents, Norm(orientation), layerMask).ToArray();
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-            => BoxOverlaps(center, halfExtents, Norm(orientation), layerMask).Count > 0;
 
         static List<Collider> SphereOverlaps(Vector3 position, float radius, int layerMask)
         {

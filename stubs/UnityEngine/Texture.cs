@@ -62,29 +62,6 @@ namespace UnityEngine
             if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
             m_Pixels[y * m_Width + x] = Fix(color);
         }
-        public Color[] GetPixels() => Array.ConvertAll(m_Pixels, c => (Color)c);
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = GetPixel(x + i, y + j);
-            return r;
-        }
-        public void SetPixels(Color[] colors)
-        {
-            if (colors.Length < m_Pixels.Length) { Debug.LogError("Texture2D.SetPixels: size of data to be filled was larger than the size of data specified"); return; }
-            for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = Fix(colors[i]);
-        }
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-        }
-        public void SetPixels32(Color32[] colors)
-        {
-            if (colors.Length < m_Pixels.Length) { Debug.LogError("Texture2D.SetPixels32: size of data to be filled was larger than the size of data specified"); return; }
-            for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i] = Fix(colors[i]);
-        }
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
         {
             int w = (int)source.width, h = (int)source.height;
