@@ -6,14 +6,16 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: Player [--server URL] [--render-node] [--data DIR] [--start-scene 0|1] [--screen WxH] [SCRIPT|-]\n"
+    const string Usage = "usage: Player [--server URL] [--time-source URL] [--render-node] [--data DIR] [--start-scene 0|1] [--screen WxH] [SCRIPT|-]\n"
         + "  --server  server address (else env TELNOTIX_SERVER, else http://127.0.0.1:8080/)\n"
+        + "  --time-source  time source address (else env TELNOTIX_TIME_SOURCE, else the server address)\n"
         + "  --data    the folder that plays the Unity project folder (default ./TelnoTixData)\n"
         + "  SCRIPT    input lines (default or '-': stdin)";
 
     public static int Main(string[] args)
     {
         string server = Environment.GetEnvironmentVariable("TELNOTIX_SERVER"), data = "TelnoTixData", script = null;
+        string timeSource = Environment.GetEnvironmentVariable("TELNOTIX_TIME_SOURCE");
         bool renderNode = false;
         int scene = 0, width = 1920, height = 1080;
         try
@@ -24,6 +26,7 @@ public static class Program
                 switch (args[i])
                 {
                     case "--server": server = Next(); break;
+                    case "--time-source": timeSource = Next(); break;
                     case "--render-node": renderNode = true; break;
                     case "--data": data = Next(); break;
                     case "--start-scene":
@@ -55,10 +58,10 @@ public static class Program
             return 2;
         }
         Console.OutputEncoding = new UTF8Encoding(false);
-        Scenes.Setup(data, server, renderNode, width, height);
+        Scenes.Setup(data, server, renderNode, width, height, timeSource);
         EngineLoop.LoadSceneNow(scene);
         if (!Scenes.RunUntil(1))
-            Console.WriteLine("scene 1 was not reached");
+            Console.WriteLine("the start screen waits (online): the line `ui StartButton` opens the editor");
         using (TextReader reader = script == null || script == "-" ? Console.In : new StreamReader(script))
             new InputScript(Console.Out).Run(reader);
         EngineLoop.Quit();

@@ -221,7 +221,7 @@ public static partial class Scenes
         Btn("ScreenshotButton", menu, view.ViewScreenshot);
 
         TutorialPanel(floats, menu, parts.transform, bar, partsTab.gameObject);
-        RenderPanel(floats, menu, ColorPicker(floats));
+        RenderPanel(floats, menu, ColorPicker(floats), cam.transform);
         Guide(floats, menu, show, pop);
 
         // 比赛倒计时
@@ -435,12 +435,13 @@ public static partial class Scenes
     }
 
     // 渲染面板（RenderImageUI 按名字找子 Toggle）与 SendData
-    static void RenderPanel(Transform parent, Transform menu, ColorManager picker)
+    static void RenderPanel(Transform parent, Transform menu, ColorManager picker, Transform view)
     {
         GameObject panel = Ui("RenderPanel", parent, false);
         RenderImageUI r = panel.AddComponent<RenderImageUI>();
         Transform rp = panel.transform;
-        r.RenderImageCamera = Go("RenderImageCamera", null, false);
+        // renders what the user looks at: a child of the main camera, at its pose
+        r.RenderImageCamera = Go("RenderImageCamera", view, false);
         r.RenderImageCamera.AddComponent<Camera>();
         r.RenderView = Ui<RawImage>("RenderView", rp);
         r.LightDropdown = Drop("LightDropdown", rp);

@@ -19,8 +19,11 @@ public static partial class Scenes
     [System.Runtime.InteropServices.DllImport("user32.dll")]
     static extern void HostResetWindow();
 
-    // fresh engine state and window, data folder (plays the Unity project folder), server address, scenes
-    public static void Setup(string dataDir, string server, bool renderNode, int width = 1920, int height = 1080)
+    // the time source that WebInterface asks for the contest window (add_goods.php)
+    const string TimeSourceHost = "www.timesource.example";
+
+    // fresh engine state and window, data folder (plays the Unity project folder), server and time source addresses, scenes
+    public static void Setup(string dataDir, string server, bool renderNode, int width = 1920, int height = 1080, string timeSource = null)
     {
         EngineLoop.Reset();
         HostResetWindow();
@@ -31,6 +34,7 @@ public static partial class Scenes
         EngineLoop.SetScreenSize(width, height);
         EngineLoop.SetQualityNames("Fast", "Good", "simple");
         WebInterface.serverURL = (string.IsNullOrEmpty(server) ? "http://127.0.0.1:8080/" : server).TrimEnd('/') + "/";
+        EngineLoop.MapHost(TimeSourceHost, string.IsNullOrEmpty(timeSource) ? WebInterface.serverURL : timeSource);
         Register(renderNode);
     }
 
@@ -43,15 +47,17 @@ public static partial class Scenes
             EngineLoop.RegisterScene(1, "MiddleScene", () => Build(Editor));
     }
 
-    // runs frames, paced like a player, until the scene is loaded (the start screen waits for the server check); then a few more
+    // runs frames, paced like a player, until the scene is loaded, or the start screen's server check is over and it
+    // waits for its Start button (online); then a few more
     public static bool RunUntil(int buildIndex, double seconds = 30)
     {
         Stopwatch clock = Stopwatch.StartNew();
-        while (SceneManager.GetActiveScene().buildIndex != buildIndex && clock.Elapsed.TotalSeconds < seconds)
+        do
         {
             EngineLoop.RunFrame();
             Thread.Sleep(5);
         }
+        while (SceneManager.GetActiveScene().buildIndex != buildIndex && EngineLoop.CoroutinesRunning && clock.Elapsed.TotalSeconds < seconds);
         EngineLoop.RunFrames(5);
         return SceneManager.GetActiveScene().buildIndex == buildIndex;
     }

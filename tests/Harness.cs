@@ -13,10 +13,11 @@ public sealed class Harness : IDisposable
     readonly InputScript input;
     readonly string oldDir = Environment.CurrentDirectory;
 
-    // scene 0 runs the start-up server check first; server null = an address where nothing listens
-    public Harness(int scene = 1, string server = null)
+    // scene 0 runs the start-up server check first; server null = an address where nothing listens;
+    // the time source is the server unless given
+    public Harness(int scene = 1, string server = null, string timeSource = null)
     {
-        Start(server);
+        Start(server, timeSource);
         Environment.CurrentDirectory = DataDir;
         EngineLoop.LogSink = Output.WriteLine;
         input = new InputScript(Output);
@@ -27,7 +28,7 @@ public sealed class Harness : IDisposable
     // a new start of the program: its statics as a new process has them (their initialisers
     // are constants or `new T()`, so the first values, or fresh objects of their type, stand again)
     static List<(FieldInfo field, object value)> initial;
-    void Start(string server)
+    void Start(string server, string timeSource = null)
     {
         if (initial == null)
         {
@@ -43,7 +44,7 @@ public sealed class Harness : IDisposable
         }
         foreach (var (f, v) in initial)
             f.SetValue(null, v == null || v is string || v.GetType().IsValueType ? v : Activator.CreateInstance(v.GetType()));
-        Scenes.Setup(DataDir, server ?? "http://127.0.0.1:9/", false);
+        Scenes.Setup(DataDir, server ?? "http://127.0.0.1:9/", false, timeSource: timeSource);
     }
 
     // the next start on the same data folder

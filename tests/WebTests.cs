@@ -72,20 +72,31 @@ public class WebTests
     static Text UITimeText() => GameObject.Find("UITime").GetComponent<Text>();
 
     [Fact]
-    public void OnlineStartUpTakesTheServersEndTimeAndTheCountdownRunsToIt()
+    public void OnlineStartUpWaitsForStartTakesTheContestTimesAndTheCountdownRunsToThem()
     {
         using var s = new StandIn("--contest-minutes", "4");
         using var h = new Harness(0, s.Url);
-        Assert.True(h.ReachedEditor);
+        // online: the start screen waits for its Start button
+        Assert.False(h.ReachedEditor);
+        Assert.Equal(WorkingType.网络, Global.WorkingMode);
         Assert.Equal(s.Options.ContestEnd, Global.BlockBoxTime.endtime);
         Assert.Equal(s.Options.ContestStart, Global.BlockBoxTime.starttime);
-        // the time source the code asks next is not on this machine: the code's own path, local mode
-        Assert.Equal(WorkingType.本地, Global.WorkingMode);
+        h.Run("ui StartButton", "frames 3");
+        Assert.NotNull(Creator.Instance);
         h.Run("ui ContestButton", "frames 2");
         Assert.True(Global.ContestMode);
         Assert.Matches("^0:0[34]:[0-5][0-9]$", UITimeText().text);
         Assert.Equal(Color.red, UITimeText().color); // 300 s or less left: the warning
         Assert.False(Logged(h, "post"));
+    }
+
+    [Fact]
+    public void WithoutTheTimeSourceTheStartUpOpensTheEditorInLocalMode()
+    {
+        using var s = new StandIn();
+        using var h = new Harness(0, s.Url, "http://127.0.0.1:9/");
+        Assert.True(h.ReachedEditor);
+        Assert.Equal(WorkingType.本地, Global.WorkingMode);
     }
 
     [Fact]
@@ -151,12 +162,12 @@ public class WebTests
         string builds = h.DataDir + "\\Builds\\"; // the code's folder name; on Linux one folder beside the data folder
         try
         {
-            h.Run("ui 3001", "click 1080 515", "ui RenderPanelButton", "ui SizeDropdown 3", "ui LightDropdown 5");
+            // the view turned before the job: the job carries that view's pose
+            h.Run("ui 3001", "click 1080 515", "drag 900 500 1100 650 right", "ui RenderPanelButton", "ui SizeDropdown 3", "ui LightDropdown 5");
             SendData send = UnityEngine.Object.FindObjectOfType<SendData>();
             Assert.StartsWith("Light_5", send.LightPoint.GetChild(send.LightPoint.childCount - 1).name);
-            Transform cam = UnityEngine.Object.FindObjectOfType<RenderImageUI>().RenderImageCamera.transform;
-            cam.position = new Vector3(3, 4, -10);
-            cam.rotation = Quaternion.Euler(30, 45, 0);
+            Transform view = Camera.main.transform;
+            (Vector3 position, Quaternion rotation) = (view.position, view.rotation);
             h.Run("ui RenderButton", "ui RenderButton"); // the second one while the first is pending: refused
             string id = PlayerPrefs.GetString("renderid");
             Assert.Equal(2, Directory.GetFiles(builds).Length);
@@ -167,8 +178,8 @@ public class WebTests
             EngineLoop.LoadSceneNow(1);
             Assert.True(Until(() => s.Get("GetDataState?_id=" + id) == "可以下载"));
             Transform rig = GameObject.Find("CameraRig").transform;
-            Assert.Equal(new Vector3(3, 4, -10), rig.position);
-            Assert.True(Quaternion.Angle(Quaternion.Euler(30, 45, 0), rig.rotation) < 0.01f);
+            Assert.True((position - rig.position).magnitude < 1e-3f);
+            Assert.True(Quaternion.Angle(rotation, rig.rotation) < 0.01f);
             Assert.StartsWith("light_5", GameObject.Find("LightPoint").transform.GetChild(0).name);
             Assert.Single(Creator.Instance.Blocks);
 

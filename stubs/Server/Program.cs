@@ -1,4 +1,5 @@
-// Stands in for the program's web server (the endpoints WebInterface, SendData and RenderPic call): a console program on 127.0.0.1.
+// Stands in for the program's web server (the endpoints WebInterface, SendData and RenderPic call) and its time source
+// (add_goods.php, the contest window): a console program on 127.0.0.1.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -146,7 +147,7 @@ namespace StandInServer
             bool post = method == "POST";
             bool get = method == "GET" || method == "HEAD";
             string[] posts = { "GetTime", "GameEnd", "UpLoadData", "UpLoadPic" };
-            string[] gets = { "UserLogin", "RegisterUser", "GetDataState", "GetNeedRenderData" };
+            string[] gets = { "UserLogin", "RegisterUser", "GetDataState", "GetNeedRenderData", "add_goods.php" };
             if ((posts.Contains(path) && !post) || (gets.Contains(path) && !get))
             {
                 status = 405;
@@ -163,6 +164,7 @@ namespace StandInServer
                 case "GetDataState": return GetDataState(form, out body);
                 case "GetNeedRenderData": return GetNeedRenderData(out body, ref type);
                 case "UpLoadPic": return UpLoadPic(form, out status, out body);
+                case "add_goods.php": return ContestTime(form, out status, out body);
             }
             if (get && path.StartsWith(FilePrefix, StringComparison.Ordinal)
                 && served.TryGetValue(path.Substring(FilePrefix.Length), out var file))
@@ -197,6 +199,16 @@ namespace StandInServer
             body = Text(JsonConvert.SerializeObject(time));
             type = "application/json; charset=utf-8";
             return "device " + id;
+        }
+
+        // the time source: the contest window's start (act=start) or end (act=end), a plain number of Unix seconds
+        string ContestTime(Form form, out int status, out byte[] body)
+        {
+            string act = form.Text("act");
+            long? time = act == "start" ? options.ContestStart : act == "end" ? options.ContestEnd : null;
+            status = time == null ? 400 : 200;
+            body = Text(time?.ToString() ?? "act must be start or end");
+            return "contest " + act;
         }
 
         string GameEnd(Form form, out byte[] body)

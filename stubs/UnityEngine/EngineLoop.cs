@@ -59,6 +59,7 @@ namespace UnityEngine
             RenderTexture.active = null;
             LastPlayedClip = null;
             Resources.ClearCache();
+            Networking.UnityWebRequest.s_HostAddresses.Clear();
         }
 
         public static void RegisterScene(int buildIndex, string name, Action build) => s_Scenes[buildIndex] = (name, build);
@@ -68,6 +69,8 @@ namespace UnityEngine
         public static void SetMouseButton(int button, bool down) { if (button >= 0 && button < 7) Input.s_Mouse[button] = down; }
         public static void SetKey(KeyCode key, bool down) { if (down) Input.s_Keys.Add(key); else Input.s_Keys.Remove(key); }
         public static void SetAxis(string axis, float value) => Input.s_PendingAxes[axis] = value;
+        public static void MapHost(string host, string address) => Networking.UnityWebRequest.s_HostAddresses[host] = address;
+        public static bool CoroutinesRunning => s_Coroutines.Exists(c => !c.m_Done);
         public static void SetScreenSize(int width, int height) { Screen.s_Width = width; Screen.s_Height = height; }
         public static void SetQualityNames(params string[] names) => QualitySettings.s_Names = names;
         public static void AddPersistentListener(UnityEngine.Events.UnityEventBase evt, Object target, string methodName, Object argument = null) => evt.AddPersistent(target, methodName, argument);

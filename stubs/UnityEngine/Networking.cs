@@ -113,6 +113,7 @@ namespace UnityEngine.Networking
         public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbCREATE = "CREATE", kHttpVerbDELETE = "DELETE";
 
         static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+        internal static readonly Dictionary<string, string> s_HostAddresses = new Dictionary<string, string>();
         volatile bool m_Done;
         bool m_Sent;
         CancellationTokenSource m_Cancel;
@@ -169,6 +170,9 @@ namespace UnityEngine.Networking
             {
                 string target = url ?? "";
                 if (!target.Contains("://")) target = "http://" + target;
+                // a host that the host program points at another address (EngineLoop.MapHost): the same path and query there
+                var uri = new Uri(target);
+                if (s_HostAddresses.TryGetValue(uri.Host, out string address)) target = address.TrimEnd('/') + uri.PathAndQuery;
                 using var req = new HttpRequestMessage(new HttpMethod(method ?? kHttpVerbGET), target);
                 if (uploadHandler?.data != null)
                 {
