@@ -222,11 +222,22 @@ public class GuideTests
     }
 
     [Fact]
-    public void ManualIsExportedWithOnePdfPagePerPage()
+    public void PagesMadeBeforeTheFirstSaveGoWithTheModelAndSaveAsCopiesThem()
+    {
+        using var h = Guide("ui TextInput Early", "ui AddTextButton", "ui ExitGuideButton");
+        Assert.True(h.Run("answer " + Path.Combine(h.DataDir, "late.cad"), "ui SaveButton", "ui GuideButton", "frames 2"));
+        Assert.Equal("Early", El(PageElementType.TextBox).GetComponent<Text>().text);
+        Assert.True(h.Run("ui ExitGuideButton", "answer " + Path.Combine(h.DataDir, "copy.cad"), "ui SaveAsButton"));
+        Assert.True(File.Exists(Path.Combine(h.DataDir, "late.guide.json")) && File.Exists(Path.Combine(h.DataDir, "copy.guide.json")));
+    }
+
+    [Fact]
+    public void ManualIsExportedWithOnePdfPagePerPageAlsoAfterACancelledExport()
     {
         using var h = Guide("ui AddArrowButton", "ui AddPageButton", "ui AddPageButton", "ui TextInput Three", "ui AddTextButton");
         string pdf = Path.Combine(h.DataDir, "manual.pdf");
-        Assert.True(h.Run("answer " + pdf, "ui ExportPdfButton", "frames 10"), h.Output.ToString());
+        Assert.True(h.Run("answer cancel", "ui ExportPdfButton", "answer " + pdf, "ui ExportPdfButton", "frames 10"), h.Output.ToString());
+        Assert.DoesNotContain("Exception", h.Output.ToString());
         Assert.Contains("手册导出完成", h.Output.ToString());
         Assert.True(PdfDocument.Over);
         var reader = new PdfReader(pdf);

@@ -35,6 +35,15 @@ public partial class Creator
             zip.Save(path);
         }
         Document.HaveUnsaveChange = false;
+        // 说明书页面随文档到新文件名旁：未保存文档的页面移过去，另存为时复制一份
+        string pages = GuideUI.PagesPath(Global.SaveFilePath), target = GuideUI.PagesPath(path);
+        if (pages != target && File.Exists(pages))
+        {
+            if (string.IsNullOrEmpty(Global.SaveFilePath))
+                File.Move(pages, target, true);
+            else
+                File.Copy(pages, target, true);
+        }
     }
 
     public void Load(string path, Action<bool> onFinish)

@@ -252,9 +252,9 @@ public class GuideUI : MonoBehaviour
     }
 
     //说明书页面文件: 文档旁的 <文档名>.guide.json, 未保存的文档用 dataPath/Guide.json
-    string PagesPath()
+    public static string PagesPath(string document)
     {
-        return string.IsNullOrEmpty(Global.SaveFilePath) ? Application.dataPath + "/Guide.json" : Path.ChangeExtension(Global.SaveFilePath, ".guide.json");
+        return string.IsNullOrEmpty(document) ? Application.dataPath + "/Guide.json" : Path.ChangeExtension(document, ".guide.json");
     }
 
     public void SavePages()
@@ -264,13 +264,13 @@ public class GuideUI : MonoBehaviour
         {
             pages.Add(new Page { Index = i, Elements = Pages[i].ToPageElements(i) });
         }
-        File.WriteAllText(PagesPath(), JsonConvert.SerializeObject(pages, Formatting.Indented));
+        File.WriteAllText(PagesPath(Global.SaveFilePath), JsonConvert.SerializeObject(pages, Formatting.Indented));
     }
 
     public void LoadPages()
     {
         ClearPages();
-        string path = PagesPath();
+        string path = PagesPath(Global.SaveFilePath);
         List<Page> pages = File.Exists(path) ? JsonConvert.DeserializeObject<List<Page>>(File.ReadAllText(path), new PageElementConverter()) : new List<Page>();
         if (pages.Count == 0)
             pages.Add(new Page());

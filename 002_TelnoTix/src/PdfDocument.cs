@@ -79,6 +79,7 @@ public partial class PdfDocument : MonoBehaviour
     {
         RenderTexture tempCamera = new RenderTexture(1240, 1754, 2);
         PdfCamera.targetTexture = tempCamera;
+        Command.GetFilePath -= SavePDF;
         Command.GetFilePath += SavePDF;
         Command.CmdGetFilePath("保存PDF文档", "PDF files(*.pdf)|*.pdf", "pdf");
     }
