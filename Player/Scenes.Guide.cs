@@ -1,5 +1,6 @@
 // The building-instruction editor of scene 1: GuideUI with its step tiles, manual page, element buttons and the PDF export.
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static partial class Scenes
@@ -16,6 +17,7 @@ public static partial class Scenes
         guide.StepRoot = steps.content;
         Toggle tile = Tog("StepTile", steps.content);
         StepUI step = tile.gameObject.AddComponent<StepUI>();
+        tile.gameObject.AddComponent<EventTrigger>();
         step.Img = Ui<RawImage>("Img", tile.transform);
         step.AddPartsBtn = Btn("AddPartsButton", tile.transform).gameObject;
         step.DelStepBtn = Btn("DelStepButton", tile.transform).gameObject;

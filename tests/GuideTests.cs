@@ -120,6 +120,22 @@ public class GuideTests
     }
 
     [Fact]
+    public void RightPressOnAStepTileRendersItsPictureAgain()
+    {
+        using var h = Guide("point StepTile(Clone) down right");
+        Assert.Equal(new[] { "3001", "3001" }, Preview().GetComponentsInChildren<BlockInstance>().Select(b => b.name));
+        Assert.Same(Tiles()[0].Rendertexture, G.Blockshow.GetComponent<Camera>().targetTexture);
+    }
+
+    [Fact]
+    public void ThePartListMakesNoBrickInGuideMode()
+    {
+        using var h = Guide("ui 3003", "click 1080 600", "ui AddPartsButton", "frames 2");
+        Assert.Equal(3, h.Creator.Blocks.Count);
+        Assert.DoesNotContain("Exception", h.Output.ToString());
+    }
+
+    [Fact]
     public void PageGetsTextBrickImagePartsImageArrowAndFrame()
     {
         using var h = Guide("click 1080 530", "ui TextInput Step one", "ui AddTextButton", "ui AddBlockImageButton", "ui AddPartsImageButton",

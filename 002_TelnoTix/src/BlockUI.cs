@@ -97,7 +97,8 @@ public class BlockUI : MonoBehaviour
     void CreateBlock(string id)
     {
         Creator creator = Creator.Instance;
-        if (creator.ShowMode)
+        // 展示模式、说明书模式（只能选择）不新建积木
+        if (creator.ShowMode || Global.GuideMode)
             return;
         if (creator.IsCurrentState<MoveState>())
             creator.CurrentState<MoveState>().Cancel();

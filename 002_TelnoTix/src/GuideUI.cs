@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.EventSystems;
 using Newtonsoft.Json;
 using TelnoTix;
 
@@ -123,6 +124,14 @@ public class GuideUI : MonoBehaviour
         tile.AddPartsBtn.GetComponent<Button>().onClick.AddListener(tile.AddSelectedParts);
         tile.DelStepBtn.GetComponent<Button>().onClick.AddListener(tile.RemoveStep);
         tile.InsertStepBtn.GetComponent<Button>().onClick.AddListener(tile.InsertStep);
+        //右键重新渲染这一步的图
+        var trigger = tile.GetComponent<EventTrigger>();
+        var onPointDown = new EventTrigger.Entry() { eventID = EventTriggerType.PointerDown };
+        onPointDown.callback.AddListener((data) => { tile.OnPointerDownDelegate((PointerEventData)data); });
+        var onPointUp = new EventTrigger.Entry() { eventID = EventTriggerType.PointerUp };
+        onPointUp.callback.AddListener((data) => { tile.OnPointerUpDelegate((PointerEventData)data); });
+        trigger.triggers.Add(onPointDown);
+        trigger.triggers.Add(onPointUp);
         tiles.Add(tile);
         AddRefreshIcon(step.StepID);
         return tile;
