@@ -120,6 +120,17 @@ public class ConnectionTests
     }
 
     [Fact]
+    public void ABrickBeingPlacedDoesNotSnapToItsOwnConnectionPoints()
+    {
+        // the pointer on a far 2x2 where no stud fits: the new plate stays at the pointer, by the brick it would
+        // overlap, and is refused; its own tubes do not carry it off to the camera
+        using var h = new Harness();
+        h.Run("ui 3003", "click 1400 700", "ui 3023", "mouse 1400 700", "frames 2", "click 1400 700");
+        Assert.Equal("state MoveState", State(h));
+        Assert.True((B(h, 1).transform.position - B(h, 0).transform.position).magnitude < 2, Line(h, 1));
+    }
+
+    [Fact]
     public void ConnectedSelectionPicksTheWholeConnectedGroup()
     {
         using var h = new Harness();

@@ -200,10 +200,14 @@ public partial class BlockInstance : MonoBehaviour
         bounding.gameObject.SetActive(show);
     }
 
-    // 移动或旋转中关闭自己的碰撞盒，避免与自身相撞
+    // 移动或旋转中关闭自己的碰撞盒和连接点，避免与自身相撞、吸附到自己的连接点上
     public void SetState(bool moving)
     {
         CollisionBox.enabled = !moving;
+        if (moving)
+            DeactiveAllConnection();
+        else
+            ActiveAllConnection();
     }
 
     public void SetFitState(bool fit)
