@@ -218,7 +218,7 @@ public static partial class Scenes
         view.SkyBoxs = new List<Material> { new Material(Shader.Find("Skybox/Procedural")) { name = "Sky" }, new Material(Shader.Find("Skybox/Procedural")) { name = "Dusk" } };
         view.UI = ui;
         view.GridScript = grid;
-        Btn("ScreenshotButton", menu, view.ViewScreenshot);
+        Btn("ScreenshotButton", viewPanel.transform, view.ViewScreenshot);
 
         TutorialPanel(floats, menu, parts.transform, bar, partsTab.gameObject);
         RenderPanel(floats, menu, ColorPicker(floats), cam.transform);

@@ -295,6 +295,8 @@ public class InterfaceTests
         Vector3 at = Camera.main.transform.position;
         h.Run("key W");
         Assert.NotEqual(at, Camera.main.transform.position);
+        // the screenshot button is on the show-mode panel, which the capture hides
+        Assert.Same(Get<CanvasGroup>("ViewPanel"), Get<Button>("ScreenshotButton").GetComponentInParent<CanvasGroup>());
         h.Run("answer shot.png", "ui ScreenshotButton", "frames 3");
         var shot = new Texture2D(2, 2);
         Assert.True(shot.LoadImage(File.ReadAllBytes(Path.Combine(h.DataDir, "shot.png"))));
