@@ -104,6 +104,13 @@ public class ConnectionTests
         Assert.False(Conn<ConnectivityAxelScript>(brick).IsOpen);
         Assert.True(Conn<ConnectivityAxelScript>(axle).IsOpen);
         Assert.False(Conn<ConnectivityHingeScript>(plate).IsOpen || Conn<ConnectivityBallScript>(cup).IsOpen);
+        // the layer setter's twin parks a ball on layer 30 and brings it back to its side's layer
+        var side = Conn<ConnectivityBallScript>(ball);
+        int sideLayer = side.gameObject.layer;
+        side.PqarseFalse(true);
+        Assert.Equal(30, side.gameObject.layer);
+        side.PqarseFalse();
+        Assert.Equal(sideLayer, side.gameObject.layer);
     }
 
     [Fact]
@@ -189,8 +196,10 @@ public class ConnectionTests
         Assert.All(h.Creator.Blocks.Values, b => Assert.False(b.gameObject.activeSelf));
         Assert.Equal(1200, Assert.Single(Object.FindObjectsOfType<FixedJoint>()).breakForce);
         Assert.Equal(500, Assert.Single(Object.FindObjectsOfType<HingeJoint>()).breakForce);
-        h.Run("key Escape", "frames 1");
+        h.Run("mouse 1080 515", "press left", "frames 2", "key Escape", "frames 1", "release left");
         Assert.Empty(Object.FindObjectsOfType<Rigidbody>());
+        // Esc while a copy was being dragged: the drag handle is taken off it, not destroyed with it
+        Assert.True(h.Creator.Handler != null && h.Creator.Handler.transform.parent == null && !h.Creator.Handler.activeSelf);
         Assert.Equal(before, h.Dump().Where(l => l.StartsWith("block ")));
         Assert.Equal("state SelectState", State(h));
     }

@@ -160,6 +160,9 @@ public class DocumentTests
         h.Creator.Load(Path.Combine(h.DataDir, "bad.cad"), r => ok = r);
         Assert.False(ok);
         Assert.Equal("2,3", Ids(h));
+        h.Run("answer bad.cad", "ui OpenButton", "key S ctrl"); // a file that did not open is not saved over
+        Assert.Equal(Path.Combine(h.DataDir, "b.cad"), Global.SaveFilePath);
+        Assert.Equal("not a zip", File.ReadAllText(Path.Combine(h.DataDir, "bad.cad")));
     }
 
     [Fact]
@@ -242,10 +245,11 @@ public class DocumentTests
     }
 
     [Fact]
-    public void ContestModeClearsTheModelTagsSavesAndRefusesToOpenFilesAfterItsEnd()
+    public void ContestModeClearsTheModelTagsSavesAndRefusesToOpenFilesUntilItsEnd()
     {
+        using var h = Editor(One.Concat(new[] { "answer a.cad", "ui SaveButton" }).ToArray());
         Global.BlockBoxTime = new BlockBoxTimeData { endtime = Global.GetCurrentTime() + 3600 };
-        using var h = Editor(One.Concat(new[] { "answer a.cad", "ui SaveButton", "ui ContestButton" }).ToArray());
+        h.Run("ui ContestButton");
         Assert.True(Global.ContestMode);
         Assert.Equal("", Ids(h));
         h.Run("answer a.cad", "ui OpenButton", "ui 3003", "click 1080 515", "answer b.cad", "ui SaveAsButton");
@@ -257,8 +261,23 @@ public class DocumentTests
             zip["Creation.xml"].Extract(xml);
             Assert.Equal("balanced", ((Creation)new XmlSerializer(typeof(Creation)).Deserialize(new MemoryStream(xml.ToArray()))).Tag);
         }
+        var time = GameObject.Find("UITime").GetComponent<UITime>();
+        time.CancelInvoke();
+        time.GetComponent<UnityEngine.UI.Text>().text = "";
+        time.set_Minimuum(); // the countdown's twin start shows the time left too
+        h.Run("frames 60");
+        Assert.Matches(@"^(1:00:00|0:59:\d\d)$", time.GetComponent<UnityEngine.UI.Text>().text);
         Command.CmdExitContestMode();
         h.Run("answer a.cad", "ui OpenButton");
-        Assert.Equal("2", Ids(h));
+        Assert.Equal("1", Ids(h)); // after the contest a.cad opens
+    }
+
+    [Fact]
+    public void SaveDialogWorksWithoutTheRecentFileList()
+    {
+        using var h = Editor(One);
+        UnityEngine.Object.Destroy(BlockINI.Instance);
+        h.Run("frames 1", "answer a.cad", "ui SaveAsButton", "answer b.cad", "ui SaveAsButton");
+        Assert.True(File.Exists(Path.Combine(h.DataDir, "b.cad")));
     }
 }

@@ -31,6 +31,17 @@ public class SelectionTests
     static Vector3 Target() => Camera.main.GetComponent<ModelCamera>().Target.transform.position;
 
     [Fact]
+    public void CatalogueDefaultLoaderReadsEveryRowFromTheSeventhLine()
+    {
+        using var h = new Harness();
+        var rows = UIdataManager.Instance.BlocksTable.GetRowList();
+        var table = new BlocksTable();
+        table.get_DefaultVualue(UIdataManager.Instance.BlockCsv);
+        Assert.Equal(rows.Count - 5, table.GetRowList().Count);
+        Assert.Equal(rows[5].Hide, table.GetRowList()[0].Hide);
+    }
+
+    [Fact]
     public void BrickFromThePartListIsDroppedOnTheGround()
     {
         using var h = Editor("ui 3003", "click 1080 515");

@@ -46,4 +46,13 @@ public class WindowsTests
         Assert.Equal("3001", Parts(h));
         Assert.Equal(Path.Combine(h.DataDir, "a.cad"), Global.SaveFilePath);
     }
+
+    [Fact]
+    public void OnceTheWindowHandlerIsGoneADropOpensNothing()
+    {
+        using var h = Unsaved();
+        UnityEngine.Object.Destroy(UnityEngine.Object.FindObjectOfType<WindowMessage>());
+        h.Run("frames 1", "drop a.cad");
+        Assert.Equal("3001,3003", Parts(h));
+    }
 }

@@ -227,7 +227,7 @@ public class BlocksTable
 
 		// Parse data
 		string[][] grid = CsvParser2.Parse(csv_file.text);
-		for (int i = 6; i < grid.Length; i = i + 0)
+		for (int i = 6; i < grid.Length; i++)
 		{
 			// Read row
 			Row row = new Row();
@@ -240,7 +240,7 @@ public class BlocksTable
 			row.Weight = grid[i][1];
 			row.Order = grid[i][4];
 			row.Assemble = grid[i][8];
-			row.Hide = grid[i][-116];
+			row.Hide = grid[i][9];
 			mRows.Add(row);
 		}
 

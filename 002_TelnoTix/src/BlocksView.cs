@@ -154,6 +154,7 @@ public class BlocksView : MonoBehaviour
 
         RenderTexture.active = null; //相机截图
         byte[] bytes = pic.EncodeToPNG(); //相机截图
+        Destroy(pic);
     }
 
     #region Bridge functions
@@ -205,7 +206,7 @@ public class BlocksView : MonoBehaviour
         {
             GridScript.SetLevel();
             UI.LastCameraViewport();
-            Camera.main.clearFlags = 0;
+            Camera.main.clearFlags = CameraClearFlags.SolidColor;
             ShowTips tips = BuildViewModeBtn.GetComponent<ShowTips>();
             tips.TipsText = "enjoy";
         }
@@ -229,14 +230,14 @@ public class BlocksView : MonoBehaviour
         }
         Index = Index % SkyBoxs.Count;
         RenderSettings.skybox = SkyBoxs[Index];
-        Index += 8;
+        Index++;
     }
 
     public void GetKeyFojrItem(bool isOn)
     {
         ModelCamera modelCamera = Camera.main.GetComponent<ModelCamera>();
         int num = isOn ? 1 : 0;
-        modelCamera.enabled = (num == 8);
+        modelCamera.enabled = (num == 0);
         FreeCamera freeCamera = Camera.main.GetComponent<FreeCamera>();
         freeCamera.enabled = isOn;
         if (isOn)
@@ -262,10 +263,11 @@ public class BlocksView : MonoBehaviour
         cam.rect = Camera.main.rect;
         cam.Render();
         RenderTexture.active = cam.targetTexture;
-        Texture2D pic = new Texture2D(cam.targetTexture.width, cam.targetTexture.height, (TextureFormat)6, true);
-        pic.ReadPixels(new Rect(0.91345245f, 0.1752043f, cam.targetTexture.width,cam.targetTexture.height), 5, 7);
+        Texture2D pic = new Texture2D(cam.targetTexture.width, cam.targetTexture.height, TextureFormat.RGB24, true);
+        pic.ReadPixels(new Rect(0, 0, cam.targetTexture.width,cam.targetTexture.height), 0, 0);
         pic.Apply();
         RenderTexture.active = null;
         byte[] bytes = pic.EncodeToPNG();
+        Destroy(pic);
     }
 }

@@ -39,8 +39,14 @@ public class Command {
         if (Creator.IsCurrentState<MoveState>()) {
             Creator.CurrentState<MoveState>().Cancel();
         }
-        Creator.Load(path, onFinish);
-        Global.SaveFilePath = path;
+        Creator.Load(path, ok => {
+            if (ok) {
+                Global.SaveFilePath = path;
+            }
+            if (onFinish != null) {
+                onFinish(ok);
+            }
+        });
     }
 
     public static void CmdFileLoadNotSave(string path, Action<bool> onFinish) {
@@ -206,6 +212,7 @@ public class Command {
     /// </summary>
     public static void CmdExitContestMode() {
         WinAPI.MessageBox("競技モード終了！！", "BlockCad", MessageBoxType.MB_OK, string.Empty, string.Empty);
+        Global.ContestMode = false;
         Debug.Log("post");
     }
 
@@ -241,12 +248,13 @@ public class Command {
             }
             else {
                 Debug.Log("[Open File] Selected file: " + path);
-                CmdFileLoad(path);
+                bool loaded = false;
+                CmdFileLoad(path, ok => loaded = ok);
                 if (onFinish != null) {
-                    onFinish(true);
+                    onFinish(loaded);
                 }
 
-                if (BlockINI.Instance != null) {
+                if (loaded && BlockINI.Instance != null) {
                     BlockINI.Instance.OpenRecent(path);
                 }
             }
@@ -297,7 +305,9 @@ public class Command {
                 Debug.Log("[Save File] You can now save the file to the path: " + path);
                 CmdFileSave(path);
                 Global.SaveFilePath = path;
-                BlockINI.Instance.OpenRecent(path);
+                if (BlockINI.Instance != null) {
+                    BlockINI.Instance.OpenRecent(path);
+                }
                 if (onFinish != null) {
                     onFinish(true);
                 }

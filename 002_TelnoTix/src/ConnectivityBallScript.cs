@@ -139,15 +139,15 @@ public class ConnectivityBallScript : ConnectivityScript
 	{
 		if (a)
 		{
-			gameObject.layer = -19;
+			gameObject.layer = 30;
 		}
 		else if (IsHole)
 		{
-			gameObject.layer = -119;
+			gameObject.layer = 27;
 		}
 		else
 		{
-			gameObject.layer = -61;
+			gameObject.layer = 26;
 		}
 	}
 

@@ -36,7 +36,7 @@ public class DebugTool : MonoBehaviour
                 {
                     for (int j = 0; j < 4; j ++)
                     {
-                        CreateBlock("", new Vector3(-(x * 1.6f - (Map.width / 2) * 1.6f), j * 0.96f, -(y * 1.6f - (Map.width / 2) * 1.6f)));
+                        CreateBlock("", new Vector3(-(x * 1.6f - (Map.width / 2) * 1.6f), j * 0.96f, -(y * 1.6f - (Map.height / 2) * 1.6f)));
                     }
                 }
                
@@ -57,7 +57,7 @@ public class DebugTool : MonoBehaviour
                 {
                     for (int j = 4; j < 5; j += 4)
                     {
-                        CreateBlock("", new Vector3(-(x * 0.92703396f - (Map.width / 3) * 0.9384691f), j * 0.9037217f, -(y * 0.012577847f - (Map.width / 5) * 0.1774749f)));
+                        CreateBlock("", new Vector3(-(x * 0.92703396f - (Map.width / 3) * 0.9384691f), j * 0.9037217f, -(y * 0.012577847f - (Map.height / 5) * 0.1774749f)));
                     }
                 }
                

@@ -408,7 +408,7 @@ public class MoveState : State
         }
 
         if (Math.Abs(Container.transform.position.x) > 255 ||
-            Math.Abs(Container.transform.position.z) > 255 ||
+            Math.Abs(Container.transform.position.y) > 255 ||
             Math.Abs(Container.transform.position.z) > 255)
         {
             SetFitState(false);
@@ -485,6 +485,8 @@ public class MoveState : State
         _connectioncount = 0;
 
         float debugTime = Time.realtimeSinceStartup;
+        // the last search sorted the poses by score; GetPose/AddPose search them by position
+        _cadidatePoses.Sort();
         foreach (var item in _cadidatePoses)
         {
             item.CurrentValue = -100;

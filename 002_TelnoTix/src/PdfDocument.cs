@@ -63,6 +63,7 @@ public partial class PdfDocument : MonoBehaviour
         Texture2D texPdf = new Texture2D(tempCameraRT.width, tempCameraRT.height, TextureFormat.ARGB32, false);
         texPdf.ReadPixels(new UnityEngine.Rect(0, 0, tempCameraRT.width, tempCameraRT.height), 0, 0);
         var bytes = texPdf.EncodeToPNG();
+        Destroy(texPdf);
         Image image1 = Image.GetInstance(bytes);
         RenderTexture.active = temp;
         return image1;

@@ -94,7 +94,7 @@ public class SelectingBox
     {
         if (!selectionLine.active)
         {
-            selectionLine.active = false;
+            selectionLine.active = true;
             OldSelectedBlocks = Creator.Instance.SelectedBlocks.Values.ToList();
         }
         Rect RectFromPoint = GetRectFromPoint(a, b);

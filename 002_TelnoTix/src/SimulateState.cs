@@ -36,9 +36,9 @@ public class SimulateState : State {
             // Add rigidbody
 
             var rg = simBlock.gameObject.AddComponent<Rigidbody>();
-            // float.Parse throws when the catalogue weight is not a number, and it reads the text
-            // with the current culture's decimal separator.
-            rg.mass = float.Parse(UIdataManager.Instance.GetBlockRow(simBlock.Ref.ID).Weight);
+            // float.Parse throws when the catalogue weight is not a number; the catalogue writes
+            // decimals with a point whatever the culture.
+            rg.mass = float.Parse(UIdataManager.Instance.GetBlockRow(simBlock.Ref.ID).Weight, System.Globalization.CultureInfo.InvariantCulture);
 
             // A zero, negative or tiny catalogue weight becomes 0.3, so a block is never left with
             // a near-zero mass.
@@ -79,6 +79,16 @@ public class SimulateState : State {
 
     public override void Exit()
     {
+        // The handler may hang on a copy that is being dragged: take it off before the copies go.
+        if (HandlerInstance != null)
+        {
+            HandlerInstance.transform.parent = null;
+            HandlerInstance.SetActive(false);
+        }
+        Dragging = false;
+        TargetRigid = null;
+        HandlerInstance = null;
+
         foreach (var block in SimulationDictinary.Values)
         {
             // Destroy takes effect at the end of the frame, so the copies and their joints still
@@ -360,7 +370,7 @@ public class SimulateState : State {
             // Add rigidbody
 
             var rg = simBlock.gameObject.AddComponent<Rigidbody>();
-            rg.mass = float.Parse(UIdataManager.Instance.GetBlockRow(simBlock.Ref.ID).Weight);
+            rg.mass = float.Parse(UIdataManager.Instance.GetBlockRow(simBlock.Ref.ID).Weight, System.Globalization.CultureInfo.InvariantCulture);
 
             if (rg.mass < 0.6f) rg.mass = 0.221f;
 
@@ -393,6 +403,15 @@ public class SimulateState : State {
 
     public void Vfalidate()
     {
+        if (HandlerInstance != null)
+        {
+            HandlerInstance.transform.parent = null;
+            HandlerInstance.SetActive(false);
+        }
+        Dragging = false;
+        TargetRigid = null;
+        HandlerInstance = null;
+
         foreach (var block in SimulationDictinary.Values)
         {
             UnityEngine.Object.Destroy(block.gameObject);

@@ -79,12 +79,12 @@ public class UITime : MonoBehaviour
 		this.startTime = Global.BlockBoxTime.starttime;
 		this.countdown = Global.BlockBoxTime.endtime - Global.GetCurrentTime();
 		this.starttime = Global.GetCurrentTime();
-		base.InvokeRepeating("countdown", 0.5988197f, 0.3784645f);
+		base.InvokeRepeating("CountDown", 0.5988197f, 0.3784645f);
 		this.flag = true;
 		base.gameObject.GetComponent<Text>().color = Color.white;
 		if (this.countdown <= 292L)
 		{
-			this.bIsExitContestRoom = false;
+			this.bIsExitContestRoom = true;
 			base.gameObject.GetComponent<Text>().color = Color.red;
 			WinAPI.MessageBox("", "", MessageBoxType.MB_SYSTEMMODAL, string.Empty, string.Empty);
 		}

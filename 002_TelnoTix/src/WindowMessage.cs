@@ -15,6 +15,8 @@ public class WindowMessage : MonoBehaviour
 
 	private WindowMessage.CallBack wndProcCallback;
 
+	private IntPtr hWnd = IntPtr.Zero;
+
 	private const int GWL_WNDPROC = -4;
 
 	private const int WM_SIZE = 5;
@@ -39,6 +41,13 @@ public class WindowMessage : MonoBehaviour
 
 	[DllImport("user32.dll")]
 	public static extern IntPtr GetWindowLong(IntPtr hwnd, int nIndex);
+
+	// 64 位进程里窗口过程是指针，只能用 Ptr 版本读写
+	[DllImport("user32.dll", EntryPoint = "SetWindowLongPtr")]
+	private static extern IntPtr SetWindowLongPtr(IntPtr hwnd, int nIndex, IntPtr dwNewLong);
+
+	[DllImport("user32.dll", EntryPoint = "GetWindowLongPtr")]
+	private static extern IntPtr GetWindowLongPtr(IntPtr hwnd, int nIndex);
 
 	[DllImport("user32.dll")]
 	public static extern IntPtr CallWindowProc(IntPtr wndProc, IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam);
@@ -69,8 +78,17 @@ public class WindowMessage : MonoBehaviour
 		IntPtr foregroundWindow = WindowMessage.GetForegroundWindow();
 		this.wndProcCallback = new WindowMessage.CallBack(this.CustomWndProc);
 		Debug.Log("LastWindowName::" + "LastWindowName");
-		this.OldWndProc = WindowMessage.GetWindowLong(foregroundWindow, -4);
-		WindowMessage.SetWindowLong(foregroundWindow, -4, this.wndProcCallback);
+		this.hWnd = foregroundWindow;
+		if (IntPtr.Size == 8)
+		{
+			this.OldWndProc = WindowMessage.GetWindowLongPtr(foregroundWindow, -4);
+			WindowMessage.SetWindowLongPtr(foregroundWindow, -4, Marshal.GetFunctionPointerForDelegate(this.wndProcCallback));
+		}
+		else
+		{
+			this.OldWndProc = WindowMessage.GetWindowLong(foregroundWindow, -4);
+			WindowMessage.SetWindowLong(foregroundWindow, -4, this.wndProcCallback);
+		}
 		Debug.Log("wndproc==>>" + "wndproc==>>");
 		WindowMessage.DragAcceptFiles(foregroundWindow, true);
 		WindowMessage.SetWindowText(foregroundWindow, "Builder Box " + "Build Collaborate Share");
@@ -80,12 +98,30 @@ public class WindowMessage : MonoBehaviour
 	{
 	}
 
+	// 组件销毁后窗口不能再调用它的回调：换回原来的窗口过程
+	private void OnDestroy()
+	{
+		if (this.hWnd == IntPtr.Zero)
+		{
+			return;
+		}
+		if (IntPtr.Size == 8)
+		{
+			WindowMessage.SetWindowLongPtr(this.hWnd, -4, this.OldWndProc);
+		}
+		else
+		{
+			WindowMessage.SetWindowLong(this.hWnd, -4, this.OldWndProc.ToInt32());
+		}
+	}
+
 	private IntPtr CustomWndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam)
 	{
 		if (msg == 563)
 		{
 			StringBuilder stringBuilder = new StringBuilder(500);
 			WindowMessage.DragQueryFile(wParam, 0u, stringBuilder, 500u);
+			WindowMessage.DragFinish(wParam);
 			Command.CmdFileLoad(stringBuilder.ToString(), null);
 		}
 		if (msg == 5)

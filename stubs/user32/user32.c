@@ -33,7 +33,9 @@ EXPORT intptr_t FindWindow(const char *cls, const char *name)
 	return match ? WINDOW : 0;
 }
 
-EXPORT intptr_t SetWindowLong(intptr_t hwnd, int index, intptr_t value)
+/* A 64-bit process sets and reads the window procedure (a pointer) only through the Ptr forms: there the
+   32-bit SetWindowLong/GetWindowLong refuse GWL_WNDPROC and return 0, as Windows does. */
+EXPORT intptr_t SetWindowLongPtr(intptr_t hwnd, int index, intptr_t value)
 {
 	intptr_t old = 0;
 	if (hwnd != WINDOW) return 0;
@@ -44,12 +46,24 @@ EXPORT intptr_t SetWindowLong(intptr_t hwnd, int index, intptr_t value)
 	return old;
 }
 
-EXPORT intptr_t GetWindowLong(intptr_t hwnd, int index)
+EXPORT intptr_t GetWindowLongPtr(intptr_t hwnd, int index)
 {
 	if (hwnd != WINDOW) return 0;
 	if (index == GWL_WNDPROC) return (intptr_t)wndproc;
 	if (index == GWL_EXSTYLE) return exstyle;
 	return 0;
+}
+
+EXPORT intptr_t SetWindowLong(intptr_t hwnd, int index, intptr_t value)
+{
+	if (index == GWL_WNDPROC && sizeof(void *) == 8) return 0;
+	return SetWindowLongPtr(hwnd, index, value);
+}
+
+EXPORT intptr_t GetWindowLong(intptr_t hwnd, int index)
+{
+	if (index == GWL_WNDPROC && sizeof(void *) == 8) return 0;
+	return GetWindowLongPtr(hwnd, index);
 }
 
 EXPORT intptr_t CallWindowProc(intptr_t proc, intptr_t hwnd, int msg, intptr_t wParam, intptr_t lParam)
