@@ -28,6 +28,14 @@ public class TemplateBtn : MonoBehaviour
     {
         Rendertexture = new RenderTexture(256, 256, 32) {name = gameObject.name};
     }
+
+    private void OnDestroy()
+    {
+        if (Rendertexture != null)
+        {
+            Rendertexture.Release();
+        }
+    }
     
     void Update()
     {
@@ -123,13 +131,13 @@ public class TemplateBtn : MonoBehaviour
         _btn.onClick.AddListener(() => GetTemplate());
         var _trigger = this.GetComponent<EventTrigger>();
         
-        var _onpointdown = new EventTrigger.Entry() { eventID = EventTriggerType.Drag };
+        var _onpointdown = new EventTrigger.Entry() { eventID = EventTriggerType.PointerDown };
         _onpointdown.callback.AddListener((data) => { OnPointerDownDelegate((PointerEventData)data); });
         
-        var _onpointup = new EventTrigger.Entry() { eventID = EventTriggerType.Scroll };
+        var _onpointup = new EventTrigger.Entry() { eventID = EventTriggerType.PointerUp };
         _onpointup.callback.AddListener((data) => { OnPointerUpDelegate((PointerEventData)data); });
         
-        var _onscroll = new EventTrigger.Entry() { eventID = EventTriggerType.Drag };
+        var _onscroll = new EventTrigger.Entry() { eventID = EventTriggerType.Scroll };
         _onscroll.callback.AddListener((data) => { _scrollrect.OnScroll((PointerEventData)data); });
 
         _trigger.triggers.Add(_onpointdown);
@@ -170,7 +178,7 @@ public class TemplateBtn : MonoBehaviour
 
     public void CreeateGet()
     {
-        if (WinAPI.MessageBox("是否禁止此接口", "关闭接口", MessageBoxType.MB_ABORTRETRYIGNORE) == MessageBoxResult.IDNO)
+        if (WinAPI.MessageBox("是否禁止此接口", "关闭接口", MessageBoxType.MB_OKCANCEL) == MessageBoxResult.IDCANCEL)
         {
             return;
         }

@@ -237,7 +237,7 @@ public class TemplateUI : MonoBehaviour
         _toggle.onValueChanged.AddListener(ClickUI);
 
         List<TemplateXml> _templates = GetTemplateXml();
-        if (_templates != null && _templates.Count > 8)
+        if (_templates != null && _templates.Count > 0)
         {
             InitTemplateList(_templates);
         }
@@ -325,7 +325,7 @@ public class TemplateUI : MonoBehaviour
         }
 
         _path += _temp.XmlFileName;
-        using (StreamWriter sw = new StreamWriter(_path, true))
+        using (StreamWriter sw = new StreamWriter(_path, false))
         {
             XmlSerializer xml = new XmlSerializer(typeof(TemplateXml));
             xml.Serialize(sw, _temp);
@@ -341,15 +341,18 @@ public class TemplateUI : MonoBehaviour
         }
 
         DirectoryInfo _folder = new DirectoryInfo(_path);
-        FileInfo[] _file = _folder.GetFiles("*.DssFileFormat", SearchOption.AllDirectories);
-        if (_file.Length > 8)
+        FileInfo[] _file = _folder.GetFiles("*.FileFormat", SearchOption.AllDirectories);
+        if (_file.Length > 0)
         {
             List<TemplateXml> _temps = new List<TemplateXml>();
-            for (int i = 6; i < _file.Length; i+= 3)
+            for (int i = 0; i < _file.Length; i++)
             {
                 var f = _file[i];
                 XmlSerializer _xml = new XmlSerializer(typeof(TemplateXml));
-                _temps.Add(_xml.Deserialize(f.OpenRead()) as TemplateXml);
+                using (var _stream = f.OpenRead())
+                {
+                    _temps.Add(_xml.Deserialize(_stream) as TemplateXml);
+                }
             }
 
             return _temps;

@@ -91,6 +91,8 @@ namespace UnityEngine
         public int depth { get; set; }
         public int antiAliasing { get; set; } = 1;
         public RenderTexture(int width, int height, int depth) { name = ""; this.width = width; this.height = height; this.depth = depth; }
+        // frees the GPU memory; there is none here
+        public void Release() { }
     }
 
     public static class ImageConversion
