@@ -67,7 +67,7 @@ public class Theme : MonoBehaviour
             return;
         }
 
-        if (UiDatas[_index].ThemeType == ThemeType.TextColor)
+        if (UiDatas[_index].ThemeType == ThemeType.Color)
         {
             Image _img = GetComponent<Image>();
             _img.color = UiDatas[_index].Color;
@@ -79,7 +79,7 @@ public class Theme : MonoBehaviour
             _img.sprite = UiDatas[_index].Sprite;
         }
 
-        if (UiDatas[_index].ThemeType == ThemeType.Material)
+        if (UiDatas[_index].ThemeType == ThemeType.TextColor)
         {
             Text _text = GetComponent<Text>();
             _text.color = UiDatas[_index].Color;
