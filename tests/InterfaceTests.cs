@@ -303,6 +303,17 @@ public class InterfaceTests
     }
 
     [Fact]
+    public void ColourPanelClearsEveryListBeforeBuilding()
+    {
+        using var h = new Harness();
+        ColorTool tool = Get<ColorTool>("PaintColorTool");
+        new GameObject("Placeholder").transform.SetParent(tool.Matallic.transform);
+        typeof(ColorTool).GetMethod("Start", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(tool, null);
+        h.Run("frames 1");
+        Assert.Equal(new[] { "131" }, tool.Matallic.transform.Cast<Transform>().Select(t => t.name));
+    }
+
+    [Fact]
     public void TagIsEditedSavedAndShownInTheListAndStatusBar()
     {
         using var h = new Harness();

@@ -28,14 +28,18 @@ public class ColorTool : MonoBehaviour
 
     void Start()
     {
-        // Editor placeholders are removed before building; Matallic is not cleared, so any
-        // children it already holds stay alongside the new buttons.
+        // Editor placeholders are removed from all three containers before building.
         foreach (Transform go in Solid.transform)     // solidline
         {
             Destroy(go.gameObject);
         }
 
         foreach (Transform go in Transparent.transform)     // Transparent
+        {
+            Destroy(go.gameObject);
+        }
+
+        foreach (Transform go in Matallic.transform)     // Metallic
         {
             Destroy(go.gameObject);
         }
