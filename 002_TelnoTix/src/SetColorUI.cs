@@ -82,6 +82,7 @@ public class SetColorUI : MonoBehaviour
         Camera.main.backgroundColor = _color;
         string temp = BlockINI.ColorToHex(_color);
         BlockINI.Instance.SetValue("BackgroudColor", "Color", temp);
+        SetRGB(_color.r, _color.g, _color.b);
         colorManager.DelegateSetColor -= SetColor;
     }
 }

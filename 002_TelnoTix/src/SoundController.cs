@@ -166,7 +166,7 @@ public class SoundController : MonoBehaviour
         {
             return;
         }
-        this.Controller.PlayOneShot(this.PopUp);
+        this.Controller.PlayOneShot(this.SwitchList);
     }
 
     /// <summary>
@@ -178,7 +178,7 @@ public class SoundController : MonoBehaviour
         {
             return;
         }
-        this.Controller.PlayOneShot(PopUp);
+        this.Controller.PlayOneShot(SwitchTool);
     }
 
     public enum Sound { Drop, MouseClick, PickUp, Scroll, Pause, Del, Link, PopUp, PutDownNoLink, SaveOver, SelectBox, SwitchList, SwitchTool }

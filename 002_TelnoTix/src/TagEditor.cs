@@ -62,6 +62,7 @@ public class TagEditor : MonoBehaviour
         catch (Exception e)
         {
             Debug.Log(e.Message);
+            throw;
         }
     }
 
