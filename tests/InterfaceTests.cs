@@ -82,6 +82,18 @@ public class InterfaceTests
         h.Run("ui SettingsButton", "ui ThemeDropdown Dark");
         Near(new Color(0.2f, 0.2f, 0.22f), Get<Image>("ToolBar").color);
         Assert.Equal(1, PlayerPrefs.GetInt("myTheme"));
+        // the copy LoadLevdel: a colour entry recolours the image, a text colour the text, a material sets the sprite
+        Get<Image>("ToolBar").color = Color.white;
+        Get<Theme>("ToolBar").LoadLevdel();
+        Near(new Color(0.2f, 0.2f, 0.22f), Get<Image>("ToolBar").color);
+        Theme text = Go("Information").AddComponent<Theme>();
+        text.UiDatas.AddRange(new[] { new UIdata(), new UIdata { ThemeType = ThemeType.TextColor, Color = Color.red } });
+        text.LoadLevdel();
+        Near(Color.red, Get<Text>("Information").color);
+        Sprite sprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+        Get<Theme>("MenuBar").UiDatas[1] = new UIdata { ThemeType = ThemeType.Material, Sprite = sprite };
+        Get<Theme>("MenuBar").LoadLevdel();
+        Assert.Same(sprite, Get<Image>("MenuBar").sprite);
     }
 
     [Fact]
@@ -239,6 +251,14 @@ public class InterfaceTests
         Assert.Same(entry.Rendertexture, Get<Camera>("BlockShow").targetTexture);
         Assert.Equal(2, Go("BlockShowTarget").GetComponentsInChildren<BlockInstance>().Length);
         h.Run("point TempUI down right", "point TempUI up right");
+        // the copy iGetCameraEvent binds press and release as InitTemplateBtn does
+        entry.GetComponent<EventTrigger>().triggers.Clear();
+        entry.iGetCameraEvent(Get<ScrollRect>("TemplateList"));
+        var rotating = typeof(BlockShow).GetField("IsRotate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        h.Run("point TempUI down right");
+        Assert.True((bool)rotating.GetValue(entry.Blockshow));
+        h.Run("point TempUI up right");
+        Assert.False((bool)rotating.GetValue(entry.Blockshow));
         h.Run("ui TempUI", "click 900 400");
         Assert.Equal(new[] { "3001", "3003" }, h.Creator.Blocks.Values.Select(b => b.Ref.ID).OrderBy(s => s));
         h.Run("msgbox cancel", "ui DeleteTemplateButton");
@@ -261,6 +281,36 @@ public class InterfaceTests
         h.Run("frames 1");
         Assert.Equal(keep, Path.GetFileName(Files(h).Single()));
         Assert.Equal(entries[0], Entries().Single());
+        // the copy CreeateGet asks too, and keeps the template on cancel
+        h.Run("msgbox cancel");
+        entries[0].GetComponent<TemplateBtn>().CreeateGet();
+        Assert.Single(Files(h));
+        h.Run("msgbox ok");
+        entries[0].GetComponent<TemplateBtn>().CreeateGet();
+        Assert.Empty(Files(h));
+    }
+
+    [Fact]
+    public void TemplateCopiesRewriteTheFileAndReadAndListEveryTemplate()
+    {
+        using var h = new Harness();
+        h.Run("ui 3001", "click 1080 515", "ui SaveTemplateButton");
+        TemplateUI ui = Get<TemplateUI>("TemplateTab");
+        ui.get_ConstructkorHandling(Entries().Single().GetComponent<TemplateBtn>().Date);
+        Assert.Equal("3001", ui.ToCharAsUnickode().Single().Template.Blocks.Single().BlockId);
+        typeof(TemplateUI).GetMethod("ParseNumberuNaN", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ui, null);
+        Assert.Equal(2, Entries().Length);
+    }
+
+    [Fact]
+    public void ColourPanelClearsEveryListBeforeBuilding()
+    {
+        using var h = new Harness();
+        ColorTool tool = Get<ColorTool>("PaintColorTool");
+        new GameObject("Placeholder").transform.SetParent(tool.Matallic.transform);
+        typeof(ColorTool).GetMethod("Start", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(tool, null);
+        h.Run("frames 1");
+        Assert.Equal(new[] { "131" }, tool.Matallic.transform.Cast<Transform>().Select(t => t.name));
     }
 
     [Fact]
