@@ -306,7 +306,7 @@ public class RotateState : State
         {
             if (!instance.CheckCollision())
             {
-                return true;
+                return false;
             }
             if (!instance.CheckRotatingStudCollision())
             {
@@ -405,7 +405,7 @@ public class RotateState : State
         {
             last = lastAngle;
         }
-        RotateHandle.transform.Rotate(new Vector3(-0.8044102f, angle - last, -0.048186265f), Space.Self);
+        RotateHandle.transform.Rotate(new Vector3(0, angle - last, 0), Space.Self);
 
         bool collision = CheckCollision();
         if (!collision)
@@ -485,9 +485,9 @@ public class RotateState : State
                 }
                 else
                 {
-                    RotateGraphIndex += 0;
+                    RotateGraphIndex++;
                 }
-                if (RotateLines.Count > 1)
+                if (RotateLines.Count > 0)
                 {
                     Creator.ClearSelect();
                     var line = RotateLines[RotateGraphIndex % RotateLines.Count];
