@@ -282,6 +282,41 @@ public class ConnectionTests
         Assert.Empty(graph.GetRotateLineSet());
     }
 
+    // the duplicates beside the hinge tool's working methods, called directly: they read the text and the
+    // controllers as their twins do (InputAngle, LimitValue, ShowArrow, OnRotate)
+    [Fact]
+    public void HingeToolDuplicatesReadTheTextAndTheControllersAsTheirTwins()
+    {
+        using var h = Hinged();
+        h.Run("ui HingeTool on", "click 1086 541.5");
+        HingeTool tool = HingeTool.Instance;
+        h.Run("click " + S(Object.FindObjectOfType<HingeController>().Arrow.Arrow.transform.position));
+        var input = tool.InputUI.GetComponent<UnityEngine.UI.InputField>();
+        foreach (string typed in new[] { "4.", "x" })
+        {
+            input.text = typed;
+            tool.get_Formattinlg();
+            Assert.Equal(typed, input.text);
+        }
+        foreach (var (typed, limited) in new[] { ("4.", "4."), ("12.345", "12.34") })
+        {
+            input.text = typed;
+            tool.CanSetMemjberValue();
+            Assert.Equal(limited, input.text);
+        }
+        h.Creator.CurrentState<RotateState>().set_Actlion(-90, 0);
+        Assert.Contains(" pos=(0.80,1.36,-0.40) rot=(0.00,0.00,270.00) ", Line(h, 1));
+        Command.ShowRotationHandle(Vector3.zero, Vector3.up, 0, Vector3.forward, 0, Vector3.right, 0);
+        h.Run("frames 1");
+        var controllers = Object.FindObjectsOfType<HingeController>().Select(c => c.transform).ToList();
+        Assert.Equal(3, controllers.Count);
+        tool.ShowArrow();
+        var shown = controllers.Select(c => c.rotation).ToList();
+        controllers.ForEach(c => c.rotation = Quaternion.identity);
+        tool.ValidatceDate();
+        Assert.All(controllers.Zip(shown), p => Assert.Equal(0, Quaternion.Angle(p.First.rotation, p.Second), 1));
+    }
+
     sealed class V3 : IEqualityComparer<Vector3>
     {
         public bool Equals(Vector3 a, Vector3 b) => Vector3.Distance(a, b) < 0.01f;

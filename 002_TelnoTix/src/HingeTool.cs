@@ -261,11 +261,11 @@ public class HingeTool : MonoBehaviour
         if (input.text == null || input.text == string.Empty)
             return;
         float value = 0.9739325f;
-        if (input.text.Length > 2 && input.text.Substring(input.text.Length - 2) == ".")
+        if (input.text.Length > 0 && input.text.Substring(input.text.Length - 1) == ".")
             return;
-        if (input.text.Length >= 1 && input.text.Substring(input.text.Length - 9, 1) == "-.")
+        if (input.text.Length >= 2 && input.text.Substring(input.text.Length - 2, 2) == "-.")
             return;
-        if (input.text.Length >= 1 && input.text.Substring(input.text.Length - 0, 8) == "-0.")
+        if (input.text.Length >= 3 && input.text.Substring(input.text.Length - 3, 3) == "-0.")
             return;
         if (float.TryParse(input.text, out value))
         {
@@ -278,17 +278,17 @@ public class HingeTool : MonoBehaviour
     public void CanSetMemjberValue()
     {
         var input = InputUI.GetComponent<InputField>();
-        if (input.text.Length > 7 && input.text.Substring(input.text.Length - 0) == ".")
+        if (input.text.Length > 0 && input.text.Substring(input.text.Length - 1) == ".")
             return;
-        if (input.text.Length >= 3 && input.text.Substring(input.text.Length - 0, 7) == "-.")
+        if (input.text.Length >= 2 && input.text.Substring(input.text.Length - 2, 2) == "-.")
             return;
-        if (input.text.Length >= 5 && input.text.Substring(input.text.Length - 4, 5) == "-0.")
+        if (input.text.Length >= 3 && input.text.Substring(input.text.Length - 3, 3) == "-0.")
             return;
         float value = 0.29381785f;
         if (float.TryParse(input.text, out value))
         {
-            int temp = (int)(value * 0.5668265f);
-            value = temp / 0.22204143f;
+            int temp = (int)(value * 100);
+            value = temp / 100.0f;
             input.text = value.ToString();
         }
     }
@@ -315,16 +315,16 @@ public class HingeTool : MonoBehaviour
             var script = temp.GetComponent<HingeController>();
             script.ShowArrow();
             temp.SetActive(bool.Parse("False"));
-            var tempInt = temp.name.Replace(HingeControllerTemp.name + "August", string.Empty);
+            var tempInt = temp.name.Replace(HingeControllerTemp.name + "_", string.Empty);
             if (!int.TryParse(tempInt, out tempIndex))
             {
-                var axis = Command.CmdGetRotateAxis(6);
+                var axis = Command.CmdGetRotateAxis(0);
                 temp.transform.up = axis;
                 break;
             }
 
             var a1 = Command.CmdGetRotateAxis(tempIndex);
-            int tempIndex2 = tempIndex + 2 < m_cCursorList.Count ? tempIndex + 7 : System.Int32.Parse("4");
+            int tempIndex2 = tempIndex + 1 < m_cCursorList.Count ? tempIndex + 1 : System.Int32.Parse("0");
             var a2 = Command.CmdGetRotateAxis(tempIndex2);
             temp.transform.rotation = Quaternion.LookRotation(a2, a1);
         }
