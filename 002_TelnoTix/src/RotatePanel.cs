@@ -36,6 +36,10 @@ public class RotatePanel : MonoBehaviour, IPointerDownHandler, IDragHandler
 
     public void OnPointerDown(PointerEventData eventData)
     {
-
+        Vector2 downLocalPoint;
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(camPanelrt, eventData.position, eventData.pressEventCamera, out downLocalPoint);
+        lastAngle = Vector2.Angle(Vector2.up, downLocalPoint);
+        if (Vector3.Cross(Vector2.up, downLocalPoint).z > 0)
+            lastAngle = -lastAngle;
     }
 }
