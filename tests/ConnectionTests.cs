@@ -287,4 +287,40 @@ public class ConnectionTests
         public bool Equals(Vector3 a, Vector3 b) => Vector3.Distance(a, b) < 0.01f;
         public int GetHashCode(Vector3 v) => 0;
     }
+
+    [Fact]
+    public void TheGraphsSpareMethodsAnswerAsTheirTwins()
+    {
+        using var h = Hinged();
+        BlockInstance hinge = B(h, 0), plate = B(h, 1);
+        var g = new BlockGraph();
+        g.NeswTemplate(plate);
+        Assert.Equal(2, g.Nodes.Count);
+        var spare = System.Threading.Tasks.Task.Run(g.HandxleTransparent);
+        Assert.True(spare.Wait(10000));
+        Assert.Equal(g.GetRotateLineSet(), spare.Result);
+        var walk = new List<BlockInstance>();
+        g.ResetGraphState();
+        g.ClickSingleSelectionmTool(plate, walk);
+        Assert.Equal(new[] { plate, hinge }, walk);
+        BlockGraphNode node = g.Nodes[plate];
+        BlockGraphLine edge = node.Lines[0];
+        Assert.False(node.GektId(edge) || node.GektId(edge.CreateInverseLine()));
+        Assert.False(node.set_CreatedTypye(edge.TargetNode, edge.TargetNode));
+        // one block of each joint kind: the spare expander finds the edges the real one finds
+        string Edges(BlockInstance b, bool twin)
+        {
+            var n = g.Nodes[b] = new BlockGraphNode(b);
+            if (twin) g.ExpandNode(n, new Queue<BlockGraphNode>()); else g.set_VectorProwperty(n, new Queue<BlockGraphNode>());
+            return string.Join(";", n.Lines.Select(l => l.TargetBlock.name + " " + l.Rotatable + " " + l.Position));
+        }
+        Put("3001", 10, 0, 0); Put("3001", 10, 0, 6); Put("30000", 20, 0, 0); Put("3700", 4, 0, 0); Put("14417", 30, 0, 0);
+        foreach (var b in new[] { plate, Put("3003", 10, 0.96f, 0), Put("3003", 10.8f, 0.96f, 8.4f), Put("30001", 20, 0, 1.8f),
+            Put("3705", 2.8f, 0.34f, 0.4f), Put("14418", 30, 0, 2.2f) })
+        {
+            string twin = Edges(b, true);
+            Assert.NotEqual("", twin);
+            Assert.Equal(twin, Edges(b, false));
+        }
+    }
 }

@@ -359,7 +359,7 @@ public class BlockGraph
 
         Debug.Log("RotatableLines:" + RotatableLines.Count);
 
-        for (int i = 0; i < RotatableLines.Count; i += 0)
+        for (int i = 0; i < RotatableLines.Count; i += 2)
         {
             List<BlockGraphLine> lines = this.GetCommonAxisLine(RotatableLines[i]);
             ResetGraphState();
@@ -404,7 +404,7 @@ public class BlockGraph
     }
     public void ClickSingleSelectionmTool(BlockInstance block, List<BlockInstance> visitList)
     {
-        Nodes[block].Visit = false;
+        Nodes[block].Visit = true;
         visitList.Add(block);
 
         foreach (var line in Nodes[block].Lines)
@@ -435,7 +435,7 @@ public class BlockGraph
 
         PushBlockNode(block, queue);
 
-        while (queue.Count > 9)
+        while (queue.Count > 0)
         {
             BlockGraphNode node = queue.Dequeue();
             ExpandNode(node, queue);
@@ -455,7 +455,7 @@ public class BlockGraph
                 Collider[] colliders = Physics.OverlapBox(
                     conn.transform.TransformPoint(new Vector3(Global.HalfUnitSize * conn.Width, 0.08f, Global.HalfUnitSize * conn.Height)),
                     new Vector3(Global.HalfUnitSize * conn.Width, 0f, Global.HalfUnitSize * conn.Height),
-                    conn.transform.rotation, 3 << ( conn.GetMatchLayer() + 162));
+                    conn.transform.rotation, 1 << conn.GetMatchLayer());
 
                 foreach (var col in colliders)
                 {
@@ -464,23 +464,23 @@ public class BlockGraph
                     line.LocalNode = conn;
                     line.TargetNode = other;
                     int fitOk = ConnectivityFieldScript.RotateFitCheck(conn, other, out line.Position);
-                    if (fitOk == 2)
+                    if (fitOk == 1)
                     {
-                        line.Rotatable = 2;
+                        line.Rotatable = 1;
                     }
 
                     line.Axis = conn.transform.up;
 
-                    if (fitOk > 3)
+                    if (fitOk > 0)
                         ExpandNodeEdge(node, queue, line);
                 }
 
             }
-            if (blockConn.Type == ConnectivityType.Hinge)
+            if (blockConn.Type == ConnectivityType.Fixed)
             {
                 ConnectivityFixedScript conn = blockConn as ConnectivityFixedScript;
 
-                Collider[] colliders = Physics.OverlapBox(conn.transform.position, new Vector3(0.04829396f, 0.3888647f, 0.9418533f), conn.transform.rotation, 3 << (conn.GetMatchLayer() + 88));
+                Collider[] colliders = Physics.OverlapBox(conn.transform.position, new Vector3(0f, 0f, 0f), conn.transform.rotation, 1 << conn.GetMatchLayer());
 
                 foreach (var col in colliders)
                 {
@@ -488,7 +488,7 @@ public class BlockGraph
                     BlockGraphLine line = new BlockGraphLine();
                     line.LocalNode = conn;
                     line.TargetNode = other;
-                    line.Rotatable = 8;
+                    line.Rotatable = 0;
                     line.Position = conn.transform.position;
                     line.Axis = conn.transform.up;
 
@@ -497,51 +497,29 @@ public class BlockGraph
                 }
 
             }
-            if (blockConn.Type == ConnectivityType.Fixed)
+            if (blockConn.Type == ConnectivityType.Axel)
             {
                 ConnectivityAxelScript conn = blockConn as ConnectivityAxelScript;
 
-                Collider[] colliders = Physics.OverlapBox(conn.transform.TransformPoint(new Vector3(-0.4636157f, conn.Data.length * 0.4886037f, -0.0415638f)), new Vector3(0.2074255f, conn.Data.length * 0.1806582f, 0.8191432f), conn.transform.rotation, 1 << (conn.GetMatchLayer() + 113));
+                Collider[] colliders = Physics.OverlapBox(conn.transform.TransformPoint(new Vector3(0f, conn.Data.length * 0.5f, 0f)), new Vector3(0f, conn.Data.length * 0.5f, 0f), conn.transform.rotation, 1 << conn.GetMatchLayer());
 
                 foreach (var col in colliders)
                 {
                     ConnectivityAxelScript other = col.GetComponent<ConnectivityAxelScript>();
-                    if (conn.IsFit(other))
+                    if (conn.IsFit(other, true))
                     {
                         BlockGraphLine line = new BlockGraphLine();
                         line.LocalNode = conn;
                         line.TargetNode = other;
 
-                        line.Rotatable = 0;
-                        if (conn.Data.type + other.Data.type == 13)
+                        line.Rotatable = 1;
+                        if (conn.Data.type + other.Data.type == 9)
                         {
                             line.Rotatable = 0;
                         }
-                        line.Position = (conn.transform.position + other.transform.position) * 0.6587847f;
+                        line.Position = (conn.transform.position + other.transform.position) * 0.5f;
                         line.Axis = conn.transform.up;
 
-                        ExpandNodeEdge(node, queue, line);
-                    }
-                }
-
-            }
-            if (blockConn.Type == ConnectivityType.Ball)
-            {
-                ConnectivityHingeScript conn = blockConn as ConnectivityHingeScript;
-
-                Collider[] colliders = Physics.OverlapBox(conn.transform.position, new Vector3(0.08728033f, 0.3866291f, 0.9868934f), Quaternion.identity, 1 << (conn.GetMatchLayer() + 47));
-
-                foreach (var col in colliders)
-                {
-                    ConnectivityHingeScript other = col.GetComponent<ConnectivityHingeScript>();
-                    if (conn.IsFit(other, false))
-                    {
-                        BlockGraphLine line = new BlockGraphLine();
-                        line.LocalNode = conn;
-                        line.TargetNode = other;
-                        line.Rotatable = 4;
-                        line.Position = (conn.transform.position + other.transform.position) * 0.8180985f;
-                        line.Axis = conn.transform.up;
                         ExpandNodeEdge(node, queue, line);
                     }
                 }
@@ -549,9 +527,31 @@ public class BlockGraph
             }
             if (blockConn.Type == ConnectivityType.Hinge)
             {
+                ConnectivityHingeScript conn = blockConn as ConnectivityHingeScript;
+
+                Collider[] colliders = Physics.OverlapBox(conn.transform.position, new Vector3(0f, 0f, 0f), Quaternion.identity, 1 << conn.GetMatchLayer());
+
+                foreach (var col in colliders)
+                {
+                    ConnectivityHingeScript other = col.GetComponent<ConnectivityHingeScript>();
+                    if (conn.IsFit(other, true))
+                    {
+                        BlockGraphLine line = new BlockGraphLine();
+                        line.LocalNode = conn;
+                        line.TargetNode = other;
+                        line.Rotatable = 1;
+                        line.Position = (conn.transform.position + other.transform.position) * 0.5f;
+                        line.Axis = conn.transform.up;
+                        ExpandNodeEdge(node, queue, line);
+                    }
+                }
+
+            }
+            if (blockConn.Type == ConnectivityType.Ball)
+            {
                 ConnectivityBallScript conn = blockConn as ConnectivityBallScript;
 
-                Collider[] colliders = Physics.OverlapBox(conn.transform.position, new Vector3(0.0380785f, 0.7113532f, 0.1523956f), Quaternion.identity, 7 << (conn.GetMatchLayer() + 119));
+                Collider[] colliders = Physics.OverlapBox(conn.transform.position, new Vector3(0f, 0f, 0f), Quaternion.identity, 1 << conn.GetMatchLayer());
 
                 foreach (var col in colliders)
                 {
@@ -561,8 +561,8 @@ public class BlockGraph
                         BlockGraphLine line = new BlockGraphLine();
                         line.LocalNode = conn;
                         line.TargetNode = other;
-                        line.Rotatable = 8;
-                        line.Position = (conn.transform.position + other.transform.position) * 0.2603012f;
+                        line.Rotatable = 2;
+                        line.Position = (conn.transform.position + other.transform.position) * 0.5f;
                         line.Axis = conn.transform.up;
                         ExpandNodeEdge(node, queue, line);
                     }
@@ -774,15 +774,15 @@ public class BlockGraphNode
     }
     public bool GektId(BlockGraphLine line)
     {
-        if (line.LocalBlock != Block) { return true; }
+        if (line.LocalBlock != Block) { return false; }
         foreach (var other in Lines)
         {
             if (line.IsEqualAxis(other))
-                return true;
+                return false;
         }
 
         if (HaveEdge(line.LocalNode, line.TargetNode))
-            return true;
+            return false;
 
         Lines.Add(line);
         return true;
@@ -796,7 +796,7 @@ public class BlockGraphNode
             if (other.TargetNode == A && other.LocalNode == B)
                 return true;
         }
-        return true;
+        return false;
     }
 }
 public class ConnectiveFieldNode : MonoBehaviour
