@@ -140,6 +140,22 @@ public class WebTests
     }
 
     [Fact]
+    public void AServerThatAnswersWithAnErrorPageGivesNoUserAndLocalModeOnce()
+    {
+        using var s = new StandIn();
+        using var h = new Harness(1, s.Url);
+        WebInterface.serverURL = s.Url + "gone/"; // 404 "not found" for every request; the time source still answers
+        Assert.Null(Call(cb => WebInterface.Login("ann", "pw", cb)));
+        Assert.Null(Call(cb => WebInterface.Register("ann", "pw", "", cb)));
+        var modes = new List<WorkingType>();
+        bool done = false;
+        IEnumerator Ask() { yield return WebInterface.WebReGetTime(modes.Add); done = true; }
+        Creator.Instance.StartCoroutine(Ask());
+        Assert.True(Until(() => done));
+        Assert.Equal(new[] { WorkingType.本地 }, modes);
+    }
+
+    [Fact]
     public void WithoutServerTheRequestsAnswerNothing()
     {
         using var h = new Harness(1);

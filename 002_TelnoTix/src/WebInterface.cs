@@ -152,6 +152,7 @@ public class WebInterface : MonoBehaviour
                 Global.BlockBoxTime = new BlockBoxTimeData();
                 if (callback != null)
                     callback(WorkingType.本地);
+                yield break;
             }
             www = UnityWebRequest.Get("http://www.timesource.example/add_goods.php?act=start");
             yield return www.SendWebRequest();
@@ -325,6 +326,7 @@ public class WebInterface : MonoBehaviour
                     {
                         SceneManager.LoadScene(1);
                     }
+                    yield break;
                 }
                 isOnline = true;
             }
@@ -354,10 +356,13 @@ public class WebInterface : MonoBehaviour
     /// </summary>
     public static IEnumerator Login(string username, string password, System.Action<UserData> callBack)
     {
-        UnityWebRequest www = UnityWebRequest.Get(serverURL + "UserLogin?username=" + UnityWebRequest.EscapeURL(username ?? string.Empty) + "&password=" + UnityWebRequest.EscapeURL(password ?? string.Empty));
+        WWWForm form = new WWWForm();
+        form.AddField("username", username ?? string.Empty);
+        form.AddField("password", password ?? string.Empty);
+        UnityWebRequest www = UnityWebRequest.Post(serverURL + "UserLogin", form);
         yield return www.SendWebRequest();
 
-        if (www.isNetworkError)
+        if (www.isNetworkError || www.isHttpError)
         {
             callBack(null);
             Debug.LogError("Login:" + www.error);
@@ -385,10 +390,14 @@ public class WebInterface : MonoBehaviour
         if (feature == null)
             feature = string.Empty;
 
-        UnityWebRequest www = UnityWebRequest.Get(serverURL + "RegisterUser?username=" + UnityWebRequest.EscapeURL(username ?? string.Empty) + "&password=" + UnityWebRequest.EscapeURL(password ?? string.Empty) + "&feature=" + UnityWebRequest.EscapeURL(feature));
+        WWWForm form = new WWWForm();
+        form.AddField("username", username ?? string.Empty);
+        form.AddField("password", password ?? string.Empty);
+        form.AddField("feature", feature);
+        UnityWebRequest www = UnityWebRequest.Post(serverURL + "RegisterUser", form);
         yield return www.SendWebRequest();
 
-        if (www.isNetworkError)
+        if (www.isNetworkError || www.isHttpError)
         {
             callBack(null);
             Debug.LogError("Register:" + www.error);
@@ -576,7 +585,7 @@ public class WebInterface : MonoBehaviour
     /// <param name="callback"></param>
     public static IEnumerator GetPic(System.Action<Texture2D> callback)
     {
-        if(PlayerPrefs.GetString("renderid")==null)
+        if(string.IsNullOrEmpty(PlayerPrefs.GetString("renderid")))
         {
             callback(null);
             yield break;

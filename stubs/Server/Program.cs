@@ -146,8 +146,8 @@ namespace StandInServer
             status = 200;
             bool post = method == "POST";
             bool get = method == "GET" || method == "HEAD";
-            string[] posts = { "GetTime", "GameEnd", "UpLoadData", "UpLoadPic" };
-            string[] gets = { "UserLogin", "RegisterUser", "GetDataState", "GetNeedRenderData", "add_goods.php" };
+            string[] posts = { "GetTime", "GameEnd", "UserLogin", "RegisterUser", "UpLoadData", "UpLoadPic" };
+            string[] gets = { "GetDataState", "GetNeedRenderData", "add_goods.php" };
             if ((posts.Contains(path) && !post) || (gets.Contains(path) && !get))
             {
                 status = 405;
