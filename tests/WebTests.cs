@@ -9,7 +9,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
 using System.Threading;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -198,6 +201,23 @@ public class WebTests
             Assert.StartsWith("light_5", GameObject.Find("LightPoint").transform.GetChild(0).name);
             Assert.Single(Creator.Instance.Blocks);
 
+            // jobs without settings, with a size that is none, with a model that is none: each ends and the node takes
+            // the next; the next job's picture is written beside its own files
+            string[] files = Directory.GetFiles(builds).OrderBy(f => f).ToArray(); // Model.cad, RenderSetting.json
+            byte[] model = File.ReadAllBytes(files[0]), setting = File.ReadAllBytes(files[1]);
+            void Send(string job, params (string name, byte[] data)[] parts)
+            {
+                PlayerPrefs.SetString("renderid", job);
+                foreach (var (name, data) in parts)
+                    Assert.True((bool)Call(cb => WebInterface.UpLoadData(ok => cb(ok), data, parts.Length, name)));
+            }
+            Send("nosetting", ("Model.cad.aceb", model));
+            Send("badsize", ("RenderSetting.json.aceb", Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(setting).Replace("512x288", "big"))), ("Model.cad.aceb", model));
+            Send("badmodel", ("RenderSetting.json.aceb", setting), ("Model.cad.aceb", setting));
+            Send("second", ("RenderSetting.json.aceb", setting), ("Model.cad.aceb", model));
+            Assert.True(Until(() => s.Get("GetDataState?_id=second") == "可以下载"));
+            Assert.Single(Directory.GetFiles(Path.Combine(h.DataDir, "node") + "\\builder\\/second", "*.png"));
+
             // the client, started again on its data folder, sees the job finished and shows the picture
             Scenes.Setup(h.DataDir, s.Url, false);
             EngineLoop.LoadSceneNow(1);
@@ -209,6 +229,28 @@ public class WebTests
         finally
         {
             Directory.Delete(builds, true);
+        }
+    }
+
+    [Fact]
+    public void RenderNodeAsksOnceAtATimeAndAsksAgainAfterAJobWithoutFilesOrWithAFileThatFails()
+    {
+        var silent = new TcpListener(IPAddress.Loopback, 0); // takes the request, never answers
+        silent.Start();
+        using var h = new Harness(1);
+        Scenes.Setup(Path.Combine(h.DataDir, "node"), "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/", true);
+        EngineLoop.LoadSceneNow(1);
+        int Count(string line) => h.Output.ToString().Split('\n').Count(l => l.Trim() == line);
+        EngineLoop.RunFrames(400); // over six seconds: the first request still waits
+        Assert.Equal(1, Count("请求数据"));
+        silent.Stop(); // now it fails: 无数据
+        var take = typeof(RenderPic).GetMethod("CallBackGetNeedRenderData", BindingFlags.NonPublic | BindingFlags.Instance);
+        foreach (string paths in new[] { "[]", "['Assets/Resources/job/gone.aceb']" })
+        {
+            Assert.True(Until(() => Count("无数据") == Count("请求数据")));
+            take.Invoke(UnityEngine.Object.FindObjectOfType<RenderPic>(), new[] { JsonConvert.DeserializeObject("{_id:'job',pathlist:" + paths + "}", take.GetParameters()[0].ParameterType) });
+            int asked = Count("请求数据");
+            Assert.True(Until(() => Count("请求数据") > asked, 5));
         }
     }
 }

@@ -43,6 +43,7 @@ public class RenderPic : MonoBehaviour
             {
                 Debug.Log("请求数据");
                 currtime = 2;
+                isNeedCheck = false;
                 StartCoroutine(WebInterface.GetNeedRenderData(CallBackGetNeedRenderData));
             }
         }
@@ -55,12 +56,15 @@ public class RenderPic : MonoBehaviour
             isNeedCheck = false;
             Debug.Log("收到数据");
             needfilelist = builderData.pathlist;
+            localfilenlist.Clear();
+            imageData = null;
             PlayerPrefs.SetString("renderlogkey", builderData._id);//主项目id
             StartCoroutine(GetFile(CallBackGetFile));
         }
         else
         {
             Debug.Log("无数据");
+            isNeedCheck = true;
         }
        
     }
@@ -80,6 +84,7 @@ public class RenderPic : MonoBehaviour
             if (request.isNetworkError || request.isHttpError)
             {
                 Debug.Log(request.error);
+                callback(null);
             }
             else
             {
@@ -91,6 +96,11 @@ public class RenderPic : MonoBehaviour
 
     private void CallBackGetFile(byte[] bytes)
     {
+        if (null == bytes)
+        {
+            isNeedCheck = true;
+            return;
+        }
         Debug.Log("下载完成" + bytes.Length);
         string path_build = Application.dataPath.Substring(0, Application.dataPath.LastIndexOf('/')) + @"\builder\";
         if (!Directory.Exists(path_build))
@@ -102,6 +112,7 @@ public class RenderPic : MonoBehaviour
         bool inside = IsInsideFolder(path_build, s_path_t);
         if (inside)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(s_path_t));
             File.Delete(s_path_t);
             FileStream fs_t;
             FileInfo t = new FileInfo(s_path_t);
@@ -155,9 +166,13 @@ public class RenderPic : MonoBehaviour
                     }
                 }
             }
-            if(cmdpath!=string.Empty)
+            if(cmdpath!=string.Empty && null!= imageData)
             {
                 creator.Load(cmdpath, CallBackCmdFileLoadNotSave);
+            }
+            else
+            {
+                isNeedCheck = true;
             }
            
         }
@@ -205,6 +220,10 @@ public class RenderPic : MonoBehaviour
         {
             Invoke("ScreenShoot", 1);
         }
+        else
+        {
+            isNeedCheck = true;
+        }
     }
 
     private void ScreenShoot()
@@ -215,11 +234,13 @@ public class RenderPic : MonoBehaviour
             imageData.ImageSize = "1920x1080";
         }
         string[] sizes = imageData.ImageSize.Split('x');
-        if (sizes.Length != 2)
+        float width, height;
+        if (sizes.Length != 2 || !float.TryParse(sizes[0], out width) || !float.TryParse(sizes[1], out height))
         {
+            isNeedCheck = true;
             return;
         }
-        byte[] screenBytes = CaptureScreen(ShotCamera, new Rect(0, 0, float.Parse(sizes[0]), float.Parse(sizes[1])));
+        byte[] screenBytes = CaptureScreen(ShotCamera, new Rect(0, 0, width, height));
         Debug.Log("截图完成");
         CallBackRenderFinish(screenBytes);
     }
@@ -248,6 +269,7 @@ public class RenderPic : MonoBehaviour
 
         // 编码png 或其他格式的 编码文件
         byte[] bytes = texture.EncodeToPNG();
+        Destroy(texture);
 
         string local_expoter = string.Empty;
 
@@ -275,8 +297,8 @@ public class RenderPic : MonoBehaviour
             StartCoroutine(
                  WebInterface.UpLoadPic(keys, bytes)
                 );
-            isNeedCheck = true;
         }
+        isNeedCheck = true;
     }
 }
 

@@ -300,16 +300,16 @@ namespace StandInServer
         }
 
         /// <summary>
-        /// One URL segment made of [A-Za-z0-9._-]: RenderPic strips "Assets/Resources" and writes the rest
-        /// directly into its builder folder, which has no subfolders.
+        /// The job's folder and the file name, each one URL segment made of [A-Za-z0-9._-]: RenderPic strips
+        /// "Assets/Resources" and writes the rest under its builder folder.
         /// </summary>
         static string ServedName(string id, string name)
         {
             static string Clean(string s) => new string(s.Select(c => c < 128 && (char.IsLetterOrDigit(c) || c == '.' || c == '-' || c == '_') ? c : '_').ToArray());
             string n = Clean(name), i = Clean(id);
-            if (!n.Contains(i)) n = i + "_" + n;
             if (n.StartsWith(".")) n = "_" + n;
-            return n;
+            if (i.StartsWith(".")) i = "_" + i;
+            return i + "/" + n;
         }
 
         string GetDataState(Form form, out byte[] body)
