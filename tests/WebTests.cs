@@ -181,7 +181,9 @@ public class WebTests
         try
         {
             // the view turned before the job: the job carries that view's pose
-            h.Run("ui 3001", "click 1080 515", "drag 900 500 1100 650 right", "ui RenderPanelButton", "ui SizeDropdown 3", "ui LightDropdown 5");
+            h.Run("ui 3001", "click 1080 515", "drag 900 500 1100 650 right", "ui RenderPanelButton", "ui SizeDropdown 8");
+            Assert.Equal(288, UnityEngine.Object.FindObjectOfType<RenderImageUI>().RenderView.texture.height); // 1920 x 1080: the 16:9 preview
+            h.Run("ui SizeDropdown 3", "ui LightDropdown 5");
             SendData send = UnityEngine.Object.FindObjectOfType<SendData>();
             Assert.StartsWith("Light_5", send.LightPoint.GetChild(send.LightPoint.childCount - 1).name);
             Transform view = Camera.main.transform;

@@ -118,6 +118,13 @@ public class RenderImageUI : MonoBehaviour
             RenderImageCamera.SetActive(false);
         }
     }
+    void OnDestroy()
+    {
+        Destroy(mRenderTexture_Horizontal_1);
+        Destroy(mRenderTexture_Vertical_1);
+        Destroy(mRenderTexture_Horizontal_2);
+        Destroy(mRenderTexture_Vertical_2);
+    }
     void HandleTransparent(bool _isOn)
     {
         Data.Transparent = _isOn;
@@ -243,26 +250,29 @@ public class RenderImageUI : MonoBehaviour
 
     private void SetRenderView(string _text)
     {
-        if (_text.Contains("512 x 384"))
+        string[] _size = _text.Split('x', '(');
+        float _w = float.Parse(_size[0]), _h = float.Parse(_size[1]);
+        bool _wide = Mathf.Max(_w, _h) > Mathf.Min(_w, _h) * 1.5f;
+        if (_w > _h && !_wide)
         {
             RenderView.texture = mRenderTexture_Horizontal_1;
             RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Horizontal_1;
             RenderView.rectTransform.sizeDelta = new Vector2(512, 384);
         }
-        if (_text.Contains("384 x 512"))
+        if (_w < _h && !_wide)
         {
             RenderView.texture = mRenderTexture_Vertical_1;
             RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Vertical_1;
             RenderView.rectTransform.sizeDelta = new Vector2(384, 512);
         }
 
-        if (_text.Contains("512 x 288"))
+        if (_w > _h && _wide)
         {
             RenderView.texture = mRenderTexture_Horizontal_2;
             RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Horizontal_2;
             RenderView.rectTransform.sizeDelta = new Vector2(512, 288);
         }
-        if (_text.Contains("288 x 512"))
+        if (_w < _h && _wide)
         {
             RenderView.texture = mRenderTexture_Vertical_2;
             RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Vertical_2;
