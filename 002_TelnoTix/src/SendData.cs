@@ -114,6 +114,12 @@ public class SendData : MonoBehaviour {
 
             dicDataUpLoadDic.Remove(sendKey);
         }
+        else
+        {
+            //上传失败：不再重发，任务作废
+            PlayerPrefs.DeleteKey("renderid");
+            return;
+        }
 
 
         if (dicDataUpLoadDic != null && dicDataUpLoadDic.Count > 0)
