@@ -36,7 +36,9 @@ public class WebTests
             Options = StandInServer.Options.Parse(new[] { "--port", port.ToString() }.Concat(args).ToArray(), StandInServer.Server.Now());
             server = new StandInServer.Server(Options);
             new Thread(server.Run) { IsBackground = true }.Start();
-            for (int i = 0; i < 100 && Get("GetDataState") == null; i++)
+            // no request before it listens: one that comes while HttpListener.Start runs crashes the process
+            var listener = typeof(StandInServer.Server).GetField("listener", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (int i = 0; i < 100 && !(listener.GetValue(server) is HttpListener { IsListening: true }); i++)
                 Thread.Sleep(20);
         }
 
