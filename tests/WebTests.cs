@@ -9,7 +9,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
 using System.Threading;
+using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -33,7 +36,9 @@ public class WebTests
             Options = StandInServer.Options.Parse(new[] { "--port", port.ToString() }.Concat(args).ToArray(), StandInServer.Server.Now());
             server = new StandInServer.Server(Options);
             new Thread(server.Run) { IsBackground = true }.Start();
-            for (int i = 0; i < 100 && Get("GetDataState") == null; i++)
+            // no request before it listens: one that comes while HttpListener.Start runs crashes the process
+            var listener = typeof(StandInServer.Server).GetField("listener", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (int i = 0; i < 100 && !(listener.GetValue(server) is HttpListener { IsListening: true }); i++)
                 Thread.Sleep(20);
         }
 
@@ -140,6 +145,22 @@ public class WebTests
     }
 
     [Fact]
+    public void AServerThatAnswersWithAnErrorPageGivesNoUserAndLocalModeOnce()
+    {
+        using var s = new StandIn();
+        using var h = new Harness(1, s.Url);
+        WebInterface.serverURL = s.Url + "gone/"; // 404 "not found" for every request; the time source still answers
+        Assert.Null(Call(cb => WebInterface.Login("ann", "pw", cb)));
+        Assert.Null(Call(cb => WebInterface.Register("ann", "pw", "", cb)));
+        var modes = new List<WorkingType>();
+        bool done = false;
+        IEnumerator Ask() { yield return WebInterface.WebReGetTime(modes.Add); done = true; }
+        Creator.Instance.StartCoroutine(Ask());
+        Assert.True(Until(() => done));
+        Assert.Equal(new[] { WorkingType.本地 }, modes);
+    }
+
+    [Fact]
     public void WithoutServerTheRequestsAnswerNothing()
     {
         using var h = new Harness(1);
@@ -162,7 +183,9 @@ public class WebTests
         try
         {
             // the view turned before the job: the job carries that view's pose
-            h.Run("ui 3001", "click 1080 515", "drag 900 500 1100 650 right", "ui RenderPanelButton", "ui SizeDropdown 3", "ui LightDropdown 5");
+            h.Run("ui 3001", "click 1080 515", "drag 900 500 1100 650 right", "ui RenderPanelButton", "ui SizeDropdown 8");
+            Assert.Equal(288, UnityEngine.Object.FindObjectOfType<RenderImageUI>().RenderView.texture.height); // 1920 x 1080: the 16:9 preview
+            h.Run("ui SizeDropdown 3", "ui LightDropdown 5");
             SendData send = UnityEngine.Object.FindObjectOfType<SendData>();
             Assert.StartsWith("Light_5", send.LightPoint.GetChild(send.LightPoint.childCount - 1).name);
             Transform view = Camera.main.transform;
@@ -182,6 +205,23 @@ public class WebTests
             Assert.StartsWith("light_5", GameObject.Find("LightPoint").transform.GetChild(0).name);
             Assert.Single(Creator.Instance.Blocks);
 
+            // jobs without settings, with a size that is none, with a model that is none: each ends and the node takes
+            // the next; the next job's picture is written beside its own files
+            string[] files = Directory.GetFiles(builds).OrderBy(f => f).ToArray(); // Model.cad, RenderSetting.json
+            byte[] model = File.ReadAllBytes(files[0]), setting = File.ReadAllBytes(files[1]);
+            void Send(string job, params (string name, byte[] data)[] parts)
+            {
+                PlayerPrefs.SetString("renderid", job);
+                foreach (var (name, data) in parts)
+                    Assert.True((bool)Call(cb => WebInterface.UpLoadData(ok => cb(ok), data, parts.Length, name)));
+            }
+            Send("nosetting", ("Model.cad.aceb", model));
+            Send("badsize", ("RenderSetting.json.aceb", Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(setting).Replace("512x288", "big"))), ("Model.cad.aceb", model));
+            Send("badmodel", ("RenderSetting.json.aceb", setting), ("Model.cad.aceb", setting));
+            Send("second", ("RenderSetting.json.aceb", setting), ("Model.cad.aceb", model));
+            Assert.True(Until(() => s.Get("GetDataState?_id=second") == "可以下载"));
+            Assert.Single(Directory.GetFiles(Path.Combine(h.DataDir, "node") + "\\builder\\/second", "*.png"));
+
             // the client, started again on its data folder, sees the job finished and shows the picture
             Scenes.Setup(h.DataDir, s.Url, false);
             EngineLoop.LoadSceneNow(1);
@@ -193,6 +233,28 @@ public class WebTests
         finally
         {
             Directory.Delete(builds, true);
+        }
+    }
+
+    [Fact]
+    public void RenderNodeAsksOnceAtATimeAndAsksAgainAfterAJobWithoutFilesOrWithAFileThatFails()
+    {
+        var silent = new TcpListener(IPAddress.Loopback, 0); // takes the request, never answers
+        silent.Start();
+        using var h = new Harness(1);
+        Scenes.Setup(Path.Combine(h.DataDir, "node"), "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/", true);
+        EngineLoop.LoadSceneNow(1);
+        int Count(string line) => h.Output.ToString().Split('\n').Count(l => l.Trim() == line);
+        EngineLoop.RunFrames(400); // over six seconds: the first request still waits
+        Assert.Equal(1, Count("请求数据"));
+        silent.Stop(); // now it fails: 无数据
+        var take = typeof(RenderPic).GetMethod("CallBackGetNeedRenderData", BindingFlags.NonPublic | BindingFlags.Instance);
+        foreach (string paths in new[] { "[]", "['Assets/Resources/job/gone.aceb']" })
+        {
+            Assert.True(Until(() => Count("无数据") == Count("请求数据")));
+            take.Invoke(UnityEngine.Object.FindObjectOfType<RenderPic>(), new[] { JsonConvert.DeserializeObject("{_id:'job',pathlist:" + paths + "}", take.GetParameters()[0].ParameterType) });
+            int asked = Count("请求数据");
+            Assert.True(Until(() => Count("请求数据") > asked, 5));
         }
     }
 }
