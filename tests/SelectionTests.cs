@@ -1,4 +1,4 @@
-// Issue 6: bricks from the catalogue, the editor model and selection (click, Shift, colour/shape, box, Ctrl+A, invert,
+// Bricks from the catalogue, the editor model and selection (click, Shift, colour/shape, box, Ctrl+A, invert,
 // drag and Esc), camera focus/reset, the size gizmo, the debug block count — run through the Player's scene and input lines.
 using System;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Issue 11: the start-up check against the server stand-in, the contest countdown, accounts, GameEnd on quit and the
+// The start-up check against the server stand-in, the contest countdown, accounts, GameEnd on quit and the
 // render job (render panel -> server -> render node -> picture back to the client), run through the Player's scenes.
 using System;
 using System.Collections;

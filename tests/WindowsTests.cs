@@ -1,4 +1,4 @@
-// Issue 4, the Windows parts: the native message box before unsaved changes are dropped, and a .cad file dropped on
+// The Windows parts: the native message box before unsaved changes are dropped, and a .cad file dropped on
 // the window. (The question before a template is deleted: InterfaceTests.TemplateIsSavedListedPlacedPreviewedAndDeletedAfterConfirmation.)
 using System;
 using System.IO;
