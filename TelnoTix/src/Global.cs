@@ -40,7 +40,7 @@ public static class Global
 
     // 渲染任务文件名：扩展名标记模型文件、渲染设置与结果图片
     public static string SerializeConfigName = "Model.cad";
-    public static string BoundingPtoints = "RenderSetting";
+    public static string RenderSettingName = "RenderSetting";
     public static string BackResultName = "Result.aceb";
 
     public static WorkingType WorkingMode = WorkingType.本地;

@@ -155,7 +155,7 @@ public class RenderPic : MonoBehaviour
                     Debug.Log("场景文件下载完成");
                     cmdpath = item;
                 }
-                else if(item.Contains(Global.BoundingPtoints))
+                else if(item.Contains(Global.RenderSettingName))
                 {
                     Debug.Log("状态文件下载完成");
                     using (StreamReader sr = File.OpenText(item))

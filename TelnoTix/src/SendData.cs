@@ -61,7 +61,7 @@ public class SendData : MonoBehaviour {
             Command.CmdFileSave(Path.Combine(str, fileNm + Global.SerializeConfigName + ".aceb"), false);
 
             //JSON文本文件
-            string JsonFilename = Path.Combine(str, fileNm + Global.BoundingPtoints + ".json.aceb");
+            string JsonFilename = Path.Combine(str, fileNm + Global.RenderSettingName + ".json.aceb");
             File.Delete(JsonFilename);
             FileStream fs;
             FileInfo finfo = new FileInfo(JsonFilename);
