@@ -1160,8 +1160,8 @@ public class MoveState : State
     void AlignGridRound(Vector3 pos)
     {
         Vector3 offset = DraggingBlock.transform.position - Container.transform.position;
-        pos.x = Helper.AlignRound(pos.x, 0.8f, Global.UnitSize - offset.x);
-        pos.z = Helper.AlignRound(pos.z, 0.8f, Global.UnitSize - offset.z);
+        pos.x = Helper.AlignRound(pos.x, Global.FullUnitSize, Global.UnitSize - offset.x);
+        pos.z = Helper.AlignRound(pos.z, Global.FullUnitSize, Global.UnitSize - offset.z);
         Container.transform.position = pos;
     }
 

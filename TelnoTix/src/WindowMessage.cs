@@ -81,13 +81,13 @@ public class WindowMessage : MonoBehaviour
 		this.hWnd = foregroundWindow;
 		if (IntPtr.Size == 8)
 		{
-			this.OldWndProc = WindowMessage.GetWindowLongPtr(foregroundWindow, -4);
-			WindowMessage.SetWindowLongPtr(foregroundWindow, -4, Marshal.GetFunctionPointerForDelegate(this.wndProcCallback));
+			this.OldWndProc = WindowMessage.GetWindowLongPtr(foregroundWindow, GWL_WNDPROC);
+			WindowMessage.SetWindowLongPtr(foregroundWindow, GWL_WNDPROC, Marshal.GetFunctionPointerForDelegate(this.wndProcCallback));
 		}
 		else
 		{
-			this.OldWndProc = WindowMessage.GetWindowLong(foregroundWindow, -4);
-			WindowMessage.SetWindowLong(foregroundWindow, -4, this.wndProcCallback);
+			this.OldWndProc = WindowMessage.GetWindowLong(foregroundWindow, GWL_WNDPROC);
+			WindowMessage.SetWindowLong(foregroundWindow, GWL_WNDPROC, this.wndProcCallback);
 		}
 		Debug.Log("wndproc==>>" + "wndproc==>>");
 		WindowMessage.DragAcceptFiles(foregroundWindow, true);
@@ -107,24 +107,24 @@ public class WindowMessage : MonoBehaviour
 		}
 		if (IntPtr.Size == 8)
 		{
-			WindowMessage.SetWindowLongPtr(this.hWnd, -4, this.OldWndProc);
+			WindowMessage.SetWindowLongPtr(this.hWnd, GWL_WNDPROC, this.OldWndProc);
 		}
 		else
 		{
-			WindowMessage.SetWindowLong(this.hWnd, -4, this.OldWndProc.ToInt32());
+			WindowMessage.SetWindowLong(this.hWnd, GWL_WNDPROC, this.OldWndProc.ToInt32());
 		}
 	}
 
 	private IntPtr CustomWndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam)
 	{
-		if (msg == 563)
+		if (msg == WM_DROPFILES)
 		{
 			StringBuilder stringBuilder = new StringBuilder(500);
 			WindowMessage.DragQueryFile(wParam, 0u, stringBuilder, 500u);
 			WindowMessage.DragFinish(wParam);
 			Command.CmdFileLoad(stringBuilder.ToString(), null);
 		}
-		if (msg == 5)
+		if (msg == WM_SIZE)
 		{
 			this.popTips.ShowPopTIps("");
 		}
