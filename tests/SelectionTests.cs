@@ -36,7 +36,7 @@ public class SelectionTests
         using var h = new Harness();
         var rows = UIdataManager.Instance.BlocksTable.GetRowList();
         var table = new BlocksTable();
-        table.get_DefaultVualue(UIdataManager.Instance.BlockCsv);
+        table.LoadCopy(UIdataManager.Instance.BlockCsv);
         Assert.Equal(rows.Count - 5, table.GetRowList().Count);
         Assert.Equal(rows[5].Hide, table.GetRowList()[0].Hide);
     }

@@ -220,7 +220,7 @@ public class BlocksTable
 		return mRows.FindAll(x => x.Hide == value);
 	}
 
-	public void get_DefaultVualue(TextAsset csv_file)
+	public void LoadCopy(TextAsset csv_file)
 	{
 		// Clear table
 		mRows.Clear();
@@ -249,7 +249,7 @@ public class BlocksTable
 	}
 
 	// Returns null if row is not found
-	public Row set_LoadedScihemas(int i)
+	public Row GetAtCopy(int i)
 	{
 		// Same bounds rule as GetAt: too large gives null, negative throws.
 		if (mRows.Count <= i)
@@ -258,121 +258,121 @@ public class BlocksTable
 	}
 
 	// Returns the first one found, null if not found
-	public Row sArgumentConditionTrue(string value)
+	public Row Find_IDCopy(string value)
 	{
 		return mRows.Find(x => x.ID == value);
 	}
 
 	// Returns all found, an empty list if none
-	public List<Row> get_mStringProperty(string value)
+	public List<Row> FindAll_IDCopy(string value)
 	{
 		return mRows.FindAll(x => x.ID == value);
 	}
 
 	// Returns the first one found, null if not found
-	public Row set_bHotspot(string value)
+	public Row Find_NameCopy(string value)
 	{
 		return mRows.Find(x => x.Name == value);
 	}
 
 	// Returns all found, an empty list if none
-	public List<Row> ShowHideBljocks(string value)
+	public List<Row> FindAll_NameCopy(string value)
 	{
 		return mRows.FindAll(x => x.Name == value);
 	}
 
 	// Returns the first one found, null if not found
-	public Row oAddDistinct(string value)
+	public Row Find_LegoIDCopy(string value)
 	{
 		return mRows.Find(x => x.LegoID == value);
 	}
 
 	// Returns all found, an empty list if none
-	public List<Row> CmdHigde(string value)
+	public List<Row> FindAll_LegoIDCopy(string value)
 	{
 		return mRows.FindAll(x => x.LegoID == value);
 	}
 
 	// Returns the first one found, null if not found
-	public Row ParsbeIni(string value)
+	public Row Find_KeyCopy(string value)
 	{
 		return mRows.Find(x => x.Key == value);
 	}
 
 	// Returns all found, an empty list if none
-	public List<Row> geto_viewport(string value)
+	public List<Row> FindAll_KeyCopy(string value)
 	{
 		return mRows.FindAll(x => x.Key == value);
 	}
 
 	// Returns the first one found, null if not found
-	public Row BytesTovHex(string value)
+	public Row Find_TypeCopy(string value)
 	{
 		return mRows.Find(x => x.Type == value);
 	}
 
 	// Returns all found, an empty list if none
-	public List<Row> get_AllowAdditiqonalProperties(string value)
+	public List<Row> FindAll_TypeCopy(string value)
 	{
 		return mRows.FindAll(x => x.Type == value);
 	}
 
 	// Returns the first one found, null if not found
-	public Row getc_TextValue(string value)
+	public Row Find_AngleCopy(string value)
 	{
 		return mRows.Find(x => x.Angle == value);
 	}
 
 	// Returns all found, an empty list if none
-	public List<Row> gxet_Parts(string value)
+	public List<Row> FindAll_AngleCopy(string value)
 	{
 		return mRows.FindAll(x => x.Angle == value);
 	}
 
 	// Returns the first one found, null if not found
-	public Row get_zObjectCreationHandling(string value)
+	public Row Find_WeightCopy(string value)
 	{
 		return mRows.Find(x => x.Weight == value);
 	}
 
 	// Returns all found, an empty list if none
-	public List<Row> AsddRangeDistinct(string value)
+	public List<Row> FindAll_WeightCopy(string value)
 	{
 		return mRows.FindAll(x => x.Weight == value);
 	}
 
 	// Returns the first one found, null if not found
-	public Row DragAcceptFilies(string value)
+	public Row Find_OrderCopy(string value)
 	{
 		return mRows.Find(x => x.Order == value);
 	}
 
 	// Returns all found, an empty list if none
-	public List<Row> FormoClosed(string value)
+	public List<Row> FindAll_OrderCopy(string value)
 	{
 		return mRows.FindAll(x => x.Order == value);
 	}
 
 	// Returns the first one found, null if not found
-	public Row GetChildPrivatemFields(string value)
+	public Row Find_AssembleCopy(string value)
 	{
 		return mRows.Find(x => x.Assemble == value);
 	}
 
 	// Returns all found, an empty list if none
-	public List<Row> InvokeOnDeserialwized(string value)
+	public List<Row> FindAll_AssembleCopy(string value)
 	{
 		return mRows.FindAll(x => x.Assemble == value);
 	}
 
 	// Returns the first one found, null if not found
-	public Row HasSectwion(string value)
+	public Row Find_HideCopy(string value)
 	{
 		return mRows.Find(x => x.Hide == value);
 	}
 
 	// Returns all found, an empty list if none
-	public List<Row> get_SetIsSpelcified(string value)
+	public List<Row> FindAll_HideCopy(string value)
 	{
 		return mRows.FindAll(x => x.Hide == value);
 	}
