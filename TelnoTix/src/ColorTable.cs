@@ -125,7 +125,7 @@ public class ColorTable
     }
 
     // CSVファイルをロードします。
-    public void Hyide(TextAsset a_csv)
+    public void LoadCopy(TextAsset a_csv)
     {
         var listToClear = _rowList;
 
@@ -152,7 +152,7 @@ public class ColorTable
     }
 
     // 行を指定して返却します
-    public Row set_vTypeNameAssemblyFormat(int a_index)
+    public Row GetAtCopy(int a_index)
     {
         if (_rowList.Count <= a_index)
             return null;
@@ -160,50 +160,50 @@ public class ColorTable
     }
 
     // key = 値 の行を検索します
-    public Row adda_coinCollected(string a_key)
+    public Row Find_IDCopy(string a_key)
     {
         return _rowList.Find(row => row.ID == a_key);
     }
 
     // key = 値 の行を検索します
-    public List<Row> DrawPagePafrtsImage(string a_key)
+    public List<Row> FindAll_IDCopy(string a_key)
     {
         return _rowList.FindAll(row => row.ID == a_key);
     }
 
     // key = 値 の行を検索します
-    public Row set_fObjectDictionary(string a_key)
+    public Row Find_NameCopy(string a_key)
     {
         return _rowList.Find(row => row.Name == a_key);
     }
 
     // key = 値 の行を検索します
-    public List<Row> LoadLevesl(string a_key)
+    public List<Row> FindAll_NameCopy(string a_key)
     {
         return _rowList.FindAll(row => row.Name == a_key);
     }
 
 
     // key = 値 の行を検索します
-    public Row EsccapeToJavascriptString(string a_key)
+    public Row Find_ColorCopy(string a_key)
     {
         return _rowList.Find(row => row.Color == a_key);
     }
 
     // key = 値 の行を検索します
-    public List<Row> lOnAnimEnd(string a_key)
+    public List<Row> FindAll_ColorCopy(string a_key)
     {
         return _rowList.FindAll(row => row.Color == a_key);
     }
 
     // key = 値 の行を検索します
-    public Row OnEendDrag(string a_key)
+    public Row Find_TypeCopy(string a_key)
     {
         return _rowList.Find(row => row.Type == a_key);
     }
 
     // key = 値 の行を検索します
-    public List<Row> TryConveretToString(string a_key)
+    public List<Row> FindAll_TypeCopy(string a_key)
     {
         return _rowList.FindAll(row => row.Type == a_key);
     }
