@@ -126,7 +126,7 @@ public class PartsTable
     }
 
     // CSVファイルをロードします。
-    public void zqfb_getVersion(TextAsset a_csv)
+    public void LoadCopy(TextAsset a_csv)
     {
         var listToClear = _rowList;
 
@@ -153,7 +153,7 @@ public class PartsTable
     }
 
     // 行を指定して返却します
-    public Row ParsueProperty(int a_index)
+    public Row GetAtCopy(int a_index)
     {
         if (_rowList.Count <= a_index)
             return null;
@@ -161,52 +161,52 @@ public class PartsTable
     }
 
     // key = 値 の行を検索します
-    public Row set_IpndentChar(string a_key)
+    public Row Find_IDCopy(string a_key)
     {
         return _rowList.Find(row => row.ID == a_key);
     }
 
     // key = 値 の行を検索します
-    public List<Row> PgarseConstructor(string a_key)
+    public List<Row> FindAll_IDCopy(string a_key)
     {
         return _rowList.FindAll(row => row.ID == a_key);
     }
 
 
     // key = 値 の行を検索します
-    public Row GetOffsqetValue(string a_key)
+    public Row Find_TypeIDCopy(string a_key)
     {
         return _rowList.Find(row => row.TypeID == a_key);
     }
 
     // key = 値 の行を検索します
-    public List<Row> GenerateBlodckImg(string a_key)
+    public List<Row> FindAll_TypeIDCopy(string a_key)
     {
         return _rowList.FindAll(row => row.TypeID == a_key);
     }
 
 
     // key = 値 の行を検索します
-    public Row InitfINI(string a_key)
+    public Row Find_NameCopy(string a_key)
     {
         return _rowList.Find(row => row.Name == a_key);
     }
 
     // key = 値 の行を検索します
-    public List<Row> OtnError(string a_key)
+    public List<Row> FindAll_NameCopy(string a_key)
     {
         return _rowList.FindAll(row => row.Name == a_key);
     }
 
 
     // key = 値 の行を検索します
-    public Row StartLoadieng(string a_key)
+    public Row Find_ColorCopy(string a_key)
     {
         return _rowList.Find(row => row.Color == a_key);
     }
 
     // key = 値 の行を検索します
-    public List<Row> AdxdImage(string a_key)
+    public List<Row> FindAll_ColorCopy(string a_key)
     {
         return _rowList.FindAll(row => row.Color == a_key);
     }
