@@ -33,7 +33,7 @@ public class Template
         }
     }
 
-    public void rUpdateStatusInfo(IEnumerable<BlockInstance> blocks)
+    public void ComposeCopy(IEnumerable<BlockInstance> blocks)
     {
         Blocks.Clear();
         foreach (BlockInstance blockInstance in blocks)

@@ -34,7 +34,7 @@ public class UIdataManager : MonoBehaviour
     {
         return BlocksTable.Find_ID(id);
     }
-    public void Generatme()
+    public void InitDataCopy()
     {
         BlocksTable.Load(BlockCsv);
         ColorTable.Load(ColorCsv);
