@@ -30,9 +30,7 @@ public class ColorTable
     // CSVファイルをロードします。
     public void Load(TextAsset a_csv)
     {
-        var listToClear = _rowList;
-
-        listToClear.Clear();
+        _rowList.Clear();
 
         // CSVを行列データに変換
         string[][] cells = CsvParser2.Parse(a_csv.text);
@@ -127,9 +125,7 @@ public class ColorTable
     // CSVファイルをロードします。
     public void LoadCopy(TextAsset a_csv)
     {
-        var listToClear = _rowList;
-
-        listToClear.Clear();
+        _rowList.Clear();
 
         // CSVを行列データに変換
         string[][] cells = CsvParser2.Parse(a_csv.text);

@@ -30,9 +30,7 @@ public class PartsTable
     // CSVファイルをロードします。
     public void Load(TextAsset a_csv)
     {
-        var listToClear = _rowList;
-
-        listToClear.Clear();
+        _rowList.Clear();
 
         // CSVを行列データに変換
         string[][] cells = CsvParser2.Parse(a_csv.text);
@@ -128,9 +126,7 @@ public class PartsTable
     // CSVファイルをロードします。
     public void LoadCopy(TextAsset a_csv)
     {
-        var listToClear = _rowList;
-
-        listToClear.Clear();
+        _rowList.Clear();
 
         // CSVを行列データに変換
         string[][] cells = CsvParser2.Parse(a_csv.text);

@@ -35,7 +35,7 @@ public class TouchGestures : MonoBehaviour {
                 if (istouchmove) {
                     if (CallBackPinchGesture != null) {
                         CallBackPinchGesture(new Vector3(0, 0,
-                            GetGetPinchDistance()));
+                            GetPinchDistance()));
                     }
                 }
 
@@ -60,7 +60,7 @@ public class TouchGestures : MonoBehaviour {
     /// 获取touch的距离
     /// </summary>
     /// <returns></returns>
-    public float GetGetPinchDistance() {
+    public float GetPinchDistance() {
         _touch1Pos = Input.touches[0].position;
         _touch2Pos = Input.touches[1].position;
 
