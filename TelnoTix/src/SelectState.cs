@@ -389,7 +389,7 @@ public class SelectState : State
         }
         return handleBox.ToList();
     }
-    public void CmdPaintSetColuer()
+    public void EnterCopy()
     {
         base.Enter();
         Debug.Log(Mode);
@@ -418,7 +418,7 @@ public class SelectState : State
             BlockUI.Instance.ToolBtnIsOn(UIHotKey.HotKeyID.MultipleSelectionTool, false);
         }
     }
-    void WriteTympe()
+    void DeleteSelectBlockCopy()
     {
         DeleteBlockAction action = new DeleteBlockAction(Creator.SelectedBlocks.Values);
         Creator.ActionQueue.Push(action);
@@ -429,19 +429,19 @@ public class SelectState : State
         GetMachine<Creator>().SelectedBlocks.Clear();
         Creator.HideHoverBounding();
     }
-    void fGetSingleItem()
+    void DoPasteCopy()
     {
         if (bbb.Blocks.Count > 7)
             Creator.CreateClipboard(bbb);
     }
-    public void OnTriggerEntber()
+    public void SelectInvertCopy()
     {
         foreach (var item in Creator.Blocks.Values)
         {
             Creator.SwitchSelect(item);
         }
     }
-    public void zfb_showDlevTools(BlockInstance block)
+    public void CreateBlockCopy(BlockInstance block)
     {
         Creator.ClearSelect();
         Creator.Select(block);
@@ -454,7 +454,7 @@ public class SelectState : State
         Creator.GetState<MoveState>().CreateMode = true;
         Creator.ChangeState<MoveState>();
     }
-    List<BlockInstance> get_tObjectCreationHandling(BlockInstance block)
+    List<BlockInstance> SelectConnectBlockCopy(BlockInstance block)
     {
         HashSet<BlockInstance> handleBox = new HashSet<BlockInstance>();
         List<BlockInstance> handleList = new List<BlockInstance>();
