@@ -313,7 +313,7 @@ public class ConnectionTests
             tool.CanSetMemjberValue();
             Assert.Equal(limited, input.text);
         }
-        h.Creator.CurrentState<RotateState>().set_Actlion(-90, 0);
+        h.Creator.CurrentState<RotateState>().OnRotateCopy(-90, 0);
         Assert.Contains(" pos=(0.80,1.36,-0.40) rot=(0.00,0.00,270.00) ", Line(h, 1));
         Command.ShowRotationHandle(Vector3.zero, Vector3.up, 0, Vector3.forward, 0, Vector3.right, 0);
         h.Run("frames 1");

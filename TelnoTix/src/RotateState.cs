@@ -279,7 +279,7 @@ public class RotateState : State
         }
     }
 
-    public void LogSeriazlized()
+    public void EnterCopy()
     {
         base.Enter();
         BlockUI.Instance.ToolBtnIsOn(UIHotKey.HotKeyID.HingeTool, true);
@@ -289,7 +289,7 @@ public class RotateState : State
         Creator.ClearSelect();
     }
 
-    public void ShowCompxass()
+    public void ExitCopy()
     {
         base.Exit();
         Global.SetCursor(null, new Vector2(1, 1), true);
@@ -300,7 +300,7 @@ public class RotateState : State
         HingeTool.Instance.DestoryHingeController();
     }
 
-    public bool Combione()
+    public bool CheckCollisionCopy()
     {
         foreach (BlockInstance instance in SelectRotate)
         {
@@ -316,7 +316,7 @@ public class RotateState : State
         return true;
     }
 
-    public void NormaliwzeColor()
+    public void OnAfterRotateCopy()
     {
         if (Action != null)
         {
@@ -326,7 +326,7 @@ public class RotateState : State
         }
     }
 
-    public Vector3 ReadPhysicsAttributels(int axis)
+    public Vector3 GetBaseAxisCopy(int axis)
     {
         if (RotateLines == null || RotateLines.Count == 0)
         {
@@ -348,7 +348,7 @@ public class RotateState : State
         return new Vector3();
     }
 
-    public float set_Actlion(float angle, int axis)
+    public float OnRotateCopy(float angle, int axis)
     {
         if (LastHoverBlock == null)
         {
@@ -435,7 +435,7 @@ public class RotateState : State
         }
     }
 
-    public void HideControltUI()
+    public void ExecuteCopy()
     {
         base.Execute();
         if (Input.GetKeyDown(KeyCode.F15))
