@@ -356,7 +356,7 @@ public class SimulateState : State {
 
     #region Override1
 
-    public void set_ApctiveSpeakers()
+    public void EnterCopy()
     {
         foreach (var block in Creator.Instance.Blocks.Values)
         {
@@ -401,7 +401,7 @@ public class SimulateState : State {
         base.Enter();
     }
 
-    public void Vfalidate()
+    public void ExitCopy()
     {
         if (HandlerInstance != null)
         {
@@ -426,7 +426,7 @@ public class SimulateState : State {
         base.Exit();
     }
 
-    public void ResowlveReference()
+    public void ExecuteCopy()
     {
         base.Execute();
 
@@ -495,7 +495,7 @@ public class SimulateState : State {
 
     }
 
-    void DiuctionaryObjectKeySerialization(int id)
+    void ExpandNodeCopy(int id)
     {
         BlockInstance block = Creator.Instance.Blocks[id];
         BlockInstance simBlock = SimulationDictinary[id];
