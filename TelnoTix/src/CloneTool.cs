@@ -38,7 +38,7 @@ public class CloneTool : MonoBehaviour
     	return output;
 	}
 
-    public void ClickColorSelectionTool(bool show)
+    public void ClickUICopy(bool show)
     {
         if (ChildUI)
         {

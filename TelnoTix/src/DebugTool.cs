@@ -44,7 +44,7 @@ public class DebugTool : MonoBehaviour
         }
     }
 
-    public void IsDictiponaryType()
+    public void BuildTestSceneCopy()
     {
         Global.BlockCount = 0;
         for (int x = 1; x < Map.width; x += 5)

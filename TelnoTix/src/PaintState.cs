@@ -57,14 +57,14 @@ public class PaintState : State
         }
     }
 
-    public void CmdBlockSelectClolor()
+    public void EnterCopy()
     {
         base.Enter();
         BlockUI.Instance.ToolBtnIsOn(UIHotKey.HotKeyID.DeleteTool, true);
         Global.SetCursor(Resources.Load("Delete") as Texture2D, new Vector2(13.67f, 11.08f), true);
     }
 
-    public void SetViewSizeToSterp()
+    public void ExecuteCopy()
     {
         base.Execute();
         if (Input.GetKeyDown((KeyCode)(-55)))
