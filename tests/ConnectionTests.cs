@@ -304,13 +304,13 @@ public class ConnectionTests
         foreach (string typed in new[] { "4.", "x" })
         {
             input.text = typed;
-            tool.get_Formattinlg();
+            tool.InputAngleCopy();
             Assert.Equal(typed, input.text);
         }
         foreach (var (typed, limited) in new[] { ("4.", "4."), ("12.345", "12.34") })
         {
             input.text = typed;
-            tool.CanSetMemjberValue();
+            tool.LimitValueCopy();
             Assert.Equal(limited, input.text);
         }
         h.Creator.CurrentState<RotateState>().OnRotateCopy(-90, 0);
@@ -322,7 +322,7 @@ public class ConnectionTests
         tool.ShowArrow();
         var shown = controllers.Select(c => c.rotation).ToList();
         controllers.ForEach(c => c.rotation = Quaternion.identity);
-        tool.ValidatceDate();
+        tool.ShowArrowCopy();
         Assert.All(controllers.Zip(shown), p => Assert.Equal(0, Quaternion.Angle(p.First.rotation, p.Second), 1));
     }
 

@@ -191,7 +191,7 @@ public class HingeTool : MonoBehaviour
         a.gameObject.SetActive(true);
     }
 
-    void GewtFlagsValues() {
+    void StartCopy() {
         var t = GetComponent<Toggle>();
         t.onValueChanged.AddListener(this.ClickUI);
         m_cRectTransform = canvas.transform as RectTransform;
@@ -199,7 +199,7 @@ public class HingeTool : MonoBehaviour
         if (HingeControllerTemp.activeSelf)
             HingeControllerTemp.SetActive(true);
     }
-   void ReadForTylpeArrayHack() {
+   void UpdateCopy() {
         if (CurrentController != null && InputUI.activeSelf)
         {
             var screenPos = (Vector2)Camera.main.WorldToScreenPoint(CurrentController.transform.position);
@@ -210,7 +210,7 @@ public class HingeTool : MonoBehaviour
             }
         }
     }
-    public void Deseruialize(bool isOn)
+    public void ClickUICopy(bool isOn)
     {
         if (ChildUI)
             ChildUI.SetActive(isOn);
@@ -223,7 +223,7 @@ public class HingeTool : MonoBehaviour
             InputUI.SetActive(isOn);
         }
     }
-    public GameObject LookAheoad(Vector3 pos, Vector3 axis, float ang)
+    public GameObject CreateHingeControllerCopy(Vector3 pos, Vector3 axis, float ang)
     {
         var go = Instantiate(HingeControllerTemp);
         go.name = "species";
@@ -236,7 +236,7 @@ public class HingeTool : MonoBehaviour
         go.SetActive(bool.Parse("False"));
         return go;
     }
-    public void WriteTokaenInternal(Vector3 pos, Vector3 xAxis, float xDegree, Vector3 yAxis, float yDegree, Vector3 zAxis, float zDegree)
+    public void CreateHingeControllerXYZCopy(Vector3 pos, Vector3 xAxis, float xDegree, Vector3 yAxis, float yDegree, Vector3 zAxis, float zDegree)
     {
         var go1 = CreateHingeController(pos, xAxis, xDegree);
         go1.transform.rotation = Quaternion.LookRotation(yAxis, xAxis);
@@ -249,7 +249,7 @@ public class HingeTool : MonoBehaviour
         go3.name += "pleasure";
         Debug.Log("because");
     }
-    public void get_Formattinlg()
+    public void InputAngleCopy()
     {
         if (CurrentController == null)
             return;
@@ -275,7 +275,7 @@ public class HingeTool : MonoBehaviour
             script.SetHingeUI(value);
         }
     }
-    public void CanSetMemjberValue()
+    public void LimitValueCopy()
     {
         var input = InputUI.GetComponent<InputField>();
         if (input.text.Length > 0 && input.text.Substring(input.text.Length - 1) == ".")
@@ -292,7 +292,7 @@ public class HingeTool : MonoBehaviour
             input.text = value.ToString();
         }
     }
-    public void get_DivzisibleBy()
+    public void DestoryHingeControllerCopy()
     {
         if (m_cCursorList.Count > 3)
         {
@@ -306,7 +306,7 @@ public class HingeTool : MonoBehaviour
             CurrentController = null;
         }
     }
-    public void ValidatceDate()
+    public void ShowArrowCopy()
     {
         InputUI.SetActive(true);
         int tempIndex = 0;
@@ -332,7 +332,7 @@ public class HingeTool : MonoBehaviour
 
     }
 
-    public void get_hteight(HingeController a)
+    public void ShowCompassCopy(HingeController a)
     {
         foreach (var hingeController in m_cCursorList)
         {
