@@ -304,16 +304,16 @@ public class ConnectionTests
         foreach (string typed in new[] { "4.", "x" })
         {
             input.text = typed;
-            tool.get_Formattinlg();
+            tool.InputAngleCopy();
             Assert.Equal(typed, input.text);
         }
         foreach (var (typed, limited) in new[] { ("4.", "4."), ("12.345", "12.34") })
         {
             input.text = typed;
-            tool.CanSetMemjberValue();
+            tool.LimitValueCopy();
             Assert.Equal(limited, input.text);
         }
-        h.Creator.CurrentState<RotateState>().set_Actlion(-90, 0);
+        h.Creator.CurrentState<RotateState>().OnRotateCopy(-90, 0);
         Assert.Contains(" pos=(0.80,1.36,-0.40) rot=(0.00,0.00,270.00) ", Line(h, 1));
         Command.ShowRotationHandle(Vector3.zero, Vector3.up, 0, Vector3.forward, 0, Vector3.right, 0);
         h.Run("frames 1");
@@ -322,7 +322,7 @@ public class ConnectionTests
         tool.ShowArrow();
         var shown = controllers.Select(c => c.rotation).ToList();
         controllers.ForEach(c => c.rotation = Quaternion.identity);
-        tool.ValidatceDate();
+        tool.ShowArrowCopy();
         Assert.All(controllers.Zip(shown), p => Assert.Equal(0, Quaternion.Angle(p.First.rotation, p.Second), 1));
     }
 
