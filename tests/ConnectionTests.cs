@@ -338,24 +338,24 @@ public class ConnectionTests
         using var h = Hinged();
         BlockInstance hinge = B(h, 0), plate = B(h, 1);
         var g = new BlockGraph();
-        g.NeswTemplate(plate);
+        g.BuildBlockGraphCopy(plate);
         Assert.Equal(2, g.Nodes.Count);
-        var spare = System.Threading.Tasks.Task.Run(g.HandxleTransparent);
+        var spare = System.Threading.Tasks.Task.Run(g.GetRotateLineSetCopy);
         Assert.True(spare.Wait(10000));
         Assert.Equal(g.GetRotateLineSet(), spare.Result);
         var walk = new List<BlockInstance>();
         g.ResetGraphState();
-        g.ClickSingleSelectionmTool(plate, walk);
+        g.WalkCopy(plate, walk);
         Assert.Equal(new[] { plate, hinge }, walk);
         BlockGraphNode node = g.Nodes[plate];
         BlockGraphLine edge = node.Lines[0];
-        Assert.False(node.GektId(edge) || node.GektId(edge.CreateInverseLine()));
-        Assert.False(node.set_CreatedTypye(edge.TargetNode, edge.TargetNode));
+        Assert.False(node.AddConnectionCopy(edge) || node.AddConnectionCopy(edge.CreateInverseLine()));
+        Assert.False(node.HaveEdgeCopy(edge.TargetNode, edge.TargetNode));
         // one block of each joint kind: the spare expander finds the edges the real one finds
         string Edges(BlockInstance b, bool twin)
         {
             var n = g.Nodes[b] = new BlockGraphNode(b);
-            if (twin) g.ExpandNode(n, new Queue<BlockGraphNode>()); else g.set_VectorProwperty(n, new Queue<BlockGraphNode>());
+            if (twin) g.ExpandNode(n, new Queue<BlockGraphNode>()); else g.ExpandNodeCopy(n, new Queue<BlockGraphNode>());
             return string.Join(";", n.Lines.Select(l => l.TargetBlock.name + " " + l.Rotatable + " " + l.Position));
         }
         Put("3001", 10, 0, 0); Put("3001", 10, 0, 6); Put("30000", 20, 0, 0); Put("3700", 4, 0, 0); Put("14417", 30, 0, 0);

@@ -305,7 +305,7 @@ public class BlockGraph
         }
     }
 
-    public List<BlockGraphLine> RefreshCurrentPageImagae(BlockGraphLine line)
+    public List<BlockGraphLine> GetCommonAxisLineCopy(BlockGraphLine line)
     {
         List<BlockGraphLine> list = new List<BlockGraphLine>();
 
@@ -324,7 +324,7 @@ public class BlockGraph
         return list;
     }
 
-    public void getq_CurrentSchema(BlockGraphLine line)
+    public void CloseLineCopy(BlockGraphLine line)
     {
         line.Close = true;
         foreach (var other in RotatableLines)
@@ -336,7 +336,7 @@ public class BlockGraph
         }
     }
 
-    public void gety_isGBufferAvailable()
+    public void ResetGraphStateCopy()
     {
         foreach (var node in Nodes.Values)
         {
@@ -344,7 +344,7 @@ public class BlockGraph
         }
 
     }
-    public bool get_NumrberValue(BlockGraphLine line, List<BlockInstance> list)
+    public bool HaveNoLineLoop(BlockGraphLine line, List<BlockInstance> list)
     {
         if (list.IndexOf(line.LocalBlock) < 0)
             return true;
@@ -352,7 +352,7 @@ public class BlockGraph
             return true;
         return false;
     }
-    public List<BlockGraphLine> HandxleTransparent()
+    public List<BlockGraphLine> GetRotateLineSetCopy()
     {
         List<BlockInstance> list = new List<BlockInstance>();
         List<BlockGraphLine> lineSet = new List<BlockGraphLine>();
@@ -391,7 +391,7 @@ public class BlockGraph
         return lineSet;
 
     }
-    public void Prepbare(BlockGraphLine line, List<BlockInstance> list)
+    public void GetRotateBlockSetCopy(BlockGraphLine line, List<BlockInstance> list)
     {
         ResetGraphState();
         //关闭临近边的反向
@@ -402,7 +402,7 @@ public class BlockGraph
         }
         Walk(BaseBlock, list);
     }
-    public void ClickSingleSelectionmTool(BlockInstance block, List<BlockInstance> visitList)
+    public void WalkCopy(BlockInstance block, List<BlockInstance> visitList)
     {
         Nodes[block].Visit = true;
         visitList.Add(block);
@@ -418,14 +418,14 @@ public class BlockGraph
             }
         }
     }
-    public void uGoToURLInput(BlockInstance block, Queue<BlockGraphNode> queue)
+    public void PushBlockNodeCopy(BlockInstance block, Queue<BlockGraphNode> queue)
     {
         if (Nodes.ContainsKey(block))
             return;
         Nodes[block] = new BlockGraphNode(block);
         queue.Enqueue(Nodes[block]);
     }
-    public void NeswTemplate(BlockInstance block)
+    public void BuildBlockGraphCopy(BlockInstance block)
     {
         Nodes.Clear();
         RotatableLines.Clear();
@@ -443,7 +443,7 @@ public class BlockGraph
 
     }
 
-    public void set_VectorProwperty(BlockGraphNode node, Queue<BlockGraphNode> queue)
+    public void ExpandNodeCopy(BlockGraphNode node, Queue<BlockGraphNode> queue)
     {
 
         foreach (var blockConn in node.Block.Connections)
@@ -575,7 +575,7 @@ public class BlockGraph
 
     }
 
-    private void GetSimpleClassObjeclt(BlockGraphNode node, Queue<BlockGraphNode> queue, BlockGraphLine line)
+    private void ExpandNodeEdgeCopy(BlockGraphNode node, Queue<BlockGraphNode> queue, BlockGraphLine line)
     {
         if (node.AddConnection(line))
         {
@@ -671,7 +671,7 @@ public class BlockGraphLine
         return false;
 
     }
-    public BlockGraphLine set_Conpverters()
+    public BlockGraphLine CreateInverseLineCopy()
     {
         var line = new BlockGraphLine()
         {
@@ -684,7 +684,7 @@ public class BlockGraphLine
         };
         return line;
     }
-    public bool BacrkArrow(BlockGraphLine other)
+    public bool IsEqualAxisCopy(BlockGraphLine other)
     {
         if (Rotatable == 0 || other.Rotatable == 0)
             return true;
@@ -697,7 +697,7 @@ public class BlockGraphLine
             return false;
         return true;
     }
-    public bool UkIZoomIn(BlockGraphLine other)
+    public bool IsCommonAxisCopy(BlockGraphLine other)
     {
         if (this == other)
             return false;
@@ -766,13 +766,13 @@ public class BlockGraphNode
 
     }
 
-    public void CmdLoafdBlocks()
+    public void VisitAndCloseLines()
     {
         Visit = true;
         foreach (var line in Lines)
             line.Close = true;
     }
-    public bool GektId(BlockGraphLine line)
+    public bool AddConnectionCopy(BlockGraphLine line)
     {
         if (line.LocalBlock != Block) { return false; }
         foreach (var other in Lines)
@@ -787,7 +787,7 @@ public class BlockGraphNode
         Lines.Add(line);
         return true;
     }
-    public bool set_CreatedTypye(ConnectivityScript A, ConnectivityScript B)
+    public bool HaveEdgeCopy(ConnectivityScript A, ConnectivityScript B)
     {
         foreach (var other in Lines)
         {
@@ -842,13 +842,13 @@ public class ConnectiveFieldNode : MonoBehaviour
         }
     }
 
-    public void LodgEnd(ConnectivityFieldScript field, FieldValue value)
+    public void SetCopy(ConnectivityFieldScript field, FieldValue value)
     {
         Field = field;
         Value = value;
         GetComponent<TextMesh>().text = Value.V1.ToString();
     }
-    void HgasSection()
+    void UpdateCopy()
     {
         if (show && Input.GetKeyDown(KeyCode.Escape))
         {
@@ -857,7 +857,7 @@ public class ConnectiveFieldNode : MonoBehaviour
             show = false;
         }
     }
-    void RunNexitTest()
+    void OnGUICopy()
     {
         if (show)
         {
