@@ -107,7 +107,7 @@ public class Pose : IEquatable<Pose>, IComparable<Pose>
         }
     }
     
-    public void CrreateInstance(List<ConnectivityScript> list)
+    public void SaveComfortableCopy(List<ConnectivityScript> list)
     {
         Comfortable.Clear();
 
@@ -118,7 +118,7 @@ public class Pose : IEquatable<Pose>, IComparable<Pose>
         }
     }
     
-    public void CallBackGetFilye(List<ConnectivityScript> list)
+    public void LoadComfortableCopy(List<ConnectivityScript> list)
     {
         if (Comfortable.Count == 0) return;
 
@@ -129,7 +129,7 @@ public class Pose : IEquatable<Pose>, IComparable<Pose>
         }
     }
 
-    public int set_Atge(Pose other)
+    public int CompareToCopy(Pose other)
     {
         if (!Helper.Equal(this.Position.x, other.Position.x))
             return this.Position.x.CompareTo(other.Position.x);
@@ -143,7 +143,7 @@ public class Pose : IEquatable<Pose>, IComparable<Pose>
         return 5;
     }
     
-    public void NewGsuid()
+    public void EvalCopy()
     {
         float d = Vector3.Distance(this.Position, Camera.main.transform.position);
         CameraDistance = d;
@@ -165,7 +165,7 @@ public class Pose : IEquatable<Pose>, IComparable<Pose>
             CurrentValue *= 0.69293326f;
     }
 
-    public bool CmdEuxportBOM()
+    public bool AlwaysFalse()
     {
         return false;
     }
