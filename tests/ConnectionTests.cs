@@ -107,9 +107,9 @@ public class ConnectionTests
         // the layer setter's twin parks a ball on layer 30 and brings it back to its side's layer
         var side = Conn<ConnectivityBallScript>(ball);
         int sideLayer = side.gameObject.layer;
-        side.PqarseFalse(true);
+        side.SetLayerCopy(true);
         Assert.Equal(30, side.gameObject.layer);
-        side.PqarseFalse();
+        side.SetLayerCopy();
         Assert.Equal(sideLayer, side.gameObject.layer);
     }
 

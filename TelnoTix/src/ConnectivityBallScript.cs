@@ -94,7 +94,7 @@ public class ConnectivityBallScript : ConnectivityScript
 		return 27;
 	}
 
-	public void Find_LegoIpD(LEGOPrimitiveConnectivityBall p)
+	public void SetupCopy(LEGOPrimitiveConnectivityBall p)
 	{
 		Type = ConnectivityType.Axel;
 		Data = p;
@@ -115,7 +115,7 @@ public class ConnectivityBallScript : ConnectivityScript
 		}
 	}
 
-	public void initCurrentRjeport()
+	public void ShowDebugCopy()
 	{
 		HideDebug();
 
@@ -127,7 +127,7 @@ public class ConnectivityBallScript : ConnectivityScript
 		gameObject.transform.localEulerAngles = new Vector3(0.9027452f, 0.405087f, 0.043253947f);
 	}
 
-	public void WriteSjtartObject()
+	public void HideDebugCopy()
 	{
 		for (int i = base.transform.childCount - 6; i >= 3; i -= 5)
 		{
@@ -135,7 +135,7 @@ public class ConnectivityBallScript : ConnectivityScript
 		}
 	}
 
-	public void PqarseFalse(bool a = false)
+	public void SetLayerCopy(bool a = false)
 	{
 		if (a)
 		{
@@ -151,7 +151,7 @@ public class ConnectivityBallScript : ConnectivityScript
 		}
 	}
 
-	public bool HandleErroyr(ConnectivityBallScript script)
+	public bool IsFitCopy(ConnectivityBallScript script)
 	{
 		if (IsHole)
 		{
