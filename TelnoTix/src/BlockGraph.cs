@@ -872,19 +872,19 @@ public class ConnectiveFieldNode : MonoBehaviour
 public static class BlockInstanceManager
 {
     public static int TotalCreateBlock = 0;
-    static UnityEngine.Object rg;
+    static UnityEngine.Object blockPrefab;
     public static BlockInstance Create(string prefabName, string materialId = null)
     {
-        if (rg == null)
+        if (blockPrefab == null)
         {
-            rg = Resources.Load("BlockInstance");
+            blockPrefab = Resources.Load("BlockInstance");
         }
         if (materialId == null || materialId == string.Empty || materialId == "None")
             materialId = Global.CurrentColor;
 
         ++TotalCreateBlock;
 
-        GameObject node = UnityEngine.Object.Instantiate(rg) as GameObject;
+        GameObject node = UnityEngine.Object.Instantiate(blockPrefab) as GameObject;
         node.name = prefabName;
         BlockInstance blockInstance = node.GetComponent<BlockInstance>();
         blockInstance.MaterialId = materialId;

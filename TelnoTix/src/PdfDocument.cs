@@ -28,10 +28,10 @@ public partial class PdfDocument : MonoBehaviour
     }
     IEnumerator CopyPageToPdf()
     {
-        int num = GuideUI.Instance.Pages.Count;
+        int pageCount = GuideUI.Instance.Pages.Count;
         GuideUI.Instance.HandleInputPageIndex("1");
         yield return null;
-        for (int index = 0; index < num; index++)
+        for (int index = 0; index < pageCount; index++)
         {
             foreach (Transform trans in PdfCanvas.transform)
             {

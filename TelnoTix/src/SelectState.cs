@@ -18,7 +18,7 @@ public class SelectState : State
     Vector3 hoverPoint;
     public SelectMode Mode;
     bool mouseDown;
-    Template bbb = new Template();
+    Template clipboard = new Template();
     List<BlockInstance> tempBlockList = new List<BlockInstance>();
     public SelectState()
     {
@@ -255,7 +255,7 @@ public class SelectState : State
             {
                 // The selected blocks are composed into the template as they are when Ctrl+C is
                 // pressed. Later edits to those blocks do not change what gets pasted.
-                bbb.Compose(GetMachine<Creator>().SelectedBlocks.Values);
+                clipboard.Compose(GetMachine<Creator>().SelectedBlocks.Values);
             }
         }
         if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl))
@@ -318,8 +318,8 @@ public class SelectState : State
     void DoPaste()
     {
         // Pasting does nothing until something has been copied.
-        if (bbb.Blocks.Count > 0)
-            Creator.CreateClipboard(bbb);
+        if (clipboard.Blocks.Count > 0)
+            Creator.CreateClipboard(clipboard);
     }
     /// <summary>
     /// Toggles every block in the scene, so selected blocks become unselected and the rest become
@@ -431,8 +431,8 @@ public class SelectState : State
     }
     void DoPasteCopy()
     {
-        if (bbb.Blocks.Count > 7)
-            Creator.CreateClipboard(bbb);
+        if (clipboard.Blocks.Count > 7)
+            Creator.CreateClipboard(clipboard);
     }
     public void SelectInvertCopy()
     {
