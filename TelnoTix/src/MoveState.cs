@@ -514,11 +514,11 @@ public class MoveState : State
                 if (fcs.Activity == 0) continue;
                 if (IsSoloMode == true)
                 {
-                    SearchFieldConnectivityPose3(from, fcs);
+                    SearchFieldConnectivityPoseAllHits(from, fcs);
                 }
                 else if (fcs.FieldData.HaveHole == true)
                 {
-                    SearchFieldConnectivityPose2(from, fcs);
+                    SearchFieldConnectivityPoseByPoints(from, fcs);
                 }
                 else
                 {
@@ -795,7 +795,7 @@ public class MoveState : State
         }
     }
 
-    void SearchFieldConnectivityPose2(Vector3 from, ConnectivityFieldScript myConnectivity)
+    void SearchFieldConnectivityPoseByPoints(Vector3 from, ConnectivityFieldScript myConnectivity)
     {
         Ray mouseRay = Camera.main.ScreenPointToRay(Input.mousePosition);
         Container.transform.SetPositionAndRotation(from, _rotationChanged);
@@ -836,7 +836,7 @@ public class MoveState : State
         _rayCastData.Clear();
     }
 
-    void SearchFieldConnectivityPose3(Vector3 from, ConnectivityFieldScript myConnectivity)
+    void SearchFieldConnectivityPoseAllHits(Vector3 from, ConnectivityFieldScript myConnectivity)
     {
         Ray mouseRay = Camera.main.ScreenPointToRay(Input.mousePosition);
         Container.transform.SetPositionAndRotation(from, _rotationChanged);

@@ -13,10 +13,10 @@ public class RenderImageUI : MonoBehaviour
 
     //Size: 512 x 384 ≈ 1:1.333
     //Size: 512 x 288 = 1:1.778
-    private RenderTexture mRenderTexture_Horizontal_1;
-    private RenderTexture mRenderTexture_Vertical_1;
-    private RenderTexture mRenderTexture_Horizontal_2;
-    private RenderTexture mRenderTexture_Vertical_2;
+    private RenderTexture mRenderTexture_Horizontal_4x3;
+    private RenderTexture mRenderTexture_Vertical_4x3;
+    private RenderTexture mRenderTexture_Horizontal_16x9;
+    private RenderTexture mRenderTexture_Vertical_16x9;
     string[] sizeDropdownHorizontal = {
         "512 x 384",
         "1024 x 768",
@@ -51,18 +51,18 @@ public class RenderImageUI : MonoBehaviour
     {
         Data = new RenderImageData();
 
-        mRenderTexture_Horizontal_1 = new RenderTexture(512, 384, 32);
-        mRenderTexture_Horizontal_1.antiAliasing = 8;
-        mRenderTexture_Vertical_1 = new RenderTexture(384, 512, 32);
-        mRenderTexture_Vertical_1.antiAliasing = 8;
+        mRenderTexture_Horizontal_4x3 = new RenderTexture(512, 384, 32);
+        mRenderTexture_Horizontal_4x3.antiAliasing = 8;
+        mRenderTexture_Vertical_4x3 = new RenderTexture(384, 512, 32);
+        mRenderTexture_Vertical_4x3.antiAliasing = 8;
 
-        mRenderTexture_Horizontal_2 = new RenderTexture(512, 288, 32);
-        mRenderTexture_Horizontal_2.antiAliasing = 8;
-        mRenderTexture_Vertical_2 = new RenderTexture(288, 512, 32);
-        mRenderTexture_Vertical_2.antiAliasing = 8;
+        mRenderTexture_Horizontal_16x9 = new RenderTexture(512, 288, 32);
+        mRenderTexture_Horizontal_16x9.antiAliasing = 8;
+        mRenderTexture_Vertical_16x9 = new RenderTexture(288, 512, 32);
+        mRenderTexture_Vertical_16x9.antiAliasing = 8;
 
-        RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Horizontal_1;
-        RenderView.texture = mRenderTexture_Horizontal_1;
+        RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Horizontal_4x3;
+        RenderView.texture = mRenderTexture_Horizontal_4x3;
 
         LightDropdown.ClearOptions();
         LightDropdown.AddOptions(new List<string>(lightDropdown));
@@ -120,10 +120,10 @@ public class RenderImageUI : MonoBehaviour
     }
     void OnDestroy()
     {
-        Destroy(mRenderTexture_Horizontal_1);
-        Destroy(mRenderTexture_Vertical_1);
-        Destroy(mRenderTexture_Horizontal_2);
-        Destroy(mRenderTexture_Vertical_2);
+        Destroy(mRenderTexture_Horizontal_4x3);
+        Destroy(mRenderTexture_Vertical_4x3);
+        Destroy(mRenderTexture_Horizontal_16x9);
+        Destroy(mRenderTexture_Vertical_16x9);
     }
     void HandleTransparent(bool _isOn)
     {
@@ -255,27 +255,27 @@ public class RenderImageUI : MonoBehaviour
         bool _wide = Mathf.Max(_w, _h) > Mathf.Min(_w, _h) * 1.5f;
         if (_w > _h && !_wide)
         {
-            RenderView.texture = mRenderTexture_Horizontal_1;
-            RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Horizontal_1;
+            RenderView.texture = mRenderTexture_Horizontal_4x3;
+            RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Horizontal_4x3;
             RenderView.rectTransform.sizeDelta = new Vector2(512, 384);
         }
         if (_w < _h && !_wide)
         {
-            RenderView.texture = mRenderTexture_Vertical_1;
-            RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Vertical_1;
+            RenderView.texture = mRenderTexture_Vertical_4x3;
+            RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Vertical_4x3;
             RenderView.rectTransform.sizeDelta = new Vector2(384, 512);
         }
 
         if (_w > _h && _wide)
         {
-            RenderView.texture = mRenderTexture_Horizontal_2;
-            RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Horizontal_2;
+            RenderView.texture = mRenderTexture_Horizontal_16x9;
+            RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Horizontal_16x9;
             RenderView.rectTransform.sizeDelta = new Vector2(512, 288);
         }
         if (_w < _h && _wide)
         {
-            RenderView.texture = mRenderTexture_Vertical_2;
-            RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Vertical_2;
+            RenderView.texture = mRenderTexture_Vertical_16x9;
+            RenderImageCamera.GetComponent<Camera>().targetTexture = mRenderTexture_Vertical_16x9;
             RenderView.rectTransform.sizeDelta = new Vector2(288, 512);
         }
     }
