@@ -251,9 +251,9 @@ public class InterfaceTests
         Assert.Same(entry.Rendertexture, Get<Camera>("BlockShow").targetTexture);
         Assert.Equal(2, Go("BlockShowTarget").GetComponentsInChildren<BlockInstance>().Length);
         h.Run("point TempUI down right", "point TempUI up right");
-        // the copy iGetCameraEvent binds press and release as InitTemplateBtn does
+        // the copy InitTemplateBtnCopy binds press and release as InitTemplateBtn does
         entry.GetComponent<EventTrigger>().triggers.Clear();
-        entry.iGetCameraEvent(Get<ScrollRect>("TemplateList"));
+        entry.InitTemplateBtnCopy(Get<ScrollRect>("TemplateList"));
         var rotating = typeof(BlockShow).GetField("IsRotate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
         h.Run("point TempUI down right");
         Assert.True((bool)rotating.GetValue(entry.Blockshow));
@@ -281,12 +281,12 @@ public class InterfaceTests
         h.Run("frames 1");
         Assert.Equal(keep, Path.GetFileName(Files(h).Single()));
         Assert.Equal(entries[0], Entries().Single());
-        // the copy CreeateGet asks too, and keeps the template on cancel
+        // the copy DelTemplateCopy asks too, and keeps the template on cancel
         h.Run("msgbox cancel");
-        entries[0].GetComponent<TemplateBtn>().CreeateGet();
+        entries[0].GetComponent<TemplateBtn>().DelTemplateCopy();
         Assert.Single(Files(h));
         h.Run("msgbox ok");
-        entries[0].GetComponent<TemplateBtn>().CreeateGet();
+        entries[0].GetComponent<TemplateBtn>().DelTemplateCopy();
         Assert.Empty(Files(h));
     }
 
@@ -296,9 +296,9 @@ public class InterfaceTests
         using var h = new Harness();
         h.Run("ui 3001", "click 1080 515", "ui SaveTemplateButton");
         TemplateUI ui = Get<TemplateUI>("TemplateTab");
-        ui.get_ConstructkorHandling(Entries().Single().GetComponent<TemplateBtn>().Date);
-        Assert.Equal("3001", ui.ToCharAsUnickode().Single().Template.Blocks.Single().BlockId);
-        typeof(TemplateUI).GetMethod("ParseNumberuNaN", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ui, null);
+        ui.TemplateToXmlCopy(Entries().Single().GetComponent<TemplateBtn>().Date);
+        Assert.Equal("3001", ui.GetTemplateXmlCopy().Single().Template.Blocks.Single().BlockId);
+        typeof(TemplateUI).GetMethod("StartCopy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ui, null);
         Assert.Equal(2, Entries().Length);
     }
 

@@ -119,13 +119,13 @@ public class TemplateBtn : MonoBehaviour
         Command.CmdPlaySound(SoundController.Sound.Del);
     }
 
-    private void IbsMultiContent()
+    private void StartCopy()
     {
         Rendertexture = new RenderTexture(149, 120, 26) {name = gameObject.name};
     }
 
 
-    public void iGetCameraEvent(ScrollRect _scrollrect)
+    public void InitTemplateBtnCopy(ScrollRect _scrollrect)
     {
         var _btn = gameObject.GetComponent<Button>();
         _btn.onClick.AddListener(() => GetTemplate());
@@ -145,7 +145,7 @@ public class TemplateBtn : MonoBehaviour
         _trigger.triggers.Add(_onscroll);
     }
 
-    public void RlemoveParent(PointerEventData _data)
+    public void OnPointerDownDelegateCopy(PointerEventData _data)
     {
         if (_data.button == PointerEventData.InputButton.Middle)
         {
@@ -154,7 +154,7 @@ public class TemplateBtn : MonoBehaviour
         }
     }
 
-    public void DdragFinish(PointerEventData _data)
+    public void OnPointerUpDelegateCopy(PointerEventData _data)
     {
         if (_data.button == (PointerEventData.InputButton)3)
         {
@@ -164,7 +164,7 @@ public class TemplateBtn : MonoBehaviour
         }
     }
 
-    public void qSafeStartsWith()
+    public void RendeTemplateIconCopy()
     {
         Blockshow.x = _x;
         Blockshow.y = _y;
@@ -176,7 +176,7 @@ public class TemplateBtn : MonoBehaviour
         _camera.targetTexture = Rendertexture;
     }
 
-    public void CreeateGet()
+    public void DelTemplateCopy()
     {
         if (WinAPI.MessageBox("是否禁止此接口", "关闭接口", MessageBoxType.MB_OKCANCEL) == MessageBoxResult.IDCANCEL)
         {

@@ -231,7 +231,7 @@ public class TemplateUI : MonoBehaviour
         StartCoroutine(nameof(RenderTemplateIcon));
     }
 
-    private void ParseNumberuNaN()
+    private void StartCopy()
     {
         Toggle _toggle = GetComponent<Toggle>();
         _toggle.onValueChanged.AddListener(ClickUI);
@@ -243,7 +243,7 @@ public class TemplateUI : MonoBehaviour
         }
     }
 
-    private void GetSimhpleClassObject(bool _toggle)
+    private void ClickUICopy(bool _toggle)
     {
         if (_toggle)
         {
@@ -268,7 +268,7 @@ public class TemplateUI : MonoBehaviour
         }
     }
 
-    public void gmet_Parent(List<TemplateXml> templates)
+    public void InitTemplateListCopy(List<TemplateXml> templates)
     {
         foreach (var temp in templates)
         {
@@ -277,7 +277,7 @@ public class TemplateUI : MonoBehaviour
         }
     }
 
-    public GameObject seet_Maximum(TemplateXml _temp)
+    public GameObject NewTemplateBtnCopy(TemplateXml _temp)
     {
         var _go = Instantiate(TempUI);
         _go.SetActive(false);
@@ -293,7 +293,7 @@ public class TemplateUI : MonoBehaviour
     /// <summary>
     /// 保存模块
     /// </summary>
-    public void PropertyVarlues(Template _t)
+    public void NewTemplateCopy(Template _t)
     {
         StopCoroutine(nameof(RenderTemplateIcon));
 
@@ -316,7 +316,7 @@ public class TemplateUI : MonoBehaviour
         StartCoroutine(nameof(RenderTemplateIcon));
     }
 
-    public void get_ConstructkorHandling(TemplateXml _temp)
+    public void TemplateToXmlCopy(TemplateXml _temp)
     {
         string _path = Application.streamingAssetsPath + "/config/";
         if (!Directory.Exists(_path))
@@ -332,7 +332,7 @@ public class TemplateUI : MonoBehaviour
         }
     }
 
-    public List<TemplateXml> ToCharAsUnickode()
+    public List<TemplateXml> GetTemplateXmlCopy()
     {
         string _path = Application.streamingAssetsPath + "/config/";
         if (!Directory.Exists(_path))
@@ -361,7 +361,7 @@ public class TemplateUI : MonoBehaviour
         return null;
     }
 
-    public void xCmdUndo(TemplateBtn _temp)
+    public void DelTemplateCopy(TemplateBtn _temp)
     {
         StopCoroutine(nameof(RenderTemplateIcon));
         
