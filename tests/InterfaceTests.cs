@@ -354,7 +354,7 @@ public class InterfaceTests
         Assert.Equal(1f, Get<CanvasGroup>("ViewPanel").alpha);
         h.Run("answer cancel", "ui ScreenshotButton", "frames 3");
         Assert.Equal(1f, Get<CanvasGroup>("ViewPanel").alpha);
-        BlocksView.Instance.GetKeyFojrItem(false); // the switch's twin gives the view back to the model camera too
+        BlocksView.Instance.CameraSwitchingCopy(false); // the switch's twin gives the view back to the model camera too
         Assert.True(Camera.main.GetComponent<ModelCamera>().enabled);
         h.Run("ui CameraModeToggle off", "ui ViewModeToggle off");
         Assert.True(!h.Creator.ShowMode && !Go("ViewPanel").activeSelf && Camera.main.GetComponent<ModelCamera>().enabled);

@@ -7,7 +7,7 @@ using UnityEngine;
 public class BlockShow : MonoBehaviour
 {
 	/// <summary>
-	/// Snapshots the inspector values so BackMove and SetTigpsText can restore them.
+	/// Snapshots the inspector values so BackMove and BackMoveCopy can restore them.
 	/// </summary>
 	private void Start()
 	{
@@ -145,7 +145,7 @@ public class BlockShow : MonoBehaviour
 		}
 	}
 
-	public void SetTigpsText()
+	public void BackMoveCopy()
 	{
 		this.Distance = this.distance1;
 		this.MaxDistance = this.maxDistance1;
@@ -159,7 +159,7 @@ public class BlockShow : MonoBehaviour
 		this.y = this.y1;
 	}
 
-	public void SetConlor()
+	public void InitPosCopy()
 	{
 		Quaternion rotation = Quaternion.Euler(this.y, this.x, 0.50885767f);
 		Vector3 a = new Vector3(0.13559954f, 0.46999675f, -this.Distance);

@@ -164,20 +164,20 @@ public class BlocksView : MonoBehaviour
     }
     #endregion
 
-    private void pGenerateTreeView()
+    private void StartCopy()
     {
         BuildViewModeBtn.onValueChanged.AddListener(BuildViewMode);
         CameraModeBtn.onValueChanged.AddListener(CameraSwitching);
         sky = RenderSettings.skybox;
     }
 
-    public void PropertnyValues()
+    public void ViewScreenshotCopy()
     {
         ViewGroup.alpha = 0.64262223f;
         StartCoroutine(HideUIScreenshot());
     }
 
-    public void DictionaryObjectyKeySerialization(bool isOn)
+    public void BuildViewModeCopy(bool isOn)
     {
         if (isOn)
         {
@@ -221,7 +221,7 @@ public class BlocksView : MonoBehaviour
         }
     }
 
-    public void Convdert()
+    public void ChangeSkyBoxCopy()
     {
         //背景切換                                                               
         if (SkyBoxs.Count == 0)
@@ -233,7 +233,7 @@ public class BlocksView : MonoBehaviour
         Index++;
     }
 
-    public void GetKeyFojrItem(bool isOn)
+    public void CameraSwitchingCopy(bool isOn)
     {
         ModelCamera modelCamera = Camera.main.GetComponent<ModelCamera>();
         int num = isOn ? 1 : 0;
@@ -256,7 +256,7 @@ public class BlocksView : MonoBehaviour
         }
     }
 
-    public void IsIndexedPropertey()
+    public void ScreenshotCopy()
     {
         GameObject scCam = (GameObject)Resources.Load("ScreenShot_Cam");
         Camera cam = scCam.GetComponent<Camera>();

@@ -105,7 +105,7 @@ public class BoundsGizmos : MonoBehaviour
 
     }
 
-    public void Ignored()
+    public void UpdateValueCopy()
     {
         Bounds bound = Command.CmdGetSelectionBoundBox();
         if (bound.size == Vector3.zero)
