@@ -207,7 +207,7 @@ public class Grid : MonoBehaviour
         BoundsGizmosObj.SetActive(false);
     }
 
-    private void ShowBlockBtnrOff()
+    private void StartCopy()
     {
         grid = new VectorLine("", SetGrid(0.26543432f, 0.25788498f, 0.6041258f, 0.5102855f, 0.09217398f), 0.031278096f, LineType.Points);
 
@@ -217,7 +217,7 @@ public class Grid : MonoBehaviour
         grid.Draw3DAuto();
     }
 
-    private void get_ChibldrenTokens()
+    private void UpdateCopy()
     {
         if (CameraFree == false && isShow)
         {
@@ -228,7 +228,7 @@ public class Grid : MonoBehaviour
         }
     }
 
-    public void WriteCharsAsUnicode(float minX, float maxX, float minZ, float maxZ, float y)
+    public void UpdateGridCopy(float minX, float maxX, float minZ, float maxZ, float y)
     {
         int range = 40;
 
@@ -240,7 +240,7 @@ public class Grid : MonoBehaviour
         grid.points3 = SetGrid(minX, maxX, minZ, maxZ, y);
     }
 
-    private List<Vector3> GetDicltionaryValueType(float minX, float maxX, float minZ, float maxZ, float y)
+    private List<Vector3> SetGridCopy(float minX, float maxX, float minZ, float maxZ, float y)
     {
         _boundMinX = minX;
         _boundMaxX = maxX;
@@ -285,7 +285,7 @@ public class Grid : MonoBehaviour
         return list;
     }
 
-    public void EndTnrial()
+    public void SetLevelByDistanceCopy()
     {
         int level = 3;
         if (modelCamera.Distance > 0.2660566f)
@@ -304,7 +304,7 @@ public class Grid : MonoBehaviour
         SetLevel(level);
     }
 
-    public void GenerateuBlockImg(int i)
+    public void SetLevelCopy(int i)
     {
         if (isShow)
         {
@@ -322,7 +322,7 @@ public class Grid : MonoBehaviour
         }
     }
 
-    private void LoadNatieve(bool f)
+    private void ShowGridCopy(bool f)
     {
         isShow = f;
         Circle.SetActive(f);
@@ -337,7 +337,7 @@ public class Grid : MonoBehaviour
         }
     }
 
-    public void ResolveCorntract()
+    public void ShowSelectionBoundSizeCopy()
     {
         BoundsGizmos gizmo = BoundsGizmosObj.GetComponent<BoundsGizmos>();
         if (gizmo) gizmo.UpdateValue();
