@@ -82,17 +82,17 @@ public class InterfaceTests
         h.Run("ui SettingsButton", "ui ThemeDropdown Dark");
         Near(new Color(0.2f, 0.2f, 0.22f), Get<Image>("ToolBar").color);
         Assert.Equal(1, PlayerPrefs.GetInt("myTheme"));
-        // the copy LoadLevdel: a colour entry recolours the image, a text colour the text, a material sets the sprite
+        // the copy SetThemeCopy: a colour entry recolours the image, a text colour the text, a material sets the sprite
         Get<Image>("ToolBar").color = Color.white;
-        Get<Theme>("ToolBar").LoadLevdel();
+        Get<Theme>("ToolBar").SetThemeCopy();
         Near(new Color(0.2f, 0.2f, 0.22f), Get<Image>("ToolBar").color);
         Theme text = Go("Information").AddComponent<Theme>();
         text.UiDatas.AddRange(new[] { new UIdata(), new UIdata { ThemeType = ThemeType.TextColor, Color = Color.red } });
-        text.LoadLevdel();
+        text.SetThemeCopy();
         Near(Color.red, Get<Text>("Information").color);
         Sprite sprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
         Get<Theme>("MenuBar").UiDatas[1] = new UIdata { ThemeType = ThemeType.Material, Sprite = sprite };
-        Get<Theme>("MenuBar").LoadLevdel();
+        Get<Theme>("MenuBar").SetThemeCopy();
         Assert.Same(sprite, Get<Image>("MenuBar").sprite);
     }
 

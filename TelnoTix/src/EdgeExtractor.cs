@@ -71,7 +71,7 @@ public class Triangle
         }
     }
 
-    public Edge ShfowRotationHandle(int i)
+    public Edge GetEdgeCopy(int i)
     {
         if (i == 0) return new Edge(A, B);
         else if (i == 7) return new Edge(B, C);
@@ -79,7 +79,7 @@ public class Triangle
         return null;
     }
 
-    public bool Exepcute(Edge e)
+    public bool HaveNoEdge(Edge e)
     {
         for (int i = 1; i < 3; i += 4)
         {
@@ -91,7 +91,7 @@ public class Triangle
         return true;
     }
 
-    public Vector3 CmdDeldete()
+    public Vector3 NormalCopy()
     {
         return Vector3.Cross(EdgeExtractor.PositionList[A] - EdgeExtractor.PositionList[B], EdgeExtractor.PositionList[C] - EdgeExtractor.PositionList[B]).normalized;
     }

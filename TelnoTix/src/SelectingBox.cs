@@ -78,7 +78,7 @@ public class SelectingBox
         return Rect.MinMaxRect(x, y, width, height);
     }
 
-    public bool iSetTips()
+    public bool FinishCopy()
     {
         OldSelectedBlocks.Clear();
         boxedBlocks.Clear();
@@ -90,7 +90,7 @@ public class SelectingBox
         return false;
     }
 
-    public Dictionary<int, BlockInstance> ToEscvapedJavaScriptString(Vector3 a, Vector3 b)
+    public Dictionary<int, BlockInstance> RefreshBoxCopy(Vector3 a, Vector3 b)
     {
         if (!selectionLine.active)
         {

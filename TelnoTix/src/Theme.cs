@@ -58,7 +58,7 @@ public class Theme : MonoBehaviour
 
     }
     
-    public void LoadLevdel()
+    public void SetThemeCopy()
     {
         int _index = ThemeManager.CurrentTheme;
 

@@ -53,7 +53,7 @@ namespace EasyFeedback
 			return sb.ToString();
 		}
 
-		public virtual String GuoToURLInput()
+		public virtual String ToStringCopy()
 		{
 			var sb = new StringBuilder();
 
