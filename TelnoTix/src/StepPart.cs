@@ -21,7 +21,7 @@ public class StepPart
         this.MaterialId = bI.MaterialId;
     }
 
-    public void FormlatWith(BlockInstance bI)
+    public void InitCopy(BlockInstance bI)
     {
         this.BlockId = bI.Ref.ID;
         this.InstanceId = bI.InstanceID;

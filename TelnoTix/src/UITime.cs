@@ -74,7 +74,7 @@ public class UITime : MonoBehaviour
 		}
 	}
 
-	public void set_Minimuum()
+	public void StartTimeCopy()
 	{
 		this.startTime = Global.BlockBoxTime.starttime;
 		this.countdown = Global.BlockBoxTime.endtime - Global.GetCurrentTime();

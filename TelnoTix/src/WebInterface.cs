@@ -47,7 +47,7 @@ public class WebInterface : MonoBehaviour
           );
     }
 
-    void CyreateListWrapper()
+    void StartCopy()
     {
         StartCoroutine(WebGetTime());
         LogOutput.Log(LogTopic.SystemInfo,

@@ -27,7 +27,7 @@ namespace TelnoTix
             throw new NotSupportedException();
         }
 
-        public virtual object ReadChildrenTokens(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        public virtual object ReadJsonCopy(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             JObject jObject = JObject.Load(reader);
             T target = Create(objectType, jObject);
@@ -67,7 +67,7 @@ namespace TelnoTix
         }
 
 
-        protected virtual PageElement CreateListWrapper(Type objectType, JObject obj)
+        protected virtual PageElement CreateCopy(Type objectType, JObject obj)
         {
             string value = obj["ClassName"].ToString();
 
