@@ -82,17 +82,17 @@ public class InterfaceTests
         h.Run("ui SettingsButton", "ui ThemeDropdown Dark");
         Near(new Color(0.2f, 0.2f, 0.22f), Get<Image>("ToolBar").color);
         Assert.Equal(1, PlayerPrefs.GetInt("myTheme"));
-        // the copy LoadLevdel: a colour entry recolours the image, a text colour the text, a material sets the sprite
+        // the copy SetThemeCopy: a colour entry recolours the image, a text colour the text, a material sets the sprite
         Get<Image>("ToolBar").color = Color.white;
-        Get<Theme>("ToolBar").LoadLevdel();
+        Get<Theme>("ToolBar").SetThemeCopy();
         Near(new Color(0.2f, 0.2f, 0.22f), Get<Image>("ToolBar").color);
         Theme text = Go("Information").AddComponent<Theme>();
         text.UiDatas.AddRange(new[] { new UIdata(), new UIdata { ThemeType = ThemeType.TextColor, Color = Color.red } });
-        text.LoadLevdel();
+        text.SetThemeCopy();
         Near(Color.red, Get<Text>("Information").color);
         Sprite sprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
         Get<Theme>("MenuBar").UiDatas[1] = new UIdata { ThemeType = ThemeType.Material, Sprite = sprite };
-        Get<Theme>("MenuBar").LoadLevdel();
+        Get<Theme>("MenuBar").SetThemeCopy();
         Assert.Same(sprite, Get<Image>("MenuBar").sprite);
     }
 
@@ -251,9 +251,9 @@ public class InterfaceTests
         Assert.Same(entry.Rendertexture, Get<Camera>("BlockShow").targetTexture);
         Assert.Equal(2, Go("BlockShowTarget").GetComponentsInChildren<BlockInstance>().Length);
         h.Run("point TempUI down right", "point TempUI up right");
-        // the copy iGetCameraEvent binds press and release as InitTemplateBtn does
+        // the copy InitTemplateBtnCopy binds press and release as InitTemplateBtn does
         entry.GetComponent<EventTrigger>().triggers.Clear();
-        entry.iGetCameraEvent(Get<ScrollRect>("TemplateList"));
+        entry.InitTemplateBtnCopy(Get<ScrollRect>("TemplateList"));
         var rotating = typeof(BlockShow).GetField("IsRotate", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
         h.Run("point TempUI down right");
         Assert.True((bool)rotating.GetValue(entry.Blockshow));
@@ -281,12 +281,12 @@ public class InterfaceTests
         h.Run("frames 1");
         Assert.Equal(keep, Path.GetFileName(Files(h).Single()));
         Assert.Equal(entries[0], Entries().Single());
-        // the copy CreeateGet asks too, and keeps the template on cancel
+        // the copy DelTemplateCopy asks too, and keeps the template on cancel
         h.Run("msgbox cancel");
-        entries[0].GetComponent<TemplateBtn>().CreeateGet();
+        entries[0].GetComponent<TemplateBtn>().DelTemplateCopy();
         Assert.Single(Files(h));
         h.Run("msgbox ok");
-        entries[0].GetComponent<TemplateBtn>().CreeateGet();
+        entries[0].GetComponent<TemplateBtn>().DelTemplateCopy();
         Assert.Empty(Files(h));
     }
 
@@ -296,9 +296,9 @@ public class InterfaceTests
         using var h = new Harness();
         h.Run("ui 3001", "click 1080 515", "ui SaveTemplateButton");
         TemplateUI ui = Get<TemplateUI>("TemplateTab");
-        ui.get_ConstructkorHandling(Entries().Single().GetComponent<TemplateBtn>().Date);
-        Assert.Equal("3001", ui.ToCharAsUnickode().Single().Template.Blocks.Single().BlockId);
-        typeof(TemplateUI).GetMethod("ParseNumberuNaN", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ui, null);
+        ui.TemplateToXmlCopy(Entries().Single().GetComponent<TemplateBtn>().Date);
+        Assert.Equal("3001", ui.GetTemplateXmlCopy().Single().Template.Blocks.Single().BlockId);
+        typeof(TemplateUI).GetMethod("StartCopy", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ui, null);
         Assert.Equal(2, Entries().Length);
     }
 
@@ -354,7 +354,7 @@ public class InterfaceTests
         Assert.Equal(1f, Get<CanvasGroup>("ViewPanel").alpha);
         h.Run("answer cancel", "ui ScreenshotButton", "frames 3");
         Assert.Equal(1f, Get<CanvasGroup>("ViewPanel").alpha);
-        BlocksView.Instance.GetKeyFojrItem(false); // the switch's twin gives the view back to the model camera too
+        BlocksView.Instance.CameraSwitchingCopy(false); // the switch's twin gives the view back to the model camera too
         Assert.True(Camera.main.GetComponent<ModelCamera>().enabled);
         h.Run("ui CameraModeToggle off", "ui ViewModeToggle off");
         Assert.True(!h.Creator.ShowMode && !Go("ViewPanel").activeSelf && Camera.main.GetComponent<ModelCamera>().enabled);
