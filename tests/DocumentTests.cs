@@ -264,7 +264,7 @@ public class DocumentTests
         var time = GameObject.Find("UITime").GetComponent<UITime>();
         time.CancelInvoke();
         time.GetComponent<UnityEngine.UI.Text>().text = "";
-        time.StartTimeCopy(); // the countdown's twin start shows the time left too
+        time.set_Minimuum(); // the countdown's twin start shows the time left too
         h.Run("frames 60");
         Assert.Matches(@"^(1:00:00|0:59:\d\d)$", time.GetComponent<UnityEngine.UI.Text>().text);
         Command.CmdExitContestMode();

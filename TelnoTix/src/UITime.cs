@@ -74,7 +74,7 @@ public class UITime : MonoBehaviour
 		}
 	}
 
-	public void StartTimeCopy()
+	public void set_Minimuum()
 	{
 		this.startTime = Global.BlockBoxTime.starttime;
 		this.countdown = Global.BlockBoxTime.endtime - Global.GetCurrentTime();

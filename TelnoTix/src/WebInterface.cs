@@ -47,7 +47,7 @@ public class WebInterface : MonoBehaviour
           );
     }
 
-    void StartCopy()
+    void CyreateListWrapper()
     {
         StartCoroutine(WebGetTime());
         LogOutput.Log(LogTopic.SystemInfo,
