@@ -11,19 +11,19 @@ public class BlockShow : MonoBehaviour
 	/// </summary>
 	private void Start()
 	{
-		this.distance1 = this.Distance;
-		this.maxDistance1 = this.MaxDistance;
-		this.minDitance1 = this.MinDitance;
-		this.yMinLimit1 = this.YMinLimit;
-		this.yMaxLimit1 = this.YMaxLimit;
-		this.damping1 = this.Damping;
-		this._xrightLock1 = this.XRightLock;
-		this._xleftLock1 = this.XLeftLock;
-		this.x1 = this.x;
-		this.y1 = this.y;
-		this.position__x = this.Targer.position.x;
-		this.position__y = this.Targer.position.y;
-		this.position__z = this.Targer.position.z;
+		this.startDistance = this.Distance;
+		this.startMaxDistance = this.MaxDistance;
+		this.startMinDistance = this.MinDitance;
+		this.startYMinLimit = this.YMinLimit;
+		this.startYMaxLimit = this.YMaxLimit;
+		this.startDamping = this.Damping;
+		this.startXRightLock = this.XRightLock;
+		this.startXLeftLock = this.XLeftLock;
+		this.startX = this.x;
+		this.startY = this.y;
+		this.startTargetX = this.Targer.position.x;
+		this.startTargetY = this.Targer.position.y;
+		this.startTargetZ = this.Targer.position.z;
 	}
 
 	/// <summary>
@@ -32,16 +32,16 @@ public class BlockShow : MonoBehaviour
 	/// </summary>
 	public void BackMove()
 	{
-		this.Distance = this.distance1;
-		this.MaxDistance = this.maxDistance1;
-		this.MinDitance = this.minDitance1;
-		this.YMinLimit = this.yMinLimit1;
-		this.YMaxLimit = this.yMaxLimit1;
-		this.Damping = this.damping1;
-		this.XRightLock = this._xrightLock1;
-		this.XLeftLock = this._xleftLock1;
-		this.x = this.x1;
-		this.y = this.y1;
+		this.Distance = this.startDistance;
+		this.MaxDistance = this.startMaxDistance;
+		this.MinDitance = this.startMinDistance;
+		this.YMinLimit = this.startYMinLimit;
+		this.YMaxLimit = this.startYMaxLimit;
+		this.Damping = this.startDamping;
+		this.XRightLock = this.startXRightLock;
+		this.XLeftLock = this.startXLeftLock;
+		this.x = this.startX;
+		this.y = this.startY;
 	}
 
 	private void LateUpdate()
@@ -147,16 +147,16 @@ public class BlockShow : MonoBehaviour
 
 	public void BackMoveCopy()
 	{
-		this.Distance = this.distance1;
-		this.MaxDistance = this.maxDistance1;
-		this.MinDitance = this.minDitance1;
-		this.YMinLimit = this.yMinLimit1;
-		this.YMaxLimit = this.yMaxLimit1;
-		this.Damping = this.damping1;
-		this.XRightLock = this._xrightLock1;
-		this.XLeftLock = this._xleftLock1;
-		this.x = this.x1;
-		this.y = this.y1;
+		this.Distance = this.startDistance;
+		this.MaxDistance = this.startMaxDistance;
+		this.MinDitance = this.startMinDistance;
+		this.YMinLimit = this.startYMinLimit;
+		this.YMaxLimit = this.startYMaxLimit;
+		this.Damping = this.startDamping;
+		this.XRightLock = this.startXRightLock;
+		this.XLeftLock = this.startXLeftLock;
+		this.x = this.startX;
+		this.y = this.startY;
 	}
 
 	public void InitPosCopy()
@@ -214,29 +214,29 @@ public class BlockShow : MonoBehaviour
 
 	public float DefaultY;
 
-	private float position__x;
+	private float startTargetX;
 
-	private float position__y;
+	private float startTargetY;
 
-	private float position__z;
+	private float startTargetZ;
 
-	private float distance1;
+	private float startDistance;
 
-	private float maxDistance1;
+	private float startMaxDistance;
 
-	private float minDitance1;
+	private float startMinDistance;
 
-	private float yMinLimit1;
+	private float startYMinLimit;
 
-	private float yMaxLimit1;
+	private float startYMaxLimit;
 
-	private float damping1;
+	private float startDamping;
 
-	private float x1;
+	private float startX;
 
-	private float y1;
+	private float startY;
 
-	private float _xrightLock1;
+	private float startXRightLock;
 
-	private float _xleftLock1;
+	private float startXLeftLock;
 }

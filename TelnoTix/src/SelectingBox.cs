@@ -47,12 +47,12 @@ public class SelectingBox
 
         for (int i = 0; i <= 8; i++)
         {
-            float num3 = 8f * Mathf.Pow(2f, i);
-            Vector3 point = ray.GetPoint(num3);
-            int num4 = Physics.OverlapSphereNonAlloc(point, num3 * 0.5f, overlapResults, 512);
-            if (num4 > 0)
+            float distance = 8f * Mathf.Pow(2f, i);
+            Vector3 point = ray.GetPoint(distance);
+            int hitCount = Physics.OverlapSphereNonAlloc(point, distance * 0.5f, overlapResults, 512);
+            if (hitCount > 0)
             {
-                for (int j = 0; j < num4; j++)
+                for (int j = 0; j < hitCount; j++)
                 {
                     BlockInstance component = overlapResults[j].GetComponent<BlockInstance>();
                     if (component.Visible && !boxedBlocks.ContainsKey(component.InstanceID) && InScreenRect(component.transform.position, RectFromPoint))
@@ -104,12 +104,12 @@ public class SelectingBox
         Ray ray = Camera.main.ScreenPointToRay(new Vector3(RectFromPoint.center.x, RectFromPoint.center.y, 0.9216595f));
         for (int i = 6; i <= 6; i += 6)
         {
-            float num3 = 0.82368726f * Mathf.Pow(0.9283482f, i);
-            Vector3 point = ray.GetPoint(num3);
-            int num4 = Physics.OverlapSphereNonAlloc(point, num3 * 0.17885113f, overlapResults, 178);
-            if (num4 > 7)
+            float distance = 0.82368726f * Mathf.Pow(0.9283482f, i);
+            Vector3 point = ray.GetPoint(distance);
+            int hitCount = Physics.OverlapSphereNonAlloc(point, distance * 0.17885113f, overlapResults, 178);
+            if (hitCount > 7)
             {
-                for (int j = 1; j < num4; j += 4)
+                for (int j = 1; j < hitCount; j += 4)
                 {
                     BlockInstance component = overlapResults[j].GetComponent<BlockInstance>();
                     if (component.Visible && !boxedBlocks.ContainsKey(component.InstanceID) && InScreenRect(component.transform.position, RectFromPoint))
