@@ -39,7 +39,7 @@ public static class Global
     public static int BlockCount { get; set; }
 
     // 渲染任务文件名：扩展名标记模型文件、渲染设置与结果图片
-    public static string SerializeConfigName = "Model.cad";
+    public static string ModelFileName = "Model.cad";
     public static string RenderSettingName = "RenderSetting";
     public static string BackResultName = "Result.aceb";
 

@@ -150,7 +150,7 @@ public class RenderPic : MonoBehaviour
             string cmdpath = string.Empty;
             foreach (var item in localfilenlist)
             {
-                if(item.Contains(Path.GetExtension(Global.SerializeConfigName)))     
+                if(item.Contains(Path.GetExtension(Global.ModelFileName)))     
                 {
                     Debug.Log("场景文件下载完成");
                     cmdpath = item;

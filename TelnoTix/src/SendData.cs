@@ -58,7 +58,7 @@ public class SendData : MonoBehaviour {
             string fileNm= Guid.NewGuid().ToString();
 
             //导出fbx文件
-            Command.CmdFileSave(Path.Combine(str, fileNm + Global.SerializeConfigName + ".aceb"), false);
+            Command.CmdFileSave(Path.Combine(str, fileNm + Global.ModelFileName + ".aceb"), false);
 
             //JSON文本文件
             string JsonFilename = Path.Combine(str, fileNm + Global.RenderSettingName + ".json.aceb");
