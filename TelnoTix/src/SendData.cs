@@ -13,30 +13,30 @@ public class SendData : MonoBehaviour {
     public Transform LightPoint;
     public Transform Reflection;
 
-    bool bDataSavePropCallBack;
-    float fDataSavePeeppoll = 2;
+    bool bPollDataState;
+    float fDataStatePollTime = 2;
 
-    Dictionary<string, byte[]> dicDataUpLoadDic = new Dictionary<string, byte[]>();
+    Dictionary<string, byte[]> dicUpLoadFiles = new Dictionary<string, byte[]>();
 
-    int nDataupLoadCount;
+    int nUpLoadFileCount;
 	// Use this for initialization
 	void Start () {
         if (PlayerPrefs.GetString("renderid") != null && PlayerPrefs.GetString("renderid") != string.Empty)
         {
-            bDataSavePropCallBack = true;
+            bPollDataState = true;
         }
     }
 	
 	// Update is called once per frame
 	void Update () {
 
-        if (bDataSavePropCallBack)
+        if (bPollDataState)
         {
-            fDataSavePeeppoll -= Time.deltaTime;
+            fDataStatePollTime -= Time.deltaTime;
 
-            if (fDataSavePeeppoll < 0)
+            if (fDataStatePollTime < 0)
             {
-                fDataSavePeeppoll = 2;
+                fDataStatePollTime = 2;
                 //请求数据完成状态
                 StartCoroutine(WebInterface.GetDataState(CallBackGetDataState));
             }
@@ -79,20 +79,20 @@ public class SendData : MonoBehaviour {
             fs.Flush();
             fs.Close();
 
-            dicDataUpLoadDic = WebInterface.GetFileSendToServer(fileNm);
+            dicUpLoadFiles = WebInterface.GetFileSendToServer(fileNm);
 
-            nDataupLoadCount = dicDataUpLoadDic.Count;
+            nUpLoadFileCount = dicUpLoadFiles.Count;
 
-            if (dicDataUpLoadDic != null && dicDataUpLoadDic.Count > 0)
+            if (dicUpLoadFiles != null && dicUpLoadFiles.Count > 0)
             {      
                 string sendKey = string.Empty;
-                foreach (string s in dicDataUpLoadDic.Keys)
+                foreach (string s in dicUpLoadFiles.Keys)
                 {
                     sendKey = s;
                     break;
                 }
 
-                StartCoroutine(WebInterface.UpLoadData(CallBackUpLoadData, dicDataUpLoadDic[sendKey],nDataupLoadCount,sendKey));
+                StartCoroutine(WebInterface.UpLoadData(CallBackUpLoadData, dicUpLoadFiles[sendKey],nUpLoadFileCount,sendKey));
             }
         }
         else
@@ -106,13 +106,13 @@ public class SendData : MonoBehaviour {
         if (bSendCallState)
         {
             string sendKey = string.Empty;
-            foreach (string s in dicDataUpLoadDic.Keys)
+            foreach (string s in dicUpLoadFiles.Keys)
             {
                 sendKey = s;
                 break;
             }
 
-            dicDataUpLoadDic.Remove(sendKey);
+            dicUpLoadFiles.Remove(sendKey);
         }
         else
         {
@@ -122,19 +122,19 @@ public class SendData : MonoBehaviour {
         }
 
 
-        if (dicDataUpLoadDic != null && dicDataUpLoadDic.Count > 0)
+        if (dicUpLoadFiles != null && dicUpLoadFiles.Count > 0)
         {
             string sendKey = string.Empty;
-            foreach (string s in dicDataUpLoadDic.Keys)
+            foreach (string s in dicUpLoadFiles.Keys)
             {
                 sendKey = s;
                 break;
             }
-            StartCoroutine(WebInterface.UpLoadData(CallBackUpLoadData, dicDataUpLoadDic[sendKey], nDataupLoadCount, sendKey));
+            StartCoroutine(WebInterface.UpLoadData(CallBackUpLoadData, dicUpLoadFiles[sendKey], nUpLoadFileCount, sendKey));
         }
         else
         {
-            bDataSavePropCallBack = true;
+            bPollDataState = true;
         }
     }
 
@@ -145,7 +145,7 @@ public class SendData : MonoBehaviour {
         {
             StartCoroutine(WebInterface.GetPic(CallBackGetPic));
             PlayerPrefs.DeleteKey("renderid");
-            bDataSavePropCallBack = false;
+            bPollDataState = false;
 
         }
     }
